@@ -1,0 +1,6 @@
+namespace Fenratro.Animation
+{
+    public class AnimationEventGroup
+    {
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using Fenratro.Flow;
+
+namespace Fenratro.Data.Converter.NodeParser
+{
+    class OutputNodeParserListenerA
+    {
+        OutputNodeParser parser;
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Fenratro.FSM.NPC
+{
+    public abstract class NPCState : GameState<NPCStateMachine>
+    {
+    }
+}

@@ -1,0 +1,54 @@
+using Artemis;
+using Artemis.System;
+using Artemis.Attributes;
+using Artemis.Manager;
+using Bnoerj.AI.Steering;
+using Fenratro.Data.Graph;
+using UnityEngine;
+using Fenratro.Agent;
+using Motion = Fenratro.Agent.Motion;
+using Fenratro.Extensions;
+
+namespace Fenratro.Features.Steering
+{
+    [ArtemisEntitySystem]
+    public class SteeringSystem : EntityComponentProcessingSystem<SteererComponent, PositionComponent>
+    {
+        private readonly IProximityDatabase<IVehicle> pd;
+        private readonly StreetGraph graph;
+
+        public SteeringSystem()
+        {
+            var cellSize = new Vector3(20f, 1f, 20f);
+            var worldSize = new Vector3(80, 80, 80);
+            graph = StreetGraph.LoadFromFile();
+            pd = new LocalityQueryProximityDatabase<IVehicle>(Vector3.zero, worldSize, cellSize);
+    }
+
+        public override void OnAdded(Entity entity)
+        {
+            base.OnAdded(entity);
+            Logger.Log(entity.UniqueId + " added !!", Logger.LogLevel.MESSAGE, "white");
+
+            var c = entity.GetComponent<SteererComponent>();
+            c.graph = graph;
+            c.token = pd.AllocateToken(c);
+
+            c.strategy = new WalkerStrategy(c, true);
+        }
+
+        public override void OnRemoved(Entity entity)
+        {
+            base.OnRemoved(entity);
+            Logger.Log(entity.UniqueId + " removed !!", Logger.LogLevel.MESSAGE, "white");
+        }
+
+        public override void Process(Entity entity,
+            SteererComponent comp, PositionComponent pos)
+        {
+            comp.Update(Time.time, Time.deltaTime);
+            pos.Forward = comp.Forward;
+            pos.Position = comp.Position;
+        }
+    }
+}

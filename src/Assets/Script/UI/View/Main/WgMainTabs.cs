@@ -1,0 +1,21 @@
+namespace Fenratro.UI
+{
+    using UnityEngine;
+    using UnityEngine.UI;
+
+    public class WgMainTabs : UITabs
+    {
+        protected override void Tabini()
+        {
+            base._Tabini<WgMainTabButtons>();
+        }
+
+        #region Method
+        public void SetNewHint(int tabIndex, bool isShow, string hintText)
+        {
+            (Tabs[tabIndex] as WgMainTabButtons).SetHint(hintText, isShow);
+        }
+
+        #endregion
+    }
+}

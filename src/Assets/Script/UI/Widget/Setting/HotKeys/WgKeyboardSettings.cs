@@ -1,0 +1,6 @@
+namespace Fenratro.UI
+{
+    public class WgKeyboardSettings : WgKeySettings
+    {
+    }
+}

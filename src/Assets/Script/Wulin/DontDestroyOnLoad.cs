@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace Fenratro.Wulin
+{
+    public class DontDestroyOnLoad : MonoBehaviour
+    {
+        private void Start()
+        {
+            DontDestroyOnLoad(gameObject);
+        }
+    }
+}

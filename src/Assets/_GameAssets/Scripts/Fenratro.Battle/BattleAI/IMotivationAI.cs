@@ -1,0 +1,10 @@
+using Fenratro.Data;
+using UnityEngine;
+
+namespace Fenratro.Battle
+{
+    public interface IMotivationAI
+    {
+        AIStatus GetStatus();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Fenratro.Battle
+{
+    public delegate void PointInfoModifyFunc(ref PointInfo info);
+}

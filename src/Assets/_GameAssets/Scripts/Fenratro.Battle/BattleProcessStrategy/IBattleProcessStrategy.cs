@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace Fenratro.Battle
+{
+    public interface IBattleProcessStrategy
+    {
+        Task Process(AttackEventArgs e);
+    }
+}

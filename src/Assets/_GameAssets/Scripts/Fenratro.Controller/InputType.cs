@@ -1,0 +1,9 @@
+namespace Fenratro.Controller
+{
+    public enum InputType
+    {
+        Keyboard,
+        Joystick,
+        Mouse
+    }
+}

@@ -1,0 +1,15 @@
+using Enums.NET;
+
+namespace Fenratro.Data
+{
+    public enum AlchemyType
+    {
+        Drug = 1,
+
+        Poison = 2,
+
+        Cook = 3,
+
+        Forge = 4
+    }
+}

@@ -1,0 +1,12 @@
+using Enums.NET;
+
+namespace Fenratro.Data
+{
+    public enum AreaType
+    {
+        Town,
+        Village,
+        Bastille,
+        Cave
+    }
+}

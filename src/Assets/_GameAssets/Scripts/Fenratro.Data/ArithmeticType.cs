@@ -1,0 +1,13 @@
+using Enums.NET;
+
+namespace Fenratro.Data
+{
+    public enum ArithmeticType
+    {
+        [DisplayName("常數")]
+        Constant,
+
+        [DisplayName("百分比")]
+        Percent
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenratro.Data
+{
+    public interface IItem
+    {
+        string Id { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Fenratro.Data
+{
+    public interface ILearningSkillNode
+    {
+        string Name { get; }
+        
+        int CurrentExp { get; }
+        
+        int MaxExp { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Fenratro.Data
+{
+    public interface ILinker
+    {
+        void Link(object obj, object value);
+    }
+}

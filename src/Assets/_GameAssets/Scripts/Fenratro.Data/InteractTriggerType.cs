@@ -1,0 +1,16 @@
+using Enums.NET;
+
+namespace Fenratro.Data
+{
+    public enum InteractTriggerType
+    {
+        [DisplayName("無")]
+        None,
+
+        [DisplayName("上升")]
+        Up,
+
+        [DisplayName("下降")]
+        Down
+    }
+}

@@ -1,0 +1,49 @@
+using Fenratro.Data.Converter.NodeParser;
+using Fenratro.Flow;
+using Newtonsoft.Json;
+using System;
+using UnityEngine;
+
+namespace Fenratro.Data.Converter
+{
+    public class BaseFlowGraphJsonConverter : JsonConverter
+    {
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+        {
+            string str = string.Empty;
+            if (value != null)
+            {
+                var graph = value as INodeGraph;
+                if (graph.Output is LogicalNode node)
+                {
+                    if (node.inputListNode != null && node.inputListNode.Count > 0)
+                    {
+                        str = OutputNodeConvert.Serialize(graph.Output);
+                    }
+                }
+                else
+                {
+                    str = OutputNodeConvert.Serialize(graph.Output);
+                }
+            }
+
+            writer.WriteValue(str);
+            writer.Flush();
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (reader.Value == null)
+            {
+                return null;
+            }
+            var str = reader.Value.ToString();
+            return new BaseFlowGraph(FastOutputNodeConvert.Deserialize(str));
+        }
+
+        public override bool CanConvert(Type objectType)
+        {
+            return typeof(BaseFlowGraph) == objectType;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenratro.Data
+{
+    public enum ReforgeType
+    {
+        Hurt,
+        Buff,
+        Average
+    }
+}

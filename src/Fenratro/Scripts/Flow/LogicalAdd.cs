@@ -1,0 +1,7 @@
+namespace Fenratro.Flow
+{
+    public  enum LogicalOperator
+    {
+        And, Or
+    }
+}

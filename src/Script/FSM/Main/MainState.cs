@@ -1,0 +1,7 @@
+namespace Fenratro.FSM.Main
+{
+	public class MainState : GameState<MainStateMachine>
+	{
+
+	}
+}

@@ -1,0 +1,23 @@
+using Fenratro.UI;
+using Fenratro.Tilemaps;
+
+namespace Fenratro.FSM.Main
+{
+	public class NewGame : MainState
+	{
+		protected override void OnEnable()
+		{
+			SendEvent("FINISHED");
+		}
+
+		protected override void OnDisable()
+		{
+
+		}
+
+		void OnDestroy()
+		{
+
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace Fenratro.Events
+{
+    public enum QuestEventType
+    {
+        Accept,
+        GiveUp,
+        Finish,
+        Failed,
+        Update,
+    }
+}

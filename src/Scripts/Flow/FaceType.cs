@@ -1,0 +1,8 @@
+namespace Fenratro.Flow
+{
+    public enum FaceType
+    {
+        Face,
+        Back,
+    }
+}

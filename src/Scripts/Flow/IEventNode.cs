@@ -1,0 +1,8 @@
+namespace Fenratro.Flow
+{
+    public interface IEventNode
+    {
+        void Register();
+        void Unregister();
+    }
+}

@@ -1,0 +1,12 @@
+namespace Fenratro.Flow
+{
+    public interface IInput
+    {
+        void SetValue(object obj);
+    }
+
+    public interface IInput<T>
+    {
+        void SetValue(T obj);
+    }
+}

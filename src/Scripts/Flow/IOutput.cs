@@ -1,0 +1,12 @@
+namespace Fenratro.Flow
+{
+    public interface IOutput
+    {
+        object GetValue();
+    }
+
+    public interface IOutput<out T>
+    {
+        T GetValue();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Fenratro.Flow
+{
+    public enum ObjectMode
+    {
+        Npc,
+        EventBox,
+        Player,
+        Camera,
+    }
+}

@@ -1,0 +1,9 @@
+namespace Fenratro.Flow
+{
+    public enum ReferencePoint
+    {
+        None,
+        Player,
+        EventBox,
+    }
+}

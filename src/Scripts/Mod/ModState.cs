@@ -1,0 +1,9 @@
+namespace Fenratro.Mod
+{
+    public enum ModState
+    {
+        Local,
+        Remote,
+        Both
+    }
+}

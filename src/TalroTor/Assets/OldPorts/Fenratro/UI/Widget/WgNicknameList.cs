@@ -1,0 +1,9 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Fenratro.UI
+{
+    public class WgNicknameList : UIBlock
+    {
+    }
+}

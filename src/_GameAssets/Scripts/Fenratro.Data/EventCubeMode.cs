@@ -1,0 +1,10 @@
+using Enums.NET;
+
+namespace Fenratro.Data
+{
+    public enum EventCubeMode
+    {
+        EventBox,
+        MouseEventBox
+    }
+}
