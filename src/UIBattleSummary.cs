@@ -5,10 +5,7 @@ using DG.Tweening;
 using Fenratro.Battle;
 using Fenratro.Controller;
 using Fenratro.Data;
-using Fenratro.UI.TreeView;
 using Fenratro.Utility;
-using Fenratro.Extension;
-using Button = Fenratro.Utility.ButtonAttribute;
 
 namespace Fenratro.UI.Battle
 {

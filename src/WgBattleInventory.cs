@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using Fenratro.Data;
 using Fenratro.Utility;
-using Fenratro.UI.TreeView;
 using Fenratro.Controller;
 
 namespace Fenratro.UI.Battle

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Fenratro.Battle;
-using Fenratro.UI.TreeView;
 
 namespace Fenratro.UI.Battle
 {

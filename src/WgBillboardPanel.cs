@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Fenratro.Battle;
 using Fenratro.Utility;
-using Button = Fenratro.Utility.ButtonAttribute;
 
 namespace Fenratro.UI.Battle
 {

@@ -1,7 +1,6 @@
 using Artemis.Blackboard;
 using Fenratro.Events;
 using Fenratro.Flow;
-using Fenratro.Hinoki;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;

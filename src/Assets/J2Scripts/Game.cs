@@ -27,7 +27,6 @@ using Fenratro.Mod;
 using Fenratro.Platform;
 using Fenratro.Resource;
 using Fenratro.UI;
-using MonadLib;
 using Newtonsoft.Json;
 using Ninject;
 using Ninject.Activation.Caching;
@@ -460,7 +459,7 @@ namespace Fenratro
                     NewGame(GameConfig.CanSkipFirstOpening);
                 }
 			}else{
-				FSM.SendEvent(MainStateMachineBlackboard.LOADING);
+				FSM.SendEvent(MainStateMachine.LOADING);
 			}
 			
 			// call shader to forced render
@@ -491,7 +490,7 @@ namespace Fenratro
                         Directory.CreateDirectory("SaveData");
                     }
 
-                    FSM.SendEvent(MainStateMachineBlackboard.LOADING);
+                    FSM.SendEvent(MainStateMachine.LOADING);
                 });
             };
         }

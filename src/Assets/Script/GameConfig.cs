@@ -1,6 +1,5 @@
 using Fenratro.Data;
 using Fenratro.Data.Converter;
-using Fenratro.Tools;
 using Fenratro.UI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

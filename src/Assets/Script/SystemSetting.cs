@@ -1,4 +1,3 @@
-using Fenratro.Logic;
 using Fenratro.UI;
 using Newtonsoft.Json;
 using System;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using FileHelpers;
 using UnityEngine;
-using Fenratro.FlowChart;
 
 namespace Fenratro.Data
 {

@@ -9,7 +9,6 @@ using Ninject;
 
 using BehaviourMachine;
 
-using Fenratro.AI.Evaluators;
 using Fenratro.Audio;
 using Fenratro.Battle;
 using Fenratro.Data;
@@ -18,7 +17,6 @@ using Fenratro.Features;
 using Fenratro.Features.Wearing;
 using Fenratro.FSM.Battle;
 using Fenratro.FSM.Player;
-using Fenratro.Hero;
 using Fenratro.Map;
 using Fenratro.Resource;
 using Fenratro.UI;

@@ -7,7 +7,6 @@ using Ninject.Modules;
 using UnityEngine;
 using Artemis;
 using Fenratro.Audio;
-using Fenratro.Cameras;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Features;
@@ -19,7 +18,6 @@ using Fenratro.Utility;
 
 using Artemis.Blackboard;
 using Fenratro.Controller;
-using Fenratro.Map.Action;
 
 namespace Fenratro
 {
@@ -49,7 +47,7 @@ namespace Fenratro
             Bind<FenratroSceneManager>().ToSelf().InSingletonScope();
             Bind<AchievementManager>().ToSelf().InSingletonScope();
             Bind<CharacterManager>().ToSelf().InSingletonScope();
-            Bind<ICoroutineRunner>().To<UpdaterManager>().InSingletonScope();
+            Bind<ICoroutineRunner>().ToMethod(context => context.Kernel.Get<UpdaterManager>()).InSingletonScope();
         }
 
         private SystemSetting OnCreateSystemSetting(IContext context) =>

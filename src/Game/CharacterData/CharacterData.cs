@@ -1,5 +1,4 @@
 using Artemis.Interface;
-using Fenratro.Exceptions;
 using Fenratro.Features;
 
 using UnityEngine;

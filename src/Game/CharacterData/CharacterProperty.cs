@@ -1,7 +1,5 @@
-using Fenratro.Buff;
 using System;
 using System.Collections.Generic;
-using Fenratro.Unity;
 using UnityEngine;
 using Fenratro.Utility;
 

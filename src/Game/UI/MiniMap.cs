@@ -1,7 +1,6 @@
 using DG.Tweening;
 using Fenratro.Data;
 using Fenratro.Features;
-using Fenratro.Game;
 using Fenratro.Platform;
 using Ninject;
 using System;

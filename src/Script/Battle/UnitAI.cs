@@ -10,9 +10,8 @@ using Fenratro.Utility;
 
 using MoreLinq;
 
-using UltEvents;
 
-using Logger = Fenratro.Utility.Logger;
+using Logger = Fenratro.Logger;
 
 namespace Fenratro.Battle
 {

@@ -1,5 +1,4 @@
 using Fenratro.Events;
-using Fenratro.Managers;
 using Fenratro.Utility;
 using System.Collections.Generic;
 using System.Linq;

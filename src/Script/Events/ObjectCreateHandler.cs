@@ -1,4 +1,3 @@
-using Fenratro.EventSystem;
 using Fenratro.Resource;
 using Fenratro.Utility;
 using Fenratro.Utility.Pool;

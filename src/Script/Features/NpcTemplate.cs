@@ -5,7 +5,6 @@ using Artemis.Attributes;
 using Artemis.Interface;
 using Fenratro.Data;
 using Fenratro.Features.Steering;
-using Fenratro.Hero;
 using Fenratro.Utility;
 
 namespace Fenratro.Features

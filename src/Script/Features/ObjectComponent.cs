@@ -1,8 +1,6 @@
 using System;
 using Artemis;
 using Artemis.Interface;
-using Fenratro.Interactive;
-using Fenratro.Rendering;
 using Fenratro.Utility;
 using UnityEngine;
 

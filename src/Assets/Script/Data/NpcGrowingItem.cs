@@ -1,5 +1,4 @@
 using FileHelpers;
-using Fenratro.IO;
 using Fenratro.Resource;
 using Fenratro.Utility;
 

@@ -1,6 +1,5 @@
 using FileHelpers;
 using Fenratro.Flow;
-using Fenratro.IO;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;

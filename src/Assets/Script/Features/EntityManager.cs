@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Artemis.System;
-using Fenratro.Logic;
 using Artemis.Interface;
 using Fenratro.Data;
 using Fenratro.Battle;

@@ -8,8 +8,7 @@ using System;
 using UnityEngine;
 using Fenratro.FSM.Main;
 using Fenratro.Audio;
-using Logger = Fenratro.Logic.Logger;
-using Fenratro.Modules.Animation;
+using Logger = Fenratro.Logger;
 using Fenratro.Utility;
 using Fenratro.Components;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Artemis;
 using Artemis.Interface;
 using Fenratro.Data;
-using Fenratro.Logic;
 
 namespace Fenratro.Features
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Fenratro.Utility;
 
 namespace Fenratro.VisualScripting
 {

@@ -1,6 +1,7 @@
 using Fenratro.Data;
 using Fenratro.Mod;
 using Ionic.Zip;
+using rail;
 using System;
 using System.Collections.Generic;
 using System.IO;

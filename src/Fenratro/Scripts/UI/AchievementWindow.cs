@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-using TMPro;
 
 using Ninject;
 
@@ -11,7 +10,6 @@ using Fenratro.Events;
 using Fenratro.Data;
 using Fenratro.Features;
 using Fenratro.Controller;
-using Fenratro.UI.Animation;
 
 namespace Fenratro.UI
 {

@@ -3,7 +3,6 @@ using System;
 using UnityEngine.EventSystems;
 using UnityEngine;
 
-using TMPro;
 
 namespace Fenratro.UI
 {

@@ -11,7 +11,7 @@ using Newtonsoft.Json;
 using Ninject;
 using UnityEngine;
 
-using Logger = Fenratro.Utility.Logger;
+using Logger = Fenratro.Logger;
 
 namespace Fenratro.Data {
 	public class AsyncDataManager : DataManager {

@@ -6,7 +6,7 @@ using Fenratro.Resource;
 using Fenratro.Utility;
 using UnityEngine;
 
-using Logger = Fenratro.Utility.Logger;
+using Logger = Fenratro.Logger;
 
 namespace Fenratro.Data {
 	/// <summary>

@@ -1,6 +1,6 @@
 using FileHelpers;
 using Newtonsoft.Json;
-using QuickGraph;
+using QuikGraph;
 
 namespace Fenratro.Data.Graph
 {

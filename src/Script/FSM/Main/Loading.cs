@@ -5,7 +5,6 @@ using Fenratro.Components;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Features;
-using Fenratro.Flags;
 using Fenratro.Map;
 using Fenratro.Resource;
 using Fenratro.UI;
@@ -362,7 +361,7 @@ namespace Fenratro.FSM.Main
 				var item = e.Current;
 				GameObject areaGO = new GameObject(item.Key);
 				var boxCollider = areaGO.AddComponent<BoxCollider>();
-				var trigger = areaGO.AddComponent<Trigger>();
+				var trigger = areaGO.AddComponent<Components.Trigger>();
 				areaGO.transform.position = item.Value.Position;
 				areaGO.transform.eulerAngles = item.Value.Rotation;
 				areaGO.layer = LayerMask.NameToLayer("EventCube");

@@ -4,7 +4,6 @@ using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.UI;
 using JetBrains.Annotations;
-using MathLib;
 using Ninject;
 using Ninject.Activation;
 using Ninject.Parameters;

@@ -1,5 +1,4 @@
 using Fenratro.UI;
-using Fenratro.Tilemaps;
 
 namespace Fenratro.FSM.Main
 {

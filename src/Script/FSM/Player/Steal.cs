@@ -11,7 +11,6 @@ using Fenratro.UI;
 using Fenratro.Resource;
 using Fenratro.Utility;
 using Fenratro.Features;
-using Fenratro.FSM.NPC.Demon;
 using Fenratro.Features.Wearing;
 using Fenratro.Audio;
 

@@ -5,7 +5,6 @@ namespace Fenratro.Features {
     using Fenratro.Data;
     using Fenratro.Data.Converter;
     using Fenratro.Flow;
-    using Fenratro.Interactive;
     using Fenratro.Utility;
     using MessagePack;
 

@@ -1,7 +1,6 @@
 using Artemis;
 using Fenratro.Features;
 using Fenratro.Flow;
-using Fenratro.Loader;
 using Fenratro.Utility;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -9,7 +9,6 @@ namespace Fenratro.Battle
     using Fenratro.Data;
     using Fenratro.Resource;
     using Fenratro.Utility;
-    using static Fenratro.Helper;
 
     public class AttackProcessStrategy : BattleProcessStrategy
     {

@@ -1,7 +1,7 @@
 using System;
 using MessagePack;
 using MessagePack.Formatters;
-using EnumsNET.NonGeneric;
+using EnumsNET;
 using Fenratro.Utility;
 
 namespace Fenratro.Data.Converter
@@ -36,7 +36,7 @@ namespace Fenratro.Data.Converter
 				offset += readSize;
 
 				object enumValue;
-				if (EnumsNET.NonGeneric.NonGenericEnums.TryParse(typeof(TKey), name, out enumValue))
+				if (EnumsNET.Enums.TryParse(typeof(TKey), name, out enumValue))
 				{
 					array[(TKey)enumValue] = value;
 				}

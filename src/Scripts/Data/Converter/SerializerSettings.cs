@@ -1,6 +1,5 @@
 using System;
 using Fenratro.Data.Converter.NodeParser;
-using Fenratro.Data.Extension;
 using Fenratro.Data.Graph;
 using Fenratro.Flow;
 using Fenratro.Utility;

@@ -61,7 +61,7 @@ namespace Fenratro.UI
             }
 
             Game.Time.Enabled = false;
-            Game.FSM.SendEvent(MainStateMachineBlackboard.UIOPEN);
+            Game.FSM.SendEvent(FSM.Main.MainStateMachine.UIOPEN);
             Game.Input.Push(this);
             ShowMod();
             inputSelectable = GetComponent<UIInputSelectable>();

@@ -1,6 +1,5 @@
 using System;
 using FileHelpers;
-using Fenratro.Inventory;
 using UnityEngine;
 
 namespace Fenratro.Data

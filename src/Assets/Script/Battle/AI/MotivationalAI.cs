@@ -1,7 +1,6 @@
 using Fenratro;
 using Fenratro.Battle;
 using Fenratro.Data;
-using Fenratro.UI.Window;
 using Fenratro.Utility;
 using MoreLinq;
 using System;
@@ -9,7 +8,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using WSCollider;
 using Debug = UnityEngine.Debug;
 
 namespace Fenratro.Battle

@@ -1,9 +1,7 @@
 using Fenratro;
-using Fenratro.Environment;
 using Fenratro.Utility;
 using System.Collections.Generic;
 using UnityEngine;
-using WSCollider;
 
 namespace Fenratro.Battle
 {

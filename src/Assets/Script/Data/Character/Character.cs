@@ -16,7 +16,7 @@ namespace Fenratro.Data
             get => base[index];
             set
             {
-                var key = EnumsNET.Unsafe.UnsafeEnums.ToObject<CharacterProperty>(indexToEnumMapping[index]);
+                var key = EnumsNET.Enums.ToObjectUnsafe<CharacterProperty>(indexToEnumMapping[index]);
 
                 if (base[key] != null)
                 {

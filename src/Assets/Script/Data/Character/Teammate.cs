@@ -231,7 +231,7 @@ namespace Fenratro.Data
             return ret;
         }
 
-        public IEnumerable<T> GetAllData<T>() where T : class, IComponent
+        public IEnumerable<T> GetAllData<T>() where T : class, Artemis.Interface.IComponent
         {
             List<T> ret = new List<T>();
             foreach (var id in characterIdByEntityId.Keys) {

@@ -2,12 +2,10 @@ using Artemis;
 using Fenratro.Audio;
 using Fenratro.Controller;
 using Fenratro.Data;
-using Fenratro.Data.Repository;
 using Fenratro.Features;
 using Fenratro.Features.Wearing;
 using Fenratro.Flow;
 using Fenratro.Resource;
-using Fenratro.Shared.Malee;
 using Fenratro.Utility;
 using MoreLinq;
 using Newtonsoft.Json.Linq;
@@ -16,7 +14,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using HeroData = Fenratro.Data.Container.HeroData;
 
 namespace Fenratro.Battle
 {

@@ -13,7 +13,6 @@ using Object = UnityEngine.Object;
 using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Events;
-using Fenratro.Locating;
 using Fenratro.Features;
 using Fenratro.Flow;
 using Fenratro.UI;

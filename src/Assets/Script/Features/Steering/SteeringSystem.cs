@@ -5,8 +5,6 @@ using Artemis.Manager;
 using Bnoerj.AI.Steering;
 using Fenratro.Data.Graph;
 using UnityEngine;
-using Fenratro.Agent;
-using Motion = Fenratro.Agent.Motion;
 using Fenratro.Extensions;
 
 namespace Fenratro.Features.Steering

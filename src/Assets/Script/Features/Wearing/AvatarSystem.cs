@@ -5,19 +5,12 @@ using Artemis.Attributes;
 using Artemis.Manager;
 using Artemis.System;
 using DG.Tweening;
-using EZCameraShake;
 using Fenratro.Data;
-using Fenratro.Data.FileFormat;
 using Fenratro.Events;
-using Fenratro.IO;
-using Fenratro.Manager;
 using Fenratro.Platform;
-using Fenratro.Tweeners;
 using Fenratro.UI;
-using Fenratro.UI.Pop;
 using Fenratro.Utility;
 using UnityEngine;
-using Wearing;
 
 namespace Fenratro.Features.Wearing
 {

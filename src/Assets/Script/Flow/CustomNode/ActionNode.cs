@@ -5,25 +5,17 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Newtonsoft.Json;
-using GraphProcessor;
 
 using Fenratro.Data;
 using Fenratro.Data.Converter;
-using Fenratro.Interactive;
 using Fenratro.UI;
 using Fenratro.Battle;
 using Fenratro.Utility;
-using Fenratro.Hint;
-using Fenratro.Hint.UI;
 using Fenratro.Events;
-using Fenratro.Input;
 using Fenratro.Flow;
 using Fenratro.Flow.Battle;
 using Fenratro.Controller;
-using Fenratro.Result;
 using Fenratro.Resource;
-using Fenratro.Buff;
-using Fenratro.Achievement;
 using Fenratro.Features;
 using static Fenratro.UI.UIHint;
 

@@ -1,7 +1,6 @@
 using Artemis;
 using Fenratro.Data;
 using Fenratro.Events;
-using Fenratro.FlowChart;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;

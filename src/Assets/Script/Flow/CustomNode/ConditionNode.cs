@@ -1,12 +1,9 @@
 using Newtonsoft.Json;
-using GraphProcessor;
 
 using Fenratro.Data;
 using Fenratro.Flow;
 using Fenratro.Utility;
-using Fenratro.Input;
 using Fenratro.Data.Converter;
-using Fenratro.Result;
 using Fenratro.Features;
 
 using System;

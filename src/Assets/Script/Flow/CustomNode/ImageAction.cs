@@ -1,4 +1,3 @@
-using GraphProcessor;
 
 using DG.Tweening;
 using Newtonsoft.Json;

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 
 using UnityEngine;
 
-using GraphProcessor;
 
 using Fenratro.Data;
 using Fenratro.FSM.Main;
@@ -34,7 +33,7 @@ namespace Fenratro.Flow
             //是否為空，如果不是空的，那就先播放指定的MovieEvent.json
             if (OnMovieEventCreate() is MovieEventGraph graph)
             {
-                Game.FSM.SendEvent(GameEvent.Performance, new PerformanceEventArgs { Graph = graph });
+                Game.FSM.SendEvent(MainStateMachine.PERFORMANCE, new PerformanceEventArgs { Graph = graph });
             }
             return;
 

@@ -1,4 +1,3 @@
-using GraphProcessor;
 
 using Artemis;
 

@@ -1,6 +1,5 @@
 using System;
 
-using GraphProcessor;
 
 using Newtonsoft.Json;
 using UnityEngine;
@@ -9,7 +8,7 @@ using Fenratro.Features;
 
 namespace Fenratro.Flow
 {
-    public abstract class RunnableAction : GameAction, Fenratro.Utility.IRunnable
+    public abstract class RunnableAction : GameAction, IRunnable
     {
         [JsonIgnore]
         public Action Completed { get; set; }

@@ -3,7 +3,6 @@ using DG.Tweening;
 using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Events;
-using Fenratro.FlowChart;
 using Fenratro.UI.Skill;
 using Fenratro.Utility;
 using System;

@@ -1,7 +1,6 @@
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Utility;
-using Fenratro.Utility.GameGrid;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,6 @@ using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Utility;
 using Fenratro.Resource;
-using Fenratro.Utility.GameGrid;
 using System;
 using System.Collections.Generic;
 using System.Linq;

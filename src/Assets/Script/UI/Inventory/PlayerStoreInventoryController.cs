@@ -1,11 +1,9 @@
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Utility;
-using Fenratro.Utility.GameGrid;
 using System;
 using UnityEngine;
 
-using static Fenratro.Data.WeaponAttackElement;
 using static Fenratro.Utility.Extensions;
 
 namespace Fenratro.UI

@@ -4,7 +4,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using System;
 using Fenratro.GameInput;
-using Fenratro.UI.Tween;
 
 namespace Fenratro.UI
 {

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using UnityEngine;
+using Fenratro.Utility;
 
 namespace Fenratro.VisualScripting
 {

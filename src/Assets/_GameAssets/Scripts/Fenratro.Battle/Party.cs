@@ -1,4 +1,4 @@
-using Enums.NET;
+using EnumsNET;
 using System;
 
 namespace Fenratro.Battle

@@ -1,6 +1,6 @@
 using Fenratro.Resource;
 using Fenratro.Utility;
-using Enums.NET;
+using EnumsNET;
 
 namespace Fenratro.Data
 {

@@ -16,6 +16,8 @@ namespace Fenratro.Data
 
         Dictionary<string, T> Get<T>() where T : Item;
 
+        string GetString(string key);
+
         void Reset(IResourceProvider resource, string path = "Config/TextFiles/");
 
         void Reset<T>(IResourceProvider resource, string path = "Config/TextFiles/") where T : Item;

@@ -1,4 +1,4 @@
-using Enums.NET;
+using EnumsNET;
 using MessagePack;
 using System.Collections.Generic;
 

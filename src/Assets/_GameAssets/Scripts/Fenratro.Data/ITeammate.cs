@@ -1,6 +1,5 @@
 using Artemis;
 using Artemis.Interface;
-using Fenratro.DataSystem;
 using System;
 using System.Collections.Generic;
 

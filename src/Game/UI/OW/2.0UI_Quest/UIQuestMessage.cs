@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Fenratro.Data;
 using Fenratro.Events;
-using Fenratro.Game;
-using Fenratro.Talk;
 using Fenratro.UI;
 using Fenratro.Utility;
 using Newtonsoft.Json.Linq;

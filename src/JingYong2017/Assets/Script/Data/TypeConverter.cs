@@ -2,7 +2,7 @@ using System;
 using FileHelpers;
 using System.Collections.Generic;
 using System.Text;
-using EnumsNET.NonGeneric;
+using EnumsNET;
 using Fenratro.Flow;
 using Fenratro.Utility;
 using UnityEngine;
@@ -493,7 +493,7 @@ namespace Fenratro.Data
 
         protected TEnum EnumCoverter<TEnum>(string from)
         {
-            if (NonGenericEnums.TryParse(typeof(TEnum), from, true, out object t))
+            if (Enums.TryParse(typeof(TEnum), from, true, out object t))
             {
                 return (TEnum) t;
             }
@@ -664,9 +664,9 @@ namespace Fenratro.Data
                 return 0;
             }
 
-            if (NonGenericEnums.TryParse(typeof(TEnum), str, out var result))
+            if (Enums.TryParse(typeof(TEnum), str, out var result))
             {
-                return NonGenericEnums.ToObject(typeof(TEnum), result);
+                return Enums.ToObject(typeof(TEnum), result);
             }
 
             return EnumCacheFor<TEnum>.MinValue;

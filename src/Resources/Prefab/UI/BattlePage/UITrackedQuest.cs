@@ -1,4 +1,3 @@
-using Artemis.Utils.Pooling;
 using UnityEngine;
 
 namespace Fenratro.UI

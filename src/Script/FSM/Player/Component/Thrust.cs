@@ -1,6 +1,5 @@
 using Fenratro.Controller;
 using Fenratro.UI;
-using Fenratro.UI.Animation;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 

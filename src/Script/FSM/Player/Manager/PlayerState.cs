@@ -5,7 +5,6 @@ using Fenratro.Features;
 using RootMotion.FinalIK;
 using System.Diagnostics;
 using UnityEngine;
-using Input = Fenratro.Controller.Controller;
 using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace Fenratro.FSM.Player

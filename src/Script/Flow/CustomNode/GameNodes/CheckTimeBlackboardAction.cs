@@ -12,7 +12,6 @@ using UnityEngine.AI;
 using UnityEngine.Video;
 using UnityEngine.UI;
 
-using TriggerHappy;
 
 using Fenratro;
 using Fenratro.Data;

@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Video;
 using UnityEngine.UI;
-using TriggerHappy;
 using Fenratro;
 using Fenratro.Data;
 using Fenratro.Events;

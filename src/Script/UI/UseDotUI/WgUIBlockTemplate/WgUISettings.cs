@@ -1,5 +1,3 @@
-using Fenratro.Localization;
-using Fenratro.FlowChart;
 using UnityEngine;
 using UnityEngine.UI;
 

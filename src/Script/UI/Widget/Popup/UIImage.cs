@@ -55,7 +55,7 @@ namespace Fenratro.UI
             if (!isAutoClose)
             {
                 Game.Input.Push(this);
-                Game.FSM.SendEvent(MainStateMachineBlackboard.UIOPEN);
+                Game.FSM.SendEvent(FSM.Main.MainStateMachine.UIOPEN);
             }
         }
 

@@ -5,7 +5,6 @@ using UnityEngine;
 using Fenratro.Data.Graph;
 using Fenratro.Utility;
 using Fenratro.Data;
-using Fenratro.UI.Widget;
 
 
 namespace Fenratro.UI

@@ -7,12 +7,10 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Fenratro.Data;
-using Fenratro.Data.Definition;
 using Fenratro.Flow;
 using Fenratro.Utility;
 using Fenratro.Utility.Pool;
 using RealisticEyeMovements;
-using RootMotion.Dynamics;
 using RootMotion.FinalIK;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ namespace Fenratro.UI
     using Fenratro.Controller;
     using Fenratro.Data;
     using Fenratro.Utility;
-    using UDB;
     using UnityEngine;
     using UnityEngine.UI;
 

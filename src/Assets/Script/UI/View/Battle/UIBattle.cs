@@ -14,7 +14,6 @@ using Fenratro.Utility;
 
 using Ninject;
 using Fenratro.UI.Skill;
-using Fenratro.DataTable;
 using Fenratro.Flow;
 using com.ootii.Input;
 

@@ -81,7 +81,7 @@ namespace Fenratro.UI.Battle
 
         private async void OnfocusAsyc()
         {
-            await AsyncTools.WaitForEndOfFrame;
+            await AsyncTools.WaitForEndOfFrame();
             if (_unit != null)
             {
                 _unit.OnFocus();

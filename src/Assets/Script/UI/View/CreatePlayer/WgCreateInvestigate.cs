@@ -5,10 +5,8 @@ using UnityEngine.UI;
 using DG.Tweening;
 using Fenratro;
 using Fenratro.Data;
-using Fenratro.Extension;
 using Fenratro.Utility;
 using Fenratro.Controller;
-using Extension = Fenratro.Extension.Extension;
 using System.Collections.Generic;
 
 namespace Fenratro.UI

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using DG.Tweening;
 using System;
 using Fenratro.Data;
-using Extension = Fenratro.Extension.Extension;
 using Fenratro.Utility;
 
 namespace Fenratro.UI

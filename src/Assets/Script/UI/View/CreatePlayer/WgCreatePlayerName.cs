@@ -1,8 +1,6 @@
 using DG.Tweening;
 using Fenratro.Data;
-using Fenratro.Extension;
 using Fenratro.GameInput;
-using Fenratro.Interface;
 using UnityEngine.UI;
 using UnityEngine;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Fenratro;
 using Fenratro.Data;
 using Fenratro.Utility;
-using Extension = Fenratro.Extension.Extension;
 
 namespace Fenratro.UI
 {

@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Sprite = UnityEngine.Sprite;
 using Fenratro.Data;
-using Fenratro.UI.Controller;
 
 namespace Fenratro.UI.Skill
 {

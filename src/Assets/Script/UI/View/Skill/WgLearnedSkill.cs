@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Fenratro.Data;
-using Fenratro.UI.Controller;
 using UnityEngine.UI;
 
 namespace Fenratro.UI.Skill

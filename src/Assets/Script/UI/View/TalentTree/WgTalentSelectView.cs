@@ -4,8 +4,6 @@ using Fenratro.Controller;
 using Fenratro.Data;
 using Fenratro.Data.Graph;
 using Fenratro.GameInput;
-using Fenratro.MessageBox;
-using Fenratro.Ninject;
 using Fenratro.Utility;
 using MoreLinq.Extensions;
 using System;

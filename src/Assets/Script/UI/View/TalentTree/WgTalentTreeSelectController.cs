@@ -4,10 +4,8 @@ using System.Linq;
 using Fenratro.Data;
 using Fenratro.Data.Converter;
 using Fenratro.Data.Graph;
-using Fenratro.Data.Json;
 using Fenratro.Utility;
 using UnityEngine;
-using Fenratro.Utils;
 using MessagePack;
 using UnityEngine.UI;
 

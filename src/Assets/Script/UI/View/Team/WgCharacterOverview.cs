@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using MathLib;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using Fenratro.Utility;

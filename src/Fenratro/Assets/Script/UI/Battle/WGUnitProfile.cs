@@ -5,7 +5,6 @@ using DG.Tweening.Core;
 using DG.Tweening.Plugins.Options;
 using Fenratro.Battle;
 using Fenratro.Data;
-using Fenratro.Messager;
 using Fenratro.Utility;
 using UnityEngine;
 using UnityEngine.Assertions;

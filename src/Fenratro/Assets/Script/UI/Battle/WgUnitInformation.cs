@@ -3,16 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Fenratro.Data;
-using Fenratro.Data.Suffix;
-using Fenratro.Data.Talent;
 using Fenratro.Battle;
-using Fenratro.Character;
 using Fenratro.Utility;
 using Fenratro.UI.Skill;
-using Fenratro.Messaging;
-using Fenratro.Messager;
-using Fenratro.Level.UI;
-using Fenratro.Administrator;
 using Fenratro.Flow;
 
 namespace Fenratro.UI.Battle

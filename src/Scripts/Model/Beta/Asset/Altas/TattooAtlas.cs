@@ -3,7 +3,6 @@ using System.Linq;
 using DG.Tweening;
 using Fenratro.Audio;
 using Fenratro.Data;
-using TriggerHappy;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,9 +1,6 @@
 using DG.Tweening;
 using Fenratro.Controller;
-using Fenratro.Controller.Joystick.Ver1;
-using Fenratro.Controller.Joystick.Ver2;
 using Fenratro.Data;
-using Fenratro.Managers;
 using Fenratro.Utility;
 using System;
 using System.Collections.Generic;

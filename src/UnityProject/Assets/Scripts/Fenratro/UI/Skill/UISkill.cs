@@ -1,15 +1,11 @@
 using Fenratro.Controller;
-using Fenratro.Controller.TemporaryTutorialHint;
 using Fenratro.Data;
 using Fenratro.Flow;
 using Fenratro.GameInput;
-using Fenratro.Input;
-using Fenratro.UI.Lobby;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using static Fenratro.Input.FenratroInputManager;
 
 namespace Fenratro.UI.Skill
 {

@@ -5,7 +5,6 @@ using Fenratro.Controller;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.Flow;
-using Fenratro.Lua;
 using Fenratro.Utility;
 using Fenratro.UI;
 using Fenratro.Resource;

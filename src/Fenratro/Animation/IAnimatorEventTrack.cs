@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace Fenratro.Animation
+{
+	/// <summary>
+	/// 動畫的事件軌: 依播放時間觸發事件
+	/// </summary>
+	public interface IAnimatorEventTrack
+	{
+		float Time { get; set; }
+
+		void Update(GameObject go, float currentTime);
+	}
+}

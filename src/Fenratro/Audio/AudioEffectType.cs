@@ -1,0 +1,9 @@
+namespace Fenratro.Audio
+{
+	/// <summary>
+	/// 環境音效種類
+	/// </summary>
+	public enum AudioEffectType
+	{
+	}
+}

@@ -1,0 +1,18 @@
+namespace Fenratro.Audio
+{
+	/// <summary>
+	/// 以編號播放的音效
+	/// </summary>
+	public interface ISoundEffect
+	{
+		void SetId(string id);
+
+		string GetId();
+
+		void PlayOnce();
+
+		void PlayRepeat();
+
+		void Stop();
+	}
+}

@@ -1,0 +1,12 @@
+namespace Fenratro.Battle
+{
+	public enum AIStatus
+	{
+		Attack,
+		Rest,
+		Heal,
+		Aid,
+		Assist,
+		Fear,
+	}
+}

@@ -1,0 +1,57 @@
+namespace Fenratro.Battle
+{
+	/// <summary>
+	/// 戰鬥與遊戲事件, Lua 以同名函式接收
+	/// </summary>
+	public enum BattleEventType
+	{
+		BeginBattle,
+		BeginTurn,
+		BeginUnit,
+		EndUnit,
+		EndTurn,
+		UnitAdd,
+		UnitRemove,
+		Waiting,
+		BeginMove,
+		EndMove,
+		OtherEndMove,
+		EnterArea,
+		LeaveArea,
+		EnterCounterAttackRange,
+		AttackInCounterAttackRange,
+		BeforeAttack,
+		BeforeAttackUnit,
+		AfterAttack,
+		AfterAttackUnit,
+		BeforeDamage,
+		AfterDamage,
+		AfterDamageInfo,
+		BeforeHeal,
+		AfterHeal,
+		BeforeHealed,
+		AfterHealed,
+		BeforeDead,
+		AfterDead,
+		CounterAttack,
+		Release,
+		Pwnd,
+
+		MoneyGet,
+		HerbsGet,
+		StoneGet,
+		Stealing,
+		StolenInventory,
+		QuestAccepted,
+		QuestCompleted,
+		QuestFailed,
+		LearnSkill,
+		LearnTalent,
+		TeammateAdded,
+		DrugComplete,
+		PoisonComplete,
+		CookComplete,
+		ReforgeComplete,
+		GameEnding,
+	}
+}

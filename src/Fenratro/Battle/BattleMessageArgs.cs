@@ -1,0 +1,9 @@
+using System;
+
+namespace Fenratro.Battle
+{
+	public class BattleMessageArgs : EventArgs
+	{
+		public string Message { get; set; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace Fenratro.Battle
+{
+	public enum DamageDirection
+	{
+		Front,
+		Side,
+		Back,
+	}
+}

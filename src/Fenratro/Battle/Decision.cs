@@ -1,0 +1,10 @@
+namespace Fenratro.Battle
+{
+	public enum Decision
+	{
+		Attack,
+		Move,
+		UseItem,
+		Rest,
+	}
+}

@@ -1,0 +1,10 @@
+namespace Fenratro.Controller
+{
+	/// <summary>
+	/// 輸入設備
+	/// </summary>
+	public interface IInputHandler
+	{
+		InputType InputType { get; }
+	}
+}

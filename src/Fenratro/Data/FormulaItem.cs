@@ -1,0 +1,9 @@
+using System;
+using FileHelpers;
+
+namespace Fenratro.Data
+{
+	public class FormulaItem : Item
+	{
+	}
+}

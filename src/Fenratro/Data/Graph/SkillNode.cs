@@ -1,0 +1,6 @@
+namespace Fenratro.Data.Graph
+{
+	public class SkillNode
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fenratro.Data
+{
+	[AttributeUsage(AttributeTargets.Class)]
+	public class Hidden : Attribute
+	{
+	}
+}

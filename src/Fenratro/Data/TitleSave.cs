@@ -1,0 +1,8 @@
+using System;
+
+namespace Fenratro.Data
+{
+	public class TitleSave
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fenratro.Flow
+{
+	[AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
+	public class FilterAttribute : Attribute
+	{
+	}
+}

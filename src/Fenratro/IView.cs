@@ -1,0 +1,6 @@
+public interface IView<T>
+{
+	Controller<T> Controller { get; set; }
+
+	void UpdateView(T model);
+}

@@ -1,0 +1,27 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace Fenratro.UI
+{
+	/// <summary>
+	/// 點擊物件時回呼
+	/// </summary>
+	public class EventTriggerListener : MonoBehaviour, IPointerClickHandler
+	{
+		public delegate void VoidDelegate(GameObject go, object param);
+
+		public VoidDelegate onClick;
+
+		public object parameter;
+
+		public static EventTriggerListener Get(GameObject go)
+		{
+			return go.GetComponent<EventTriggerListener>() ?? go.AddComponent<EventTriggerListener>();
+		}
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			onClick?.Invoke(gameObject, parameter);
+		}
+	}
+}

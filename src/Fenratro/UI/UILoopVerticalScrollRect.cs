@@ -1,0 +1,9 @@
+namespace Fenratro.UI
+{
+	/// <summary>
+	/// 直向格子列表
+	/// </summary>
+	public class UILoopVerticalScrollRect : UILoopScrollRect
+	{
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Fenratro.UI
+{
+	/// <summary>
+	/// 設定畫面的螢幕分頁: 全螢幕
+	/// </summary>
+	public class WgScreen : WgSettingPanel
+	{
+		[SerializeField]
+		private Text blockTitle;
+
+		[SerializeField]
+		private Text textFullScreen;
+
+		[SerializeField]
+		private WgToggle toggleFullScreen;
+
+		private bool isFullScreen;
+
+		public StringTableController StringTable { get; set; }
+
+		protected override void Start()
+		{
+			base.Start();
+			if (blockTitle != null)
+			{
+				blockTitle.text = StringTable?["UISettingScreen"];
+			}
+			if (textFullScreen != null)
+			{
+				textFullScreen.text = StringTable?["UIFullScreen"];
+			}
+			if (toggleFullScreen != null)
+			{
+				toggleFullScreen.onValueChanged += on => isFullScreen = on;
+			}
+		}
+
+		public override void Refresh()
+		{
+			isFullScreen = GameSetting.FullScreen;
+			if (toggleFullScreen != null)
+			{
+				toggleFullScreen.IsOn = isFullScreen;
+			}
+		}
+
+		public override void Apply()
+		{
+			GameSetting.FullScreen = isFullScreen;
+			Screen.SetResolution(Mathf.Max(640, (int)GameSetting.WindowSizeX), Mathf.Max(480, (int)GameSetting.WindowSizeY), GameSetting.FullScreen);
+			GameSetting.SaveToFile();
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Fenratro.Utility
+{
+	public static class UnityUtility
+	{
+		public static AsyncTools.Awaiter WaitForEndOfFrame() => AsyncTools.WaitForEndOfFrame();
+	}
+}

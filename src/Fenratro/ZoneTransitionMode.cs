@@ -1,0 +1,6 @@
+public enum ZoneTransitionMode
+{
+	NoZone,
+	TransitionIn,
+	TransitionOut
+}
