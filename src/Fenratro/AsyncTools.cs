@@ -115,8 +115,9 @@ public static class AsyncTools
 	/// <summary>等待遊戲時間 seconds 秒（0 為下一影格）</summary>
 	public static Awaiter Delay(float seconds)
 	{
+		int frame = Time.frameCount;
 		float end = Time.time + seconds;
-		return WaitUntil(() => Time.time >= end);
+		return WaitUntil(() => Time.frameCount > frame && Time.time >= end);
 	}
 
 	public static Awaiter WaitForSeconds(float seconds) => Delay(seconds);

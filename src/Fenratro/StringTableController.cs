@@ -5,6 +5,8 @@ namespace Fenratro
 	/// </summary>
 	public class StringTableController
 	{
+		public string this[string key] => GetValue(key);
+
 		public string GetValue(string key)
 		{
 			return Game.Data.GetString(key);

@@ -1,15 +1,17 @@
 // Stand-in for BehaviourMachine (state machine asset): machines and states as components on one GameObject, events moving along the states' transitions.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
 namespace BehaviourMachine
 {
+	[Serializable]
 	public class FsmEvent
 	{
 		static int nextId = GlobalBlackboard.FINISHED + 1;
 
-		public readonly int id;
+		public int id;
 		public string name;
 
 		internal FsmEvent(int id, string name)
@@ -29,9 +31,11 @@ namespace BehaviourMachine
 	}
 
 	// The machine's own events, by name (a prefab fills them in Unity).
+	[Serializable]
 	public class InternalBlackboard
 	{
-		readonly List<FsmEvent> events = new List<FsmEvent>();
+		[SerializeField]
+		List<FsmEvent> events = new List<FsmEvent>();
 
 		public FsmEvent GetFsmEvent(string name) { return events.FirstOrDefault(e => e.name == name); }
 
@@ -45,6 +49,7 @@ namespace BehaviourMachine
 		public void RemoveFsmEvent(int id) { events.RemoveAll(e => e.id == id); }
 	}
 
+	[Serializable]
 	public class StateTransition
 	{
 		public int eventID;
@@ -81,6 +86,7 @@ namespace BehaviourMachine
 
 	public abstract class ParentBehaviour : InternalStateBehaviour
 	{
+		[SerializeField]
 		InternalBlackboard events;
 
 		public InternalStateBehaviour startState;

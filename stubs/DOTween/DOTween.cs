@@ -167,7 +167,7 @@ namespace DG.Tweening
 		readonly List<(float start, Tween tween)> items = new List<(float, Tween)>();
 		float lastStart, lastPosition;
 
-		internal Sequence() { }
+		internal Sequence() { ease = Ease.Linear; }
 
 		internal Sequence Place(float start, Tween tween)
 		{
@@ -201,7 +201,7 @@ namespace DG.Tweening
 			foreach (var (start, tween) in items)
 			{
 				float local = position - start - tween.delay;
-				if (local < 0f || tween.completed)
+				if (local < 0f || tween.completed || tween.killed)
 					continue;
 				tween.Goto(tween.loops < 0 ? Math.Min(local, tween.duration) : local);
 			}

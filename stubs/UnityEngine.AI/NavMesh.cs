@@ -26,19 +26,13 @@ namespace UnityEngine.AI
 			System.Array.Copy(points, results, n);
 			return n;
 		}
-		public void ClearCorners() { points = new Vector3[0]; status = NavMeshPathStatus.PathInvalid; }
 	}
 
-	public sealed class NavMeshData : Object
-	{
-		public Vector3 position { get; set; }
-		public Quaternion rotation { get; set; } = Quaternion.identity;
-	}
+	public sealed class NavMeshData : Object { }
 
 	public struct NavMeshDataInstance
 	{
 		internal NavMeshData data;
-		public bool valid => data != null && NavMesh.loaded.Contains(data);
 		public void Remove() { NavMesh.loaded.Remove(data); }
 	}
 
@@ -56,7 +50,6 @@ namespace UnityEngine.AI
 	public struct NavMeshLinkInstance
 	{
 		internal int id;
-		public bool valid => id != 0 && NavMesh.links.ContainsKey(id);
 		public void Remove() { NavMesh.links.Remove(id); }
 	}
 
@@ -69,7 +62,7 @@ namespace UnityEngine.AI
 		public float agentClimb { get; set; }
 	}
 
-	public enum NavMeshBuildSourceShape { Mesh = 0, Terrain = 1, Box = 2, Sphere = 3, Capsule = 4, ModifierBox = 5 }
+	public enum NavMeshBuildSourceShape { Mesh = 0, Capsule = 4 }
 
 	public struct NavMeshBuildSource
 	{
@@ -78,7 +71,6 @@ namespace UnityEngine.AI
 		public NavMeshBuildSourceShape shape { get; set; }
 		public int area { get; set; }
 		public Object sourceObject { get; set; }
-		public Component component { get; set; }
 	}
 
 	public static class NavMeshBuilder
@@ -89,7 +81,6 @@ namespace UnityEngine.AI
 
 	public static class NavMesh
 	{
-		public const int AllAreas = -1;
 		internal static readonly HashSet<NavMeshData> loaded = new HashSet<NavMeshData>();
 		internal static readonly Dictionary<int, NavMeshLinkData> links = new Dictionary<int, NavMeshLinkData>();
 		static int nextLink;
@@ -100,7 +91,6 @@ namespace UnityEngine.AI
 			return new NavMeshDataInstance { data = data };
 		}
 		public static void RemoveNavMeshData(NavMeshDataInstance handle) { handle.Remove(); }
-		public static void RemoveAllNavMeshData() { loaded.Clear(); links.Clear(); }
 		public static NavMeshLinkInstance AddLink(NavMeshLinkData link)
 		{
 			links[++nextLink] = link;

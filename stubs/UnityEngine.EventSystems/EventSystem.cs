@@ -16,6 +16,11 @@ namespace UnityEngine.EventSystems
 		{
 			return isActiveAndEnabled;
 		}
+
+		public bool IsDestroyed()
+		{
+			return this == null;
+		}
 	}
 
 	public class EventSystem : UIBehaviour
@@ -59,6 +64,11 @@ namespace UnityEngine.EventSystems
 	public class BaseEventData
 	{
 		public BaseEventData(EventSystem eventSystem)
+		{
+		}
+
+		// Nothing here marks event data as used, so there is nothing to clear.
+		public virtual void Reset()
 		{
 		}
 	}

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace UnityEngine.Rendering
 {
-	public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+	public enum AmbientMode { Trilight = 1, Flat = 3 }
 }
 
 namespace UnityEngine.Rendering.PostProcessing
@@ -33,13 +33,13 @@ namespace UnityEngine.Rendering.PostProcessing
 
 	public sealed class SubpixelMorphologicalAntialiasing
 	{
-		public enum Quality { Low, Medium, High }
+		public enum Quality { Low, High = 2 }
 		public Quality quality = Quality.High;
 	}
 
 	public sealed class PostProcessLayer : MonoBehaviour
 	{
-		public enum Antialiasing { None, FastApproximateAntialiasing, SubpixelMorphologicalAntialiasing, TemporalAntialiasing }
+		public enum Antialiasing { None, SubpixelMorphologicalAntialiasing = 2 }
 		public Antialiasing antialiasingMode;
 		public SubpixelMorphologicalAntialiasing subpixelMorphologicalAntialiasing = new SubpixelMorphologicalAntialiasing();
 	}

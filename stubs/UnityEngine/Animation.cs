@@ -7,7 +7,6 @@ namespace UnityEngine
 {
 	public struct Keyframe
 	{
-		public Keyframe(float time, float value) : this(time, value, 0, 0) { }
 		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 		public float time { get; set; }
 		public float value { get; set; }
@@ -22,22 +21,6 @@ namespace UnityEngine
 		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public Keyframe[] keys { get => list.ToArray(); set => list = value.OrderBy(k => k.time).ToList(); }
 		public int length => list.Count;
-		public Keyframe this[int index] => list[index];
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-		public int AddKey(Keyframe key)
-		{
-			int i = list.FindIndex(k => k.time >= key.time);
-			if (i >= 0 && list[i].time == key.time) return -1;
-			if (i < 0) i = list.Count;
-			list.Insert(i, key);
-			return i;
-		}
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float t = (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0, t), new Keyframe(timeEnd, valueEnd, t, 0));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd) => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
 		// cubic Hermite between the keys around the time, clamped outside them
 		public float Evaluate(float time)
 		{
@@ -72,52 +55,28 @@ namespace UnityEngine
 	{
 		public GradientColorKey[] colorKeys { get; set; } = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
 		public GradientAlphaKey[] alphaKeys { get; set; } = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-		public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
-		static float Blend<T>(T[] keys, Func<T, float> time, Func<T, float> value, float t, out int i)
+		// linear between the keys around the time, as Unity's blend mode
+		static Vector4 Sample((float t, Vector4 v)[] keys, float time)
 		{
-			var sorted = keys.OrderBy(time).ToArray();
-			i = 0;
-			if (t <= time(sorted[0])) return 0;
-			if (t >= time(sorted[sorted.Length - 1])) { i = sorted.Length - 1; return 0; }
-			while (time(sorted[i + 1]) < t) i++;
-			return (t - time(sorted[i])) / (time(sorted[i + 1]) - time(sorted[i]));
+			keys = keys.OrderBy(k => k.t).ToArray();
+			if (time <= keys[0].t) return keys[0].v;
+			for (int i = 1; i < keys.Length; i++)
+				if (time <= keys[i].t)
+					return Vector4.Lerp(keys[i - 1].v, keys[i].v, (time - keys[i - 1].t) / (keys[i].t - keys[i - 1].t));
+			return keys[keys.Length - 1].v;
 		}
 		public Color Evaluate(float time)
 		{
-			var ck = colorKeys.OrderBy(k => k.time).ToArray();
-			var ak = alphaKeys.OrderBy(k => k.time).ToArray();
-			float f = Blend(ck, k => k.time, k => 0, time, out int i);
-			var c = i + 1 < ck.Length ? Color.Lerp(ck[i].color, ck[i + 1].color, f) : ck[i].color;
-			float g = Blend(ak, k => k.time, k => 0, time, out int j);
-			c.a = j + 1 < ak.Length ? Mathf.Lerp(ak[j].alpha, ak[j + 1].alpha, g) : ak[j].alpha;
+			Color c = Sample(colorKeys.Select(k => (k.time, (Vector4)k.color)).ToArray(), time);
+			c.a = Sample(alphaKeys.Select(k => (k.time, new Vector4(k.alpha, 0))).ToArray(), time).x;
 			return c;
 		}
 	}
 
-	public class Motion : Object { }
-
-	public sealed class AnimationEvent
+	public class AnimationClip : Object
 	{
-		public float time { get; set; }
-		public string functionName { get; set; }
-		public string stringParameter { get; set; }
-		public float floatParameter { get; set; }
-		public int intParameter { get; set; }
-		public Object objectReferenceParameter { get; set; }
-	}
-
-	public class AnimationClip : Motion
-	{
-		readonly List<AnimationEvent> list = new List<AnimationEvent>();
 		public float length { get; set; }
-		public float frameRate { get; set; } = 60f;
-		public bool legacy { get; set; }
-		public WrapMode wrapMode { get; set; }
-		public AnimationEvent[] events { get => list.ToArray(); set { list.Clear(); list.AddRange(value); } }
-		public void AddEvent(AnimationEvent evt) { list.Add(evt); }
 	}
-
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
 
 	public class RuntimeAnimatorController : Object
 	{
@@ -143,18 +102,6 @@ namespace UnityEngine
 		}
 		// the old pairs API
 		public AnimationClipPair[] clips => (runtimeAnimatorController?.animationClips ?? new AnimationClip[0]).Select(c => new AnimationClipPair { originalClip = c, overrideClip = overrides.TryGetValue(c, out var o) ? o : null }).ToArray();
-		public int overridesCount => runtimeAnimatorController?.animationClips.Length ?? 0;
-		public void GetOverrides(List<KeyValuePair<AnimationClip, AnimationClip>> list)
-		{
-			list.Clear();
-			foreach (var c in runtimeAnimatorController?.animationClips ?? new AnimationClip[0])
-				list.Add(new KeyValuePair<AnimationClip, AnimationClip>(c, overrides.TryGetValue(c, out var o) ? o : null));
-		}
-		public void ApplyOverrides(IList<KeyValuePair<AnimationClip, AnimationClip>> list)
-		{
-			foreach (var kv in list)
-				overrides[kv.Key] = kv.Value;
-		}
 	}
 
 	public struct AnimatorClipInfo
@@ -175,51 +122,32 @@ namespace UnityEngine
 		public int fullPathHash { get; internal set; }
 		public int shortNameHash { get; internal set; }
 		public float normalizedTime { get; internal set; }
-		public float length { get; internal set; }
 		public float speed { get; internal set; }
-		public bool IsName(string name) => stateName != null && (stateName == name || stateName.EndsWith("." + name) || name.EndsWith("." + stateName));
-		public bool IsTag(string tag) => false;
 	}
-
-	public class Avatar : Object { }
 
 	public class Animator : Behaviour
 	{
-		static readonly Dictionary<string, int> hashes = new Dictionary<string, int>();
 		readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
 		readonly Dictionary<int, AnimatorStateInfo> states = new Dictionary<int, AnimatorStateInfo>();
+		// FNV-1a: the same name gives the same id in every run
 		public static int StringToHash(string name)
 		{
-			if (!hashes.TryGetValue(name, out var id))
-				hashes[name] = id = name.GetHashCode();
-			return id;
+			uint h = 2166136261;
+			foreach (char ch in name) h = (h ^ ch) * 16777619;
+			return (int)h;
 		}
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-		public Avatar avatar { get; set; }
 		public float speed { get; set; } = 1f;
-		public bool applyRootMotion { get; set; }
 		T Get<T>(int id) => parameters.TryGetValue(id, out var v) && v is T t ? t : default;
-		public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
 		public void SetFloat(int id, float value) { parameters[id] = value; }
-		public void SetFloat(string name, float value, float dampTime, float deltaTime) { parameters[StringToHash(name)] = value; }
-		public void SetFloat(int id, float value, float dampTime, float deltaTime) { parameters[id] = value; }
-		public float GetFloat(string name) => Get<float>(StringToHash(name));
 		public float GetFloat(int id) => Get<float>(id);
 		public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
 		public void SetBool(int id, bool value) { parameters[id] = value; }
-		public bool GetBool(string name) => Get<bool>(StringToHash(name));
-		public bool GetBool(int id) => Get<bool>(id);
-		public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
-		public void SetInteger(int id, int value) { parameters[id] = value; }
-		public int GetInteger(string name) => Get<int>(StringToHash(name));
-		public int GetInteger(int id) => Get<int>(id);
 		public void SetTrigger(string name) { parameters[StringToHash(name)] = true; }
 		public void SetTrigger(int id) { parameters[id] = true; }
 		public void ResetTrigger(string name) { parameters[StringToHash(name)] = false; }
 		public void ResetTrigger(int id) { parameters[id] = false; }
 		public void Play(string stateName, int layer = -1, float normalizedTime = 0f) => Enter(stateName, layer, normalizedTime);
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Enter(stateName, layer, normalizedTimeOffset);
-		public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Enter(stateName, layer, 0f);
 		void Enter(string stateName, int layer, float normalizedTime)
 		{
 			int hash = StringToHash(stateName);
@@ -236,7 +164,6 @@ namespace UnityEngine
 			return clip == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = clip, weight = 1f } };
 		}
 		public void Rebind() { parameters.Clear(); states.Clear(); }
-		public void Update(float deltaTime) { }
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject
@@ -250,29 +177,14 @@ namespace UnityEngine
 	{
 		public AnimationClip clip { get; internal set; }
 		public string name { get; internal set; }
-		public float speed { get; set; } = 1f;
-		public float time { get; set; }
-		public float normalizedTime { get; set; }
-		public float length => clip != null ? clip.length : 0f;
 	}
 
-	// Legacy animation: keeps its clips and which one plays; a clip plays until Stop.
-	public class Animation : Behaviour, IEnumerable<AnimationState>
+	// Legacy animation: keeps its clips (a prefab would list them) and which one plays.
+	public class Animation : Behaviour
 	{
 		readonly List<AnimationState> states = new List<AnimationState>();
 		string playing;
-		public AnimationClip clip { get; set; }
-		public bool isPlaying => playing != null;
 		public AnimationState this[string name] => states.FirstOrDefault(s => s.name == name);
-		public void AddClip(AnimationClip clip, string newName) { states.RemoveAll(s => s.name == newName); states.Add(new AnimationState { clip = clip, name = newName }); }
-		public AnimationClip GetClip(string name) => this[name]?.clip;
-		public bool Play() { if (clip == null) return false; playing = clip.name; return true; }
 		public bool Play(string animation) { if (this[animation] == null) return false; playing = animation; return true; }
-		public void CrossFade(string animation, float fadeLength = 0.3f) { Play(animation); }
-		public bool IsPlaying(string name) => playing == name;
-		public void Stop() { playing = null; }
-		public void Stop(string name) { if (playing == name) playing = null; }
-		public IEnumerator<AnimationState> GetEnumerator() => states.GetEnumerator();
-		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 }

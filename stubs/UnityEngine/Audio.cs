@@ -7,50 +7,33 @@ namespace UnityEngine
 {
 	public class AudioClip : Object
 	{
-		public int samples { get; private set; }
-		public int frequency { get; private set; }
-		public int channels { get; private set; }
-		public float length => frequency > 0 ? (float)samples / frequency : 0f;
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+		public float length { get; internal set; }
 	}
 
 	public class AudioSource : Behaviour
 	{
 		float started;
-		bool playing, paused;
+		bool playing;
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public bool playOnAwake { get; set; } = true;
 		public float spatialBlend { get; set; }
 		public float maxDistance { get; set; } = 500f;
 		public AudioMixerGroup outputAudioMixerGroup { get; set; }
-		public bool isPlaying => playing && !paused && (loop || Time.unscaledTime - started < (clip != null ? clip.length : 0f));
-		public float time { get => playing && clip != null && clip.length > 0 ? (Time.unscaledTime - started) % clip.length : 0f; set => started = Time.unscaledTime - value; }
-		public void Play() { playing = true; paused = false; started = Time.unscaledTime; }
+		public bool isPlaying => playing && (loop || Time.unscaledTime - started < (clip != null ? clip.length : 0f));
+		public void Play() { playing = true; started = Time.unscaledTime; }
 		public void PlayDelayed(float delay) { Play(); started += delay; }
-		public void Stop() { playing = false; paused = false; }
-		public void Pause() { if (isPlaying) { paused = true; started -= Time.unscaledTime; } }
-		public void UnPause() { if (paused) { paused = false; started += Time.unscaledTime; } }
+		public void Stop() { playing = false; }
 		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
-	public class AudioListener : Behaviour
-	{
-		public static float volume { get; set; } = 1f;
-		public static bool pause { get; set; }
-	}
+	public class AudioListener : Behaviour { }
 }
-
 namespace UnityEngine.Audio
 {
-	public class AudioMixerGroup : Object
-	{
-		public AudioMixer audioMixer { get; internal set; }
-	}
+	public class AudioMixerGroup : Object { }
 
 	// Keeps its exposed parameters and groups; a parameter never set is not there.
 	public class AudioMixer : Object
@@ -59,13 +42,12 @@ namespace UnityEngine.Audio
 		readonly List<AudioMixerGroup> groups = new List<AudioMixerGroup>();
 		public bool SetFloat(string name, float value) { values[name] = value; return true; }
 		public bool GetFloat(string name, out float value) => values.TryGetValue(name, out value);
-		public bool ClearFloat(string name) => values.Remove(name);
 		// groups are made on first ask: the mixer asset that lists them is not here
 		public AudioMixerGroup[] FindMatchingGroups(string subPath)
 		{
 			var found = groups.Where(g => g.name.Contains(subPath)).ToArray();
 			if (found.Length > 0) return found;
-			var group = new AudioMixerGroup { name = subPath, audioMixer = this };
+			var group = new AudioMixerGroup { name = subPath };
 			groups.Add(group);
 			return new[] { group };
 		}

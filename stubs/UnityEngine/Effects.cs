@@ -1,33 +1,23 @@
 // Stand-in for Unity (UnityEngine): particles, immediate-mode GUI and gizmos. Nothing is drawn: GUI calls answer the value passed in.
 namespace UnityEngine
 {
-	public enum ParticleSystemStopBehavior { StopEmittingAndClear = 0, StopEmitting = 1 }
+	public enum ParticleSystemStopBehavior { StopEmitting = 1 }
 
 	public class ParticleSystem : Component
 	{
-		bool playing;
-		public bool isPlaying => playing;
-		public bool isStopped => !playing;
-		public void Play(bool withChildren = true) { foreach (var p in Family(withChildren)) p.playing = true; }
-		public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { foreach (var p in Family(withChildren)) p.playing = false; }
-		ParticleSystem[] Family(bool withChildren) => withChildren ? GetComponentsInChildren<ParticleSystem>(true) : new[] { this };
+		public void Stop(bool withChildren = true, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { }
 	}
 
 	public static class Gizmos
 	{
 		public static Color color { get; set; } = Color.white;
-		public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 		public static void DrawLine(Vector3 from, Vector3 to) { }
 		public static void DrawSphere(Vector3 center, float radius) { }
 		public static void DrawWireSphere(Vector3 center, float radius) { }
 		public static void DrawCube(Vector3 center, Vector3 size) { }
 	}
 
-	public class GUIStyle
-	{
-		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { }
-	}
+	public class GUIStyle { }
 
 	public sealed class GUILayoutOption { }
 

@@ -11,7 +11,6 @@ namespace UnityEngine
 
 		public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
-		public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
 		public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 		public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) { hitInfo = default; return false; }
@@ -20,7 +19,7 @@ namespace UnityEngine
 		public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) => false;
 	}
 
-	public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+	public enum QueryTriggerInteraction { UseGlobal, Ignore }
 
 	public struct RaycastHit
 	{
@@ -29,30 +28,29 @@ namespace UnityEngine
 		public float distance { get; set; }
 		public Collider collider { get; set; }
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
-		public PhysicMaterial sharedMaterial { get; set; }
 		public PhysicMaterial material { get; set; }
 		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
-		public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-		public Vector3 ClosestPoint(Vector3 position) => transform.position;
+		// the shape's box in its own space, moved to the world unscaled and unrotated
+		internal virtual Bounds shape => new Bounds(Vector3.zero, Vector3.zero);
+		public Bounds bounds => new Bounds(transform.TransformPoint(shape.center), shape.size);
 	}
 
 	public class BoxCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public Vector3 size { get; set; } = Vector3.one;
+		internal override Bounds shape => new Bounds(Vector3.zero, size);
 	}
 
 	public class SphereCollider : Collider
 	{
-		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
+		internal override Bounds shape => new Bounds(Vector3.zero, Vector3.one * (2 * radius));
 	}
 
 	public class CapsuleCollider : Collider
@@ -60,33 +58,20 @@ namespace UnityEngine
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
-		public int direction { get; set; } = 1;
+		internal override Bounds shape => new Bounds(center, new Vector3(2 * radius, Mathf.Max(height, 2 * radius), 2 * radius));
 	}
 
-	public class MeshCollider : Collider
-	{
-		public Mesh sharedMesh { get; set; }
-		public bool convex { get; set; }
-	}
-
-	public class Collider2D : Behaviour
-	{
-		public bool isTrigger { get; set; }
-	}
+	public class Collider2D : Behaviour { }
 
 	public class Collision
 	{
 		public Collider collider { get; set; }
-		public GameObject gameObject => collider != null ? collider.gameObject : null;
 		public Transform transform => collider != null ? collider.transform : null;
-		public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
-		public Vector3 relativeVelocity { get; set; }
 		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
 	}
 
 	public struct ContactPoint
 	{
-		public Vector3 point { get; set; }
 		public Vector3 normal { get; set; }
 	}
 
@@ -96,17 +81,15 @@ namespace UnityEngine
 	public enum RigidbodyConstraints
 	{
 		None = 0,
-		FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8,
-		FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
-		FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+		FreezeRotation = 112,
+		FreezeAll = 126
 	}
 
-	public enum PhysicMaterialCombine { Average = 0, Minimum = 2, Multiply = 1, Maximum = 3 }
+	public enum PhysicMaterialCombine { Average = 0, Minimum = 2 }
 
 	public class PhysicMaterial : Object
 	{
 		public PhysicMaterial() { }
-		public PhysicMaterial(string name) { this.name = name; }
 		public float dynamicFriction { get; set; } = 0.6f;
 		public float staticFriction { get; set; } = 0.6f;
 		public float bounciness { get; set; }
@@ -118,18 +101,14 @@ namespace UnityEngine
 	public class Rigidbody : Component
 	{
 		public Vector3 velocity { get; set; }
-		public Vector3 angularVelocity { get; set; }
 		public float mass { get; set; } = 1f;
 		public float drag { get; set; }
 		public float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
-		public bool detectCollisions { get; set; } = true;
 		public RigidbodyConstraints constraints { get; set; }
 		public Vector3 position { get => transform.position; set => transform.position = value; }
-		public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
 		public void MovePosition(Vector3 position) { transform.position = position; }
-		public void MoveRotation(Quaternion rot) { transform.rotation = rot; }
 		public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
 		{
 			switch (mode)
@@ -140,7 +119,5 @@ namespace UnityEngine
 				default: velocity += force; break;
 			}
 		}
-		public void Sleep() { }
-		public void WakeUp() { }
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5f;
 		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public bool allowHDR { get; set; } = true;
@@ -55,26 +54,15 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
-
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
-
 	public class Light : Behaviour
 	{
-		public LightType type { get; set; } = LightType.Point;
-		public Color color { get; set; } = Color.white;
 		public float intensity { get; set; } = 1f;
-		public float range { get; set; } = 10f;
-		public LightShadows shadows { get; set; }
 		public int cullingMask { get; set; } = -1;
 	}
 
 	public class Renderer : Component
 	{
 		Material[] shared = new Material[0];
-		public bool enabled { get; set; } = true;
-		public bool isVisible => false;
-		public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 		public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set => shared = new[] { value }; }
 		public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = (Material[])value.Clone(); }
 		// the first read makes the renderer's own copies, as Unity does
@@ -108,20 +96,15 @@ namespace UnityEngine
 		Vector3[] points = new Vector3[0];
 		public int positionCount { get => points.Length; set => System.Array.Resize(ref points, value); }
 		public void SetPosition(int index, Vector3 position) { points[index] = position; }
-		public Vector3 GetPosition(int index) => points[index];
 	}
 
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh { get; set; }
-		public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 	}
 
 	public class Mesh : Object
 	{
-		public Vector3[] vertices { get; set; } = new Vector3[0];
-		public int[] triangles { get; set; } = new int[0];
-		public int vertexCount => vertices.Length;
 		internal readonly List<string> blendShapes = new List<string>();
 		public int blendShapeCount => blendShapes.Count;
 		public string GetBlendShapeName(int shapeIndex) => blendShapes[shapeIndex];
@@ -139,15 +122,12 @@ namespace UnityEngine
 			return id;
 		}
 		public static void SetGlobalInt(string name, int value) { globals[PropertyToID(name)] = value; }
-		public static void SetGlobalInt(int nameID, int value) { globals[nameID] = value; }
-		public static int GetGlobalInt(string name) => globals.TryGetValue(PropertyToID(name), out var v) ? (int)v : 0;
 	}
 
 	// Keeps the property values set on it; a property never set answers the type's default.
 	public class Material : Object
 	{
 		readonly Dictionary<int, object> values = new Dictionary<int, object>();
-		readonly HashSet<string> keywords = new HashSet<string>();
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
 		{
@@ -155,63 +135,41 @@ namespace UnityEngine
 			shader = source.shader;
 			renderQueue = source.renderQueue;
 			values = new Dictionary<int, object>(source.values);
-			keywords = new HashSet<string>(source.keywords);
 		}
 		public Shader shader { get; set; }
 		public int renderQueue { get; set; } = 2000;
 		public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-		public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 		T Get<T>(int id) => values.TryGetValue(id, out var v) && v is T t ? t : default;
-		public bool HasProperty(string name) => values.ContainsKey(Shader.PropertyToID(name));
 		public bool HasProperty(int id) => values.ContainsKey(id);
 		public void SetFloat(string name, float value) { values[Shader.PropertyToID(name)] = value; }
 		public void SetFloat(int id, float value) { values[id] = value; }
 		public float GetFloat(string name) => Get<float>(Shader.PropertyToID(name));
 		public float GetFloat(int id) => Get<float>(id);
 		public void SetInt(string name, int value) { values[Shader.PropertyToID(name)] = (float)value; }
-		public void SetInt(int id, int value) { values[id] = (float)value; }
-		public int GetInt(string name) => (int)GetFloat(name);
 		public void SetColor(string name, Color value) { values[Shader.PropertyToID(name)] = value; }
 		public void SetColor(int id, Color value) { values[id] = value; }
 		public Color GetColor(string name) => Get<Color>(Shader.PropertyToID(name));
 		public Color GetColor(int id) => Get<Color>(id);
 		public void SetTexture(string name, Texture value) { values[Shader.PropertyToID(name)] = value; }
-		public void SetTexture(int id, Texture value) { values[id] = value; }
 		public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name));
-		public Texture GetTexture(int id) => Get<Texture>(id);
 		public void SetTextureScale(string name, Vector2 value) { values[Shader.PropertyToID(name + "_ST.scale")] = value; }
 		public Vector2 GetTextureScale(string name) => values.TryGetValue(Shader.PropertyToID(name + "_ST.scale"), out var v) ? (Vector2)v : Vector2.one;
 		public void SetTextureOffset(string name, Vector2 value) { values[Shader.PropertyToID(name + "_ST.offset")] = value; }
 		public Vector2 GetTextureOffset(string name) => Get<Vector2>(Shader.PropertyToID(name + "_ST.offset"));
-		public void EnableKeyword(string keyword) { keywords.Add(keyword); }
-		public void DisableKeyword(string keyword) { keywords.Remove(keyword); }
-		public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 	}
 
 	public class Projector : Behaviour
 	{
 		public Material material { get; set; }
 		public float orthographicSize { get; set; } = 10f;
-		public float fieldOfView { get; set; } = 60f;
 		public float aspectRatio { get; set; } = 1f;
 		public float farClipPlane { get; set; } = 100f;
 	}
 
-	public class TerrainData : Object { }
-
-	public class Terrain : Behaviour
-	{
-		public static Terrain activeTerrain => FindObjectOfType<Terrain>();
-		public TerrainData terrainData { get; set; }
-		// no height field here: the ground is flat at the terrain's own height
-		public float SampleHeight(Vector3 worldPosition) => 0f;
-	}
-
-	public enum WindZoneMode { Directional = 0, Spherical = 1 }
+	public class Terrain : Behaviour { }
 
 	public class WindZone : Component
 	{
-		public WindZoneMode mode { get; set; }
 		public float windMain { get; set; } = 1f;
 		public float windTurbulence { get; set; } = 1f;
 		public float windPulseFrequency { get; set; } = 0.01f;

@@ -235,7 +235,7 @@ namespace Fenratro.Data
             }.GetValue();
         }
 
-        public void SetFlag(AchievementMode mode, string flagName, int value)
+        public void SetFlag(AchievementMode mode, string flagName, int value = 1)
         {
             if (Game.PlayData.DisabledAchievementFlags.ContainsKey(flagName))
             {

@@ -145,6 +145,11 @@ namespace Fenratro.Events
 
         public void Send<T>(T e, bool buffered) where T : EventArgs
         {
+            if (!buffered)
+            {
+                Send(e);
+                return;
+            }
             bufferedEvents.Add(e);
         }
 

@@ -5,7 +5,7 @@ namespace Fenratro.Battle
 	/// </summary>
 	public enum BattleProperty
 	{
-		None = -1,
+		None = 0,
 
 		HP = 50,
 		MP = 52,

@@ -111,7 +111,7 @@ namespace Fenratro.Data
 			if (type.IsEnum)
 				return Enum.Parse(type, text.Trim(), true);
 			if (type == typeof(bool))
-				return text.Trim() == "1" || bool.Parse(text.Trim());
+				return text.Trim() == "1" || (text.Trim() != "0" && bool.Parse(text.Trim()));
 			if (typeof(IConvertible).IsAssignableFrom(type))
 				return System.Convert.ChangeType(text.Trim(), type, CultureInfo.InvariantCulture);
 			return JsonConvert.DeserializeObject(text, type);

@@ -16,6 +16,8 @@ namespace Fenratro.Data
 		protected IResourceProvider resource;
 		protected IDictionary<Type, IDictionary> dict = new Dictionary<Type, IDictionary>();
 
+		private static readonly Dictionary<Type, List<(MemberInfo, MemberInfo, Type)>> links = new Dictionary<Type, List<(MemberInfo, MemberInfo, Type)>>();
+
 		public DataManager(IResourceProvider resource, string path = "Config/TextFiles/")
 		{
 			this.resource = resource;
@@ -58,27 +60,30 @@ namespace Fenratro.Data
 				if (table == null)
 					continue;
 				foreach (var item in table.Values.OfType<IAfterItemParse>().ToArray())
-					item.OnAfterItemParse(resource, this);
+					AfterItemParse(item);
+			}
+		}
+
+		private void AfterItemParse(IAfterItemParse item)
+		{
+			try
+			{
+				item.OnAfterItemParse(resource, this);
+			}
+			catch (Exception e)
+			{
+				Logger.LogError($"{item.GetType().Name} {((Item)item).Id} OnAfterItemParse 發生錯誤 !!\r\n{e}");
 			}
 		}
 
 		private void Link(object item)
 		{
-			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-			var type = item.GetType();
-			foreach (var member in type.GetMembers(flags))
+			foreach (var (member, target, targetType) in GetLinks(item.GetType()))
 			{
-				var attr = member.GetCustomAttributesData().FirstOrDefault(a => a.AttributeType == typeof(LinkToAttribute));
-				if (attr == null)
-					continue;
-
 				var ids = GetValue(member, item) as string;
-				var target = (MemberInfo)type.GetProperty((string)attr.ConstructorArguments[0].Value, flags)
-				             ?? type.GetField((string)attr.ConstructorArguments[0].Value, flags);
-				if (target == null || string.IsNullOrEmpty(ids))
+				if (string.IsNullOrEmpty(ids))
 					continue;
 
-				var targetType = target is PropertyInfo p ? p.PropertyType : ((FieldInfo)target).FieldType;
 				if (typeof(IList).IsAssignableFrom(targetType) && targetType.IsGenericType)
 				{
 					var elementType = targetType.GetGenericArguments()[0];
@@ -95,6 +100,33 @@ namespace Fenratro.Data
 				{
 					SetValue(target, item, Find(targetType, ids.Trim()));
 				}
+			}
+		}
+
+		/// <summary>
+		/// 型別中帶 [LinkTo] 的成員: (Id 成員, 目標成員, 目標型別)
+		/// </summary>
+		private static List<(MemberInfo, MemberInfo, Type)> GetLinks(Type type)
+		{
+			lock (links)
+			{
+				if (links.TryGetValue(type, out var result))
+					return result;
+
+				const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
+				result = new List<(MemberInfo, MemberInfo, Type)>();
+				foreach (var member in type.GetMembers(flags))
+				{
+					var attr = member.GetCustomAttributesData().FirstOrDefault(a => a.AttributeType == typeof(LinkToAttribute));
+					if (attr == null)
+						continue;
+					var name = (string)attr.ConstructorArguments[0].Value;
+					var target = (MemberInfo)type.GetProperty(name, flags) ?? type.GetField(name, flags);
+					if (target != null)
+						result.Add((member, target, target is PropertyInfo p ? p.PropertyType : ((FieldInfo)target).FieldType));
+				}
+				links[type] = result;
+				return result;
 			}
 		}
 
@@ -203,7 +235,7 @@ namespace Fenratro.Data
 			foreach (var item in table.Values)
 				Link(item);
 			foreach (var item in table.Values.OfType<IAfterItemParse>())
-				item.OnAfterItemParse(resource, this);
+				AfterItemParse(item);
 		}
 
 		public virtual Task RestAsync(IResourceProvider resource, string path = "Config/TextFiles/")

@@ -14,8 +14,8 @@ namespace Fenratro.Data
 		[FieldConverter(typeof(EnumIntArrayConverter<CharacterProperty>))]
 		public EnumArray<CharacterProperty, int> Property { get; set; }
 
-		[FieldConverter(typeof(HurtDictionaryConverter))]
-		public Dictionary<HurtType, int> Hurt { get; set; } = new Dictionary<HurtType, int>();
+		[FieldConverter(typeof(EnumIntArrayConverter<HurtType>))]
+		public EnumArray<HurtType, int> Hurt { get; set; }
 
 		[FieldConverter(typeof(StringListConverter))]
 		public List<string> EffectId { get; set; } = new List<string>();

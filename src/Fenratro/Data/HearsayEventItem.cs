@@ -49,6 +49,12 @@ namespace Fenratro.Data
 		[FieldConverter(typeof(BaseFlowGraphConverter))]
 		public BaseFlowGraph EventActions { get; set; }
 
+		/// <summary>
+		/// 傳言結束時執行
+		/// </summary>
+		[FieldConverter(typeof(BaseFlowGraphConverter))]
+		public BaseFlowGraph FinishedAction { get; set; }
+
 		[LinkTo(nameof(TalkItem))]
 		public string TalkId { get; set; }
 

@@ -14,19 +14,26 @@ namespace Fenratro.Data
 
 		public string Description { get; set; }
 
-		public string IconName { get; set; }
+		public string ImageName { get; set; }
 
 		public InventoryType Type { get; set; }
 
 		public InventoryLevel Level { get; set; }
 
-		public int Price { get; set; }
+		public int BuyPrice { get; set; }
+
+		public int SellPrice { get; set; }
 
 		public int StealValue { get; set; }
 
 		public int Weight { get; set; }
 
 		public int Durability { get; set; }
+
+		/// <summary>
+		/// 使用後是否移除
+		/// </summary>
+		public bool IsRemove { get; set; }
 
 		/// <summary>
 		/// 大類 (Type 的百位數)
@@ -39,8 +46,8 @@ namespace Fenratro.Data
 
 		public virtual void OnAfterItemParse(IResourceProvider res, IDataProvider data)
 		{
-			if (!string.IsNullOrEmpty(IconName))
-				Icon = res.Load<Sprite>(string.Format(GameConfig.IconPath, IconName));
+			if (!string.IsNullOrEmpty(ImageName))
+				Icon = res.Load<Sprite>(string.Format(GameConfig.IconPath, ImageName));
 		}
 	}
 }

@@ -21,6 +21,11 @@ namespace Fenratro.Data
 		public BufferOrder Order { get; set; }
 
 		/// <summary>
+		/// 數值為定值或百分比
+		/// </summary>
+		public ArithmeticType Arithmetic { get; set; }
+
+		/// <summary>
 		/// 每幾個時辰觸發一次
 		/// </summary>
 		public int TriggerTime { get; set; }
@@ -46,14 +51,13 @@ namespace Fenratro.Data
 		{
 			if (!string.IsNullOrEmpty(IconName))
 				Icon = res.Load<Sprite>(string.Format(GameConfig.BufferIconPath, IconName));
-			if (res.CheckHasResource(GameConfig.NormalBuffScriptPath + Id + ".txt"))
-				LuaCode = res.LoadString(GameConfig.NormalBuffScriptPath + Id + ".txt");
+			LuaCode = res.LoadString(GameConfig.NormalBuffScriptPath + Id + ".txt");
 		}
 
 		/// <summary>
 		/// 觸發一次: 回復類數值 (HP、MP、中毒、內傷、外傷) 直接加到角色身上, 喜愛的食物加倍
 		/// </summary>
-		public void OnEvent(Character character, BattleUnit unit, bool isFavorite)
+		public void OnEvent(ICharacter character, BattleUnit unit, bool isFavorite)
 		{
 			if (Property == null)
 				return;

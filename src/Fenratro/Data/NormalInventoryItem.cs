@@ -13,11 +13,6 @@ namespace Fenratro.Data
 
 		public int Hardness { get; set; }
 
-		/// <summary>
-		/// 使用後是否移除
-		/// </summary>
-		public bool IsRemove { get; set; }
-
 		public string BuffAddition { get; set; }
 
 		[FieldConverter(typeof(CharacterPropertyDictionaryConverter))]

@@ -11,7 +11,7 @@ namespace Fenratro.Data
 	/// <summary>
 	/// 任務 (主任務與其子任務)
 	/// </summary>
-	public class QuestItem : Item, IAfterItemParse
+	public class QuestItem : Item, IAfterItemParse, IMapInfoBase
 	{
 		public string Name { get; set; }
 
@@ -68,6 +68,11 @@ namespace Fenratro.Data
 
 		[FieldHidden, JsonIgnore]
 		public TimeToken Timer { get; set; }
+
+		public List<QuestItem> GetSubQuests()
+		{
+			return SideQuests;
+		}
 
 		public void OnAfterItemParse(IResourceProvider res, IDataProvider data)
 		{

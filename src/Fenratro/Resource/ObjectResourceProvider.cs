@@ -25,9 +25,12 @@ namespace Fenratro.Resource
 			return Task.FromResult(Load<T>(path));
 		}
 
+		/// <summary>
+		/// 只讀取物件; 位元組由ResourceManager從檔案讀取
+		/// </summary>
 		public virtual byte[] LoadBytes(string path)
 		{
-			return Load<TextAsset>(path)?.bytes;
+			return null;
 		}
 
 		public virtual void Unload()

@@ -32,7 +32,11 @@ namespace Fenratro.UI
 
 		public void OpenUIForm(int index)
 		{
-			if (tabs != null)
+			if (index < 0)
+			{
+				return;
+			}
+			if (tabs != null && tabs.Tabs.Count > 0)
 			{
 				tabs.ConfrimDown(index);
 			}

@@ -37,6 +37,11 @@ namespace Fenratro.UI
 		{
 		}
 
+		public bool IsDestroyed()
+		{
+			return this == null;
+		}
+
 		public virtual void Show()
 		{
 			gameObject.SetActive(true);

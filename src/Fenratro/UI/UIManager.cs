@@ -6,6 +6,7 @@ using Fenratro.Data;
 using Fenratro.Resource;
 using Ninject;
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace Fenratro.UI
 {
@@ -28,6 +29,10 @@ namespace Fenratro.UI
 				if (canvas == null)
 				{
 					canvas = UnityEngine.Object.FindObjectOfType<Canvas>() ?? new GameObject("Canvas").AddComponent<Canvas>();
+					if (EventSystem.current == null)
+					{
+						canvas.gameObject.AddComponent<EventSystem>();
+					}
 				}
 				return canvas;
 			}

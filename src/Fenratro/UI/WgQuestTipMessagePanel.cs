@@ -70,20 +70,22 @@ namespace Fenratro.UI
 		public void DoAnimation()
 		{
 			SetPosition(startPositionX);
-			var sequence = DOTween.Sequence();
-			sequence.Append(Rect.DOAnchorPosX(endPositionX, slideInTime));
-			sequence.AppendCallback(() => callNext?.Invoke());
-			sequence.AppendInterval(delayTime);
-			var canvasGroup = GetComponent<CanvasGroup>();
-			if (canvasGroup != null)
+			Rect.DOAnchorPosX(endPositionX, slideInTime).OnComplete(() =>
 			{
-				sequence.Append(canvasGroup.DOFade(0f, effectTime));
-			}
-			else
-			{
-				sequence.AppendInterval(effectTime);
-			}
-			sequence.OnComplete(() => onAnimationEnd?.Invoke(this));
+				callNext?.Invoke();
+				var sequence = DOTween.Sequence();
+				sequence.AppendInterval(delayTime);
+				var canvasGroup = GetComponent<CanvasGroup>();
+				if (canvasGroup != null)
+				{
+					sequence.Append(canvasGroup.DOFade(0f, effectTime));
+				}
+				else
+				{
+					sequence.AppendInterval(effectTime);
+				}
+				sequence.OnComplete(() => onAnimationEnd?.Invoke(this));
+			});
 		}
 	}
 }

@@ -26,11 +26,11 @@ namespace Fenratro.UI
 			base.Start();
 			if (blockTitle != null)
 			{
-				blockTitle.text = StringTable?["UISettingScreen"];
+				blockTitle.text = StringTable?.GetValue("UISettingScreen");
 			}
 			if (textFullScreen != null)
 			{
-				textFullScreen.text = StringTable?["UIFullScreen"];
+				textFullScreen.text = StringTable?.GetValue("UIFullScreen");
 			}
 			if (toggleFullScreen != null)
 			{

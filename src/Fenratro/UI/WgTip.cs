@@ -29,7 +29,7 @@ namespace Fenratro.UI
 			{
 				stringTable = new StringTableController();
 			}
-			return stringTable[key];
+			return stringTable.GetValue(key);
 		}
 	}
 }

@@ -45,6 +45,16 @@ namespace Fenratro.Utility
 			OnItemAdded(item);
 		}
 
+		public void AddRange(IEnumerable<T> items)
+		{
+			var added = new List<T>(items);
+			list.AddRange(added);
+			if (added.Count > 0)
+			{
+				ItemAdded?.Invoke(this, new ItemChangeEventArgs(added));
+			}
+		}
+
 		public virtual void Insert(int index, T item)
 		{
 			list.Insert(index, item);

@@ -38,8 +38,23 @@ namespace Fenratro.Utility
 			return source.Count(predicate);
 		}
 
+		public static T First<T>(this IList<T> list)
+		{
+			return list[0];
+		}
+
+		public static T Last<T>(this IList<T> list)
+		{
+			return list[list.Count - 1];
+		}
+
+		/// <summary>隨機取一個元素；空清單回傳預設值</summary>
 		public static T Random<T>(this IList<T> list)
 		{
+			if (list == null || list.Count == 0)
+			{
+				return default(T);
+			}
 			return list[UnityEngine.Random.Range(0, list.Count)];
 		}
 

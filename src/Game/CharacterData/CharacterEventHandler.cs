@@ -150,7 +150,7 @@ namespace Fenratro.Data
                 return;
             }
 
-            if (item == null || item.Type != SkillNodeType.Skill)
+            if (item == null || item.Type != SkillNodeType.Active)
             {
                 return;
             }

@@ -1,6 +1,7 @@
 using Artemis;
 using MoreLinq;
 using System;
+using Fenratro.Utility;
 
 namespace Fenratro.Data
 {

@@ -8,7 +8,6 @@ using UnityEngine.AI;
 using Fenratro.Data;
 using Fenratro.Utility;
 
-using MoreLinq;
 
 
 using Logger = Fenratro.Logger;

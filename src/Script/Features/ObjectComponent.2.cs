@@ -439,6 +439,26 @@ namespace Fenratro.Features
 			}
 		}
 
+		public override void OnCullingLevelDecrease(float prevDistance, float currDistance) {
+			if (prevDistance <= CullValue(CullingLevel.Near) && CullValue(CullingLevel.Near) < currDistance) {
+				Owner.RemoveComponent<TriggerEventCompoonent>();
+				PlayerLeave?.Invoke(Owner);
+			}
+			if (prevDistance <= CullValue(CullingLevel.Mid) && CullValue(CullingLevel.Mid) < currDistance) {
+				Owner.GetComponent<AvatarComponent>()?.SetDynaminBone(false);
+			}
+			if (prevDistance <= CullValue(CullingLevel.NpcVisible) && CullValue(CullingLevel.NpcVisible) < currDistance) {
+				InCulling = false;
+				if (Object != null) {
+					PauseScheduler();
+					Object.SetActive(false);
+				}
+			}
+			if (prevDistance <= CullValue(CullingLevel.NpcPool) && CullValue(CullingLevel.NpcPool) < currDistance) {
+				ObjectDestroy();
+			}
+		}
+
 		protected override bool CheckCondition() {
 			bool result = true;
 			//先判斷是否有指定Condition才會出現

@@ -133,7 +133,7 @@ namespace Fenratro.UI
 					if (npc.CurrentStatus != NpcStatus.Dead)
 					{
 						//不在指定range
-						if (creatureType < CreatureType.Human || creatureType > CreatureType.Human2)
+						if (creatureType < CreatureType.Human || creatureType > CreatureType.Human_ShenWangShan)
 						{
 							//Steal
 							WgTargetEntityNode node = Instantiate(nodePrefab, nodeParent,false);

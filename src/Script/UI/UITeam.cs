@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Fenratro.Controller;
 using Fenratro.GameInput;
 using Fenratro.Data;
+using Fenratro.Utility;
 using System.Linq;
 using System;
 

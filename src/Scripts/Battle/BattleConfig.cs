@@ -61,7 +61,7 @@ namespace Fenratro.Battle
         public bool IncludeAroundUnit { get; set; } = true;
 
         [DisplayName("我方隊伍類型")]
-        public PlayerUnitSettingType PlayerUnitSettingType { get; set; } = PlayerUnitSettingType.NormalParty;
+        public PlayerUnitSettingType PlayerUnitSettingType { get; set; } = PlayerUnitSettingType.Default;
 
         [DisplayName("我方參戰腳色設定")]
         public List<BattleUnitInfo> PlayerUnitSetting = new List<BattleUnitInfo>();

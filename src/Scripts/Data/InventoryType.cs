@@ -50,12 +50,15 @@ namespace Fenratro.Data
         Medicine = 4,
         [DisplayName("丹藥/藥品")] Drug_Medicine = 401,
         [DisplayName("丹藥/藥材")] Herbs_Medicine = 402,
+        [DisplayName("丹藥/混合藥")] MixedDrug = 403,
 
         Poison = 5,
         [DisplayName("毒物/塗抹型毒藥")] Smear_Poison = 501,
         [DisplayName("毒物/投擲型毒藥")] Throw_Poison = 502,
         [DisplayName("毒物/毒蟲")] Worm_Poison = 503,
         [DisplayName("毒物/毒草")] Grass_Poison = 504,
+        [DisplayName("毒物/塗抹型劇毒")] Smear_HardPosion = 505,
+        [DisplayName("毒物/劇毒草")] Grass_HardPosion = 506,
 
         Food = 6,
         [DisplayName("食物/菜餚")] Cuisine_Food = 601,
@@ -122,5 +125,9 @@ namespace Fenratro.Data
         /// 任何時間可用
         /// </summary>
         All = 3,
+        /// <summary>
+        /// 由大地圖使用
+        /// </summary>
+        FromWorldmap = 4,
     }
 }

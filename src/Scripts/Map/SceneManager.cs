@@ -205,7 +205,7 @@ namespace Fenratro.Map
             }
         }
 
-        public async Task TransitionsPlayer(Vector3 position, bool isFade, Action Completed)
+        public async Task TransitionsPlayer(Vector3 position, bool isFade = false, Action Completed = null)
         {
             //移動至該區域
             if (isFade)
@@ -246,7 +246,7 @@ namespace Fenratro.Map
             await AsyncTools.Delay(1f);
 
             //轉場畫面完成後才發布
-            if (GameConfig.PreLoadScene)
+            if (GameConfig.PreLoadScene && Completed != null)
             {
                 //addeventlistener 會在 addevent時執行一次所以需要註冊事件
                 Game.WorldPreLoader.RegisteredCompleted(Completed);

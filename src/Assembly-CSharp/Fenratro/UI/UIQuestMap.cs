@@ -402,7 +402,7 @@ namespace Fenratro.UI
                 {
                     foreach (QuestItem item in keyValues)
                     {
-                        if (item.Type == QuestType.MainQuest)
+                        if (item.Type == QuestType.Main)
                         {
                             if (item.SideQuests == null || item.SideQuests.Count <= 0)
                             {

@@ -163,6 +163,43 @@ namespace Fenratro.Battle
 			}
 		}
 
+		public BattleController(BattleConfig config, IDataProvider data, IResourceProvider resource)
+		{
+			Config = config;
+			this.data = data;
+			this.resource = resource;
+			UseDefaulLose = true;
+			Unit = new List<BattleUnit>();
+			UnprocessUnit = new List<BattleUnit>();
+			SortUnit = new List<BattleUnit>();
+			DeadUnit = new List<BattleUnit>();
+			EffectTargets = new List<GameObject>();
+			dict = new EnumDictionary<Party, List<BattleUnit>>(false);
+			foreach (Party party in Enum.GetValues(typeof(Party))) {
+				dict[party] = new List<BattleUnit>();
+			}
+			areaTrigger = new Dictionary<string, (Vector3, float, List<BattleUnit>)>();
+			battleEventQueue = new Queue<BattleEventArgs>();
+			luaEvent = new LuaBattleEvent();
+			attackProcess = new AttackProcessStrategy(this, data, resource);
+			healProcess = new HealProcessStrategy(this, data, resource);
+			moveProcess = new MoveProcessStrategy(this, data, resource);
+			chargeProcess = new ChargeProcessStrategy(this, data, resource);
+			simpleAttackProcess = new SimpleAttackStrategy(this, data, resource);
+			inentoryProcess = new InvnetoryProcessStrategy(this, data, resource);
+
+			// 戰鬥事件腳本
+			if (!config.LuaId.IsNullOrEmpty()) {
+				var buffer = new BattleBuffer(config.LuaId, resource.LoadString(GameConfig.BattleConfigPath + config.LuaId + ".txt"));
+				buffer.SetBattleController(this);
+				foreach (var handler in buffer) {
+					if (handler.Value != null) {
+						luaEvent[handler.Key].Add(handler.Value);
+					}
+				}
+			}
+		}
+
 		public void Dispose()
 		{
 			Unit.Clear();
@@ -369,7 +406,7 @@ namespace Fenratro.Battle
 			unit.AP -= unit.WaitingAP;
 			UnprocessUnit.Add(unit);
 			SortUnit.Add(unit);
-			Current.OnEvent(BattleEventType.Waiting);
+			unit.OnEvent(BattleEventType.Waiting);
 			OnEvent(BattleEventType.Waiting);
 			ChangeQueueIndex?.Invoke(unit, UnprocessUnit.Count - 1);
 			return true;
@@ -577,7 +614,9 @@ namespace Fenratro.Battle
 
 		public void ChangeParty(BattleUnit unit, Party party)
 		{
+			dict[unit.UnitParty].Remove(unit);
 			unit.UnitParty = party;
+			dict[party].Add(unit);
 		}
 
 		public void CreateAreaTrigger(string pointName, float radius)

@@ -142,7 +142,7 @@ namespace Fenratro.Battle
 
             foreach (KeyValuePair<EquipType, InventoryEx> it in battleUnit.Character.Equip)
             {
-                if (it.Value != null && it.Key >= EquipType.RHand)
+                if (it.Value != null && it.Key >= EquipType.MajorWeapon)
                 {
                     EquipAddListBuff(it.Value.EffectId);
                     EquipAddListBuff(it.Value.QuenchEffect);
@@ -222,7 +222,7 @@ namespace Fenratro.Battle
 
                 foreach (var node in passiveSkillNodeList)
                 {
-                    if (node.Type == SkillNodeType.Attack)
+                    if (node.Type == SkillNodeType.Active)
                     {
                         var newItem = node.Clone() as SkillNodeItem;
                         if (!newItem.LuaCode.IsNullOrEmpty())

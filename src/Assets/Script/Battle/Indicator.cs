@@ -60,7 +60,7 @@ namespace Fenratro.Battle
 
         public static float GetHurtTypeGap(BattleUnit attacker, BattleUnit target, HurtType type)
         {
-            if (type == HurtType.Hurt || type == HurtType.None || type == HurtType.Other)
+            if (type == HurtType.Less || type == HurtType.None || type == HurtType.Other)
             {
                 return 0;
             }

@@ -49,7 +49,7 @@ namespace Fenratro.Battle
             }
 
             // 若不在距離內則取消
-            if (!e.Skill.Selector.RangeCast(e.Attacker.Position, e.Attacker.SkillRangeAdd, point))
+            if (!e.Skill.Selector.RangeCast(e.Attacker.Position, e.Attacker.SkillRangeAdd, point, 0))
             {
                 Logger.Log(e?.Skill?.Name + "不在距離內");
                 return;

@@ -147,8 +147,8 @@ namespace Fenratro.Data
 
         public Dictionary<string, int> Flag = new Dictionary<string, int>();
 
-        public Queue<(string itemId, string stateName)> PendingTalkItemId { get; set; }
-          = new Queue<(string itemId, string stateName)>();
+        public Queue<(string characterId, string talkId)> PendingTalkItemId { get; set; }
+          = new Queue<(string characterId, string talkId)>();
 
         [JsonIgnore, IgnoreMember]
         public bool IsPendingSaveGame { get; set; } = false;
@@ -649,13 +649,13 @@ namespace Fenratro.Data
                 return;
 
             var hintArgs = new HintEventArgs();
-            hintArgs.Type = (diffValue > 0 ? HintType.AreaFriendyUp : HintType.AreaFriendyDown);
+            hintArgs.Type = (diffValue > 0 ? HintType.AreaFriendlyUp : HintType.AreaFriendlyDown);
             hintArgs.StringName = $"Area{(int)type}";
             hintArgs.Value = Mathf.Abs(diffValue).ToString();
             Game.Event.Send(hintArgs);
 
 
-            if ((int)type >= (int)Area.Corner0)
+            if ((int)type >= (int)Area.江湖散人)
             {
                 var flagName = $"{ GameConfig.AchievementTitle }Area{ (int)type }";
                 Game.Achievement.SetFlag(AchievementMode.OneGame, flagName, diffValue);
@@ -679,7 +679,7 @@ namespace Fenratro.Data
 
             int diffValue = property.Diff;
             var method = (SetFlagAction.Method)(diffValue > 0 ? 0 : 1);
-            var upDownType = (diffValue > 0 ? HintType.UpperLimit : HintType.DownLimit);
+            var upDownType = (diffValue > 0 ? HintType.PropertyUp : HintType.PropertyDown);
 
             void actionHandler()
             {
@@ -692,7 +692,7 @@ namespace Fenratro.Data
                 }
                 if (type == CharacterProperty.Madness)
                 {
-                    hintArgs.Type = (diffValue > 0 ? HintType.MadnessIncrease : HintType.MadnessDecrease);
+                    hintArgs.Type = (diffValue > 0 ? HintType.MadnessUp : HintType.MadnessDown);
                     hintArgs.Value = Mathf.Abs(diffValue).ToString();
 
                     Logger.Log($"狂狷值{ (diffValue > 0 ? $"+{ diffValue }" : diffValue.ToString()) }");
@@ -704,7 +704,7 @@ namespace Fenratro.Data
                 }
                 if (type == CharacterProperty.Moral)
                 {
-                    hintArgs.Type = (diffValue > 0 ? HintType.MoralIncrease : HintType.MoralDecrease);
+                    hintArgs.Type = (diffValue > 0 ? HintType.MoralUp : HintType.MoralDown);
                     hintArgs.Value = Mathf.Abs(diffValue).ToString();
 
                     Logger.Log($"道德值{ (diffValue > 0 ? $"+{ diffValue }" : diffValue.ToString()) }");
@@ -716,7 +716,7 @@ namespace Fenratro.Data
                 }
                 if (type == CharacterProperty.YinAndYang)
                 {
-                    hintArgs.Type = (diffValue > 0 ? HintType.YinAndYangIncrease : HintType.YinAndYangDecrease);
+                    hintArgs.Type = (diffValue > 0 ? HintType.YinAndYangUp : HintType.YinAndYangDown);
                     hintArgs.Value = Mathf.Abs(diffValue).ToString();
 
                     Logger.Log($"陰陽值{ (diffValue > 0 ? $"+{ diffValue }" : diffValue.ToString()) }");
@@ -738,7 +738,7 @@ namespace Fenratro.Data
                     Game.Achievement.AssignFlag(AchievementMode.OneGame, flagName, property.Value);
                     return;
                 }
-                if ((int)type >= (int)CharacterProperty.Flag1 && (int)type <= (int)CharacterProperty.Flag10)
+                if ((int)type >= (int)CharacterProperty.Fight && (int)type <= (int)CharacterProperty.Qinggong)
                 {
                     hintArgs.Type = upDownType;
                     hintArgs.Value = Mathf.Abs(diffValue).ToString();
@@ -762,7 +762,7 @@ namespace Fenratro.Data
 
             if (type.In(CharacterProperty.Moral, CharacterProperty.Madness))
             {
-                var interactTriggerTime = type == CharacterProperty.Moral ? InteractTriggerTime.MoralChanged : InteractTriggerTime.MadnessChanged;
+                var interactTriggerTime = type == CharacterProperty.Moral ? InteractTriggerTime.PlayerMoralChanged : InteractTriggerTime.PlayerMadnessChanged;
                 var triggerType = InteractTriggerType.None;
                 if (diffValue > 0)
                     triggerType = InteractTriggerType.Up;
@@ -813,7 +813,7 @@ namespace Fenratro.Data
 
             foreach (var item in data.Data)
             {
-                if ((int)item.Key >= (int)CharacterProperty.Flag1 && (int)item.Key <= (int)CharacterProperty.Flag10)
+                if ((int)item.Key >= (int)CharacterProperty.Fight && (int)item.Key <= (int)CharacterProperty.Qinggong)
                 {
                     flagName = $"{ GameConfig.AchievementTitle }CharacterProperty{ (int)item.Key }";
                     if (board.GetEntry<int>(flagName) == 0)

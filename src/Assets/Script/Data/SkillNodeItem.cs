@@ -15,7 +15,7 @@ namespace Fenratro.Data
 
 {
 	[MoonSharpUserData]
-	public class SkillNodeItem : Item, ISkillNode, IBaseData, IAfterItemParse, ILuaScript, ICloneable
+	public partial class SkillNodeItem : Item, ISkillNode, IBaseData, IAfterItemParse, ILuaScript, ICloneable
 	{
 		private string name;
 		private string description;

@@ -94,7 +94,7 @@ namespace Fenratro.Events
                     value = 0,
                     method = SetFlagAction.Method.Assign
                 };
-                Game.Time.Register(objComp.Npc.Id, item: setFlagAct);
+                Game.Time.Register(objComp.Npc.Id, setFlagAct, 1, 0);
 
                 // 主角道德
                 int moralDeta = charData.Data[CharacterProperty.Moral].Value >= 0 ? -1 : 1;

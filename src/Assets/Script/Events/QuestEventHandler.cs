@@ -596,7 +596,7 @@ namespace Fenratro.Events
                             npcId = GameConfig.PlayerTag,
                             prop = kvp.Key,
                             value = kvp.Value,
-                            method = kvp.Value > 0 ? SetFlagAction.Method.add : SetFlagAction.Method.sub
+                            method = kvp.Value > 0 ? SetFlagAction.Method.Add : SetFlagAction.Method.Sub
                         };
                         multiAction.Add(action);
                     }

@@ -10,7 +10,7 @@ using Fenratro.Battle;
 
 namespace Fenratro.Features
 {
-    public class EntityManager : Data.IEntityManager
+    public class EntityManager : IEntityManager
     {
         //EntityWorld
         private EntityWorld _world;

@@ -51,6 +51,22 @@ namespace Fenratro.Features
             }
         }
 
+        public override void OnCullingLevelDecrease(float prevDistance, float currDistance)
+        {
+            if (prevDistance <= CullValue(CullingLevel.Near) && CullValue(CullingLevel.Near) < currDistance)
+            {
+                PlayerLeaveEvent();
+            }
+            if (prevDistance <= CullValue(CullingLevel.NpcPool) && CullValue(CullingLevel.NpcPool) < currDistance)
+            {
+                InCulling = false;
+                if (Object != null)
+                {
+                    Object.SetActive(false);
+                }
+            }
+        }
+
         //只能被Player檢查
         public void CheckRepeat()
         {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Fenratro.Events;
 using Fenratro.Utility;
 
 namespace Fenratro.VisualScripting

@@ -160,7 +160,7 @@ namespace Fenratro.Events
         public override void OnEvent(NormalEventArgs e)
         {
             var item = e.ItemEx.Item as NormalInventoryItem;
-            if (item.UseTIme == NormalUseTimeEntry.FromWorldmap)
+            if (item.UseTIme == InventoryUseTime.FromWorldmap)
             {
                 return;
             }

@@ -1,6 +1,10 @@
 namespace Fenratro.Data.Graph
 {
-	public class SkillNode
+	/// <summary>
+	/// 技能樹的節點
+	/// </summary>
+	public class SkillNode : BaseNode
 	{
+		public SkillNodeItem Item { get; set; }
 	}
 }

@@ -329,9 +329,9 @@ namespace Fenratro.Battle
         /// <summary>
         /// 裝備攻擊數值增益
         /// </summary>
-        protected void EquipBuff(AttackEventArgs e, bool Add)
+        protected void EquipBuff(AttackEventArgs e, bool Add = true)
         {
-            var isDoubleWeaponSkill = e.Skill.HurtType >= HurtType.DoubleWeaponBladeFront && e.Skill.HurtType <= HurtType.DoubleWeaponProjectileBack; //是否為雙手武器技能
+            var isDoubleWeaponSkill = e.Skill.HurtType >= HurtType.TwoSword && e.Skill.HurtType <= HurtType.BladeSword; //是否為雙手武器技能
             if (e.Attacker.GetAttackFromEquip(e.Skill.HurtType) <= 0)
                 return;
             if (Add)

@@ -118,7 +118,7 @@ namespace Fenratro.FSM.Battle
 									"MsgReduceDueTo",
 									unit,
 									data.GetString($"{nameof(DataLocalKey.CharacterProperty)}{(int)BattleProperty.Poisoned}"),
-									(int)unit.PoisonedFactor,
+									dv,
 									data.GetString("APRecovery"));
 							}
 						}

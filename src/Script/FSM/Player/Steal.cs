@@ -600,7 +600,7 @@ namespace Fenratro.FSM.Player
 
                 foreach (var area in nearestCulling.Npc.Area)
                 {
-                    if (area == Area.Null)
+                    if (area == Area.無)
                         continue;
                     if (PlayData.AreaFriendly.ContainsKey(area))
                     {
@@ -636,7 +636,7 @@ namespace Fenratro.FSM.Player
                         isTalkEnd = true;
                         ExitSteal();
                     }
-                }, propagate: true);
+                }, buffered: false);
             }
             else
             {

@@ -358,7 +358,7 @@ namespace Fenratro.Features {
                     if (listIndex > -1) {
                         NpcTimeToken findToken = npcBehaviorTable[data.Hour][listIndex].Find(t => t.Id.Equals(tokenId, StringComparison.OrdinalIgnoreCase));
                         npcBehaviorTable[data.Hour][listIndex].Remove(findToken);
-                        Logger.LogMessage("已成功撤銷" + npcId + "的作息" + data.Id);
+                        Logger.Log("已成功撤銷" + npcId + "的作息" + data.Id);
                     }
                 } catch {
                     Logger.LogError("無法撤銷，因為找不到" + npcId + "對應作息" + data.Id + "，是否有撤銷過了？");

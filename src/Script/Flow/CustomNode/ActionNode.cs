@@ -170,7 +170,7 @@ namespace Fenratro.Flow
                 return false;
             }
 
-            var animation = obj.Object.GetComponent<Animation>();
+            var animation = obj.Object.GetComponent<UnityEngine.Animation>();
             var animator = obj.Object.GetComponent<Animator>();
 
             if (animation == null && animator == null)

@@ -63,7 +63,7 @@ namespace Fenratro.Flow
             if (com != null)
             {
                 com.Position = pos;
-                com.Forward = eular;
+                com.Forward = Quaternion.Euler(eular) * Vector3.forward;
             }
             else
             {
@@ -371,7 +371,7 @@ namespace Fenratro.Flow
             GameObject target = null;
             if (npcId.Equals(GameConfig.PlayerTag, StringComparison.OrdinalIgnoreCase))
             {
-                target = this.Game.PlayerFSM.Player;
+                target = Game.PlayerFSM.Player;
             }
             else
             {

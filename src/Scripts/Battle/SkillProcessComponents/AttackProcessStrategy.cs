@@ -80,8 +80,8 @@ namespace Fenratro.Battle
             e.Attacker.OnEvent(BattleEventType.BeforeAttack, e.Skill);
             this.controller.OnEvent(BattleEventType.BeforeAttack, e.Skill, e.Attacker);
             var damageInfo = CreateDamageInfo(e);
-            var needPoint = e.Skill.Selector.GetType() == typeof(UnitSelector) ||
-                e.Skill.Selector.GetType() == typeof(UnitAirSelector);
+            var needPoint = e.Skill.Selector?.GetType() == typeof(UnitSelector) ||
+                e.Skill.Selector?.GetType() == typeof(UnitAirSelector);
             if (null == e.Skill.Selector || needPoint && damageInfo.damage.Count == 0)
             {
                 RemoveSkillBuffer();
@@ -172,7 +172,7 @@ namespace Fenratro.Battle
 
             await task.Result;
             e.Attacker.OnEvent(BattleEventType.AfterAttack, e.Skill, damageInfo, e.Attacker);
-            Fenratro.Helper.ApplyBattleUnitProperties(Fenratro.Data.Formula.SharedScript, e.Attacker);
+            Helper.ApplyBattleUnitProperties(Fenratro.Data.Formula.SharedScript, e.Attacker);
             this.ProcessInjured(e);
             RemoveSkillBuffer();
             this.EquipBuff(e, false);
@@ -209,7 +209,7 @@ namespace Fenratro.Battle
             }
 
             this.BrokeEquip(source[EquipType.MajorWeapon], this.fmWeaponBrokeProb, info.isCritical);
-            if (info.skill.HurtType > HurtType.ThrowWeapon && info.skill.HurtType <= HurtType.FireEyebeam)
+            if (info.skill.HurtType > HurtType.Other && info.skill.HurtType <= HurtType.BladeSword)
             {
                 this.BrokeEquip(source[EquipType.MinorWeapon], this.fmWeaponBrokeProb, info.isCritical);
             }
@@ -230,7 +230,7 @@ namespace Fenratro.Battle
                     this.controller.Print(d.target, MessageType.Release, "MsgResetRelease", d.target);
                 }
 
-                var messageType = info.isCritical ? MessageType.CriticalDamage : MessageType.Normal;
+                var messageType = info.isCritical ? MessageType.Critical : MessageType.Normal;
                 var message = info.isCritical ? "MsgReceiveCriticalDamage" : "MsgReceiveDamage";
                 this.controller.Print(d.target, messageType, message, source, d.target, d.value);
                 if (d.isCounterAttack)
@@ -296,7 +296,7 @@ namespace Fenratro.Battle
 
             foreach (var d in info.damage)
             {
-                Fenratro.Helper.ApplyBattleUnitProperties(Fenratro.Data.Formula.SharedScript, d.target);
+                Helper.ApplyBattleUnitProperties(Fenratro.Data.Formula.SharedScript, d.target);
                 source.OnEvent(BattleEventType.BeforeAttackUnit, info, d);
                 d.target.OnEvent(BattleEventType.BeforeDamage, source, d, info);
                 if (d.isDodge)

@@ -177,7 +177,7 @@ namespace Fenratro.Data
 		}
 
 		private EnumArray<BattleProperty, int> m_Property = new EnumArray<BattleProperty, int>();
-		[FieldOrder(50), DisplayName("戰鬥數值"), FieldConverter(typeof(Data.Converter.EnumIntArrayConverter<BattleProperty>))]
+		[FieldOrder(50), DisplayName("戰鬥數值"), FieldConverter(typeof(EnumIntArrayConverter<BattleProperty>))]
 		public EnumArray<BattleProperty, int> Property
 		{
 			get => m_Property;

@@ -79,5 +79,7 @@ namespace Fenratro.Data
 
         [DisplayName("商業聯盟/玉坊")]
         玉坊,
+
+        無,
     }
 }

@@ -5,6 +5,7 @@ namespace Fenratro.Data
     public enum EventCubeMode
     {
         EventBox,
-        MouseEventBox
+        MouseEventBox,
+        LayoutBox
     }
 }

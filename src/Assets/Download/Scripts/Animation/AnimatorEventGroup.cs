@@ -83,8 +83,8 @@ namespace Fenratro.Animation
 				Binder = new CustomSerializationBinder(),
 				Converters = new List<JsonConverter>()
 				{
-					new Vector2Converter(),
-					new Vector3Converter(),
+					new ShortVector2Converter(),
+					new ShortVector3Converter(),
 					new AnimatorEventJsonConverter(),
 				}
 			};

@@ -19,8 +19,8 @@ namespace Fenratro.Animation
 			Binder = new CustomSerializationBinder(),
 			Converters = new List<JsonConverter>()
 			{
-					new Vector2Converter(),
-					new Vector3Converter(),
+					new ShortVector2Converter(),
+					new ShortVector3Converter(),
 					new ObjectJsonConverter(
 						typeof(AnimatorEventNode),
 						new Dictionary<int, Type>()

@@ -2,7 +2,6 @@ using Fenratro;
 using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Utility;
-using MoreLinq;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -97,7 +96,7 @@ namespace Fenratro.Battle
                                         a.normal.UseTIme != InventoryUseTime.Battle) { return false; }
                                     return a.normal.Property[CharacterProperty.HP] > 0;
                                 })
-                                .OrderBy(a => Mathf.Abs(unit.MaxAP - unit.HP + a.normal.Property[CharacterProperty.HP]))
+                                .OrderBy(a => Mathf.Abs(unit.MaxHP - unit.HP - a.normal.Property[CharacterProperty.HP]))
                                 .Select(a => a.item)
                                 .FirstOrDefault();
 
@@ -135,7 +134,7 @@ namespace Fenratro.Battle
                             IOrderedEnumerable<PointInfo> ordered = points
                                 .Where((info) => info.remainAP > 0)
                                 .OrderByDescending(info => info.distanceToEnemy);
-                            DecisionPosition = ordered.FirstOrDefault().position;
+                            DecisionPosition = ordered.FirstOrDefault()?.position ?? Vector3.zero;
 
                             (points as IDisposable)?.Dispose();
 
@@ -194,7 +193,7 @@ namespace Fenratro.Battle
                             Logger.LogError("NavMesh 與 MeshCollider 沒有重疊 !!");
                         }
                     }
-                    else if (!(node.Selector is UnitAirSelector) || !(node.Selector is MovableCircleSelector))
+                    else if (!(node.Selector is UnitAirSelector) && !(node.Selector is MovableCircleSelector))
                     {
                         if (!node.Selector.RangeCast(unit, target)) { return Decision.Rest; }
                     }

@@ -108,7 +108,7 @@ namespace Fenratro.Data
                     foreach (var item in data.Character.SkillTree.LearnedSkill) {
                         foreach (var nodeId in item.Value.ClickedNodes) {
                             var node = Game.Data.Get<SkillNodeItem>(nodeId);
-                            if (node != null && node.Type == BattleSkillType.Active) {
+                            if (node != null && node.Type == SkillNodeType.Active) {
                                 items.Add(node);
                             }
                         }

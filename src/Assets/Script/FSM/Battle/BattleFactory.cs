@@ -214,7 +214,7 @@ namespace Fenratro.Battle
                                 if (maxFriendly <= 50)
                                     party = Party.Enemy;
                                 else
-                                    party = Party.Npc;
+                                    party = Party.Companion;
                             }
                         }
                     }

@@ -7,6 +7,7 @@ using Fenratro;
 using Fenratro.Battle;
 using Fenratro.Components;
 using Fenratro.Data;
+using static Fenratro.Data.Formula;
 using Fenratro.Events;
 using Fenratro.Features;
 using Fenratro.Features.Wearing;
@@ -56,7 +57,7 @@ namespace Fenratro.FSM.Battle
             protected async void DelaySendEvent(string eventName)
             {
                 await AsyncTools.WaitForSeconds(0.3f);
-                logic.SendEvent(eventName);
+                SendEvent(eventName);
             }
         }
 
@@ -120,7 +121,7 @@ namespace Fenratro.FSM.Battle
 
         (Transform, float, float, string, float) orignalCameraProperty;
 
-        internal bool IsAI => Controller.Current == null || Controller.Current.UnitParty != Party.Player && !controller.isPlayByAI;
+        internal bool IsAI => Controller.Current == null || Controller.Current.UnitParty != Party.Player || controller.isPlayByAI;
 
         private bool GetAI() => IsAI;
 

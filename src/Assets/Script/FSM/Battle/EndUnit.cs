@@ -3,6 +3,7 @@ using UnityEngine;
 
 using Fenratro.Battle;
 using Fenratro.Data;
+using Fenratro.Utility;
 
 namespace Fenratro.FSM.Battle
 {
@@ -57,13 +58,13 @@ namespace Fenratro.FSM.Battle
                 string cause = string.Format(fsm.data.GetString("MsgEndUnit"), string.Empty);
                 if (unit.HP < unit.MaxHP)
                 {
-                    string hp = fsm.data.GetString("CharacterProperty" + CharacterProperty.HP);
+                    string hp = fsm.data.GetString("CharacterProperty" + (int)CharacterProperty.HP);
                     unit.HP += flatHpRecovery;
                     fsm.Controller.Print("MsgAddDueTo", unit, cause, hp, flatHpRecovery);
                 }
                 if (unit.MP < unit.MaxMP)
                 {
-                    string mp = fsm.data.GetString("CharacterProperty" + CharacterProperty.MP);
+                    string mp = fsm.data.GetString("CharacterProperty" + (int)CharacterProperty.MP);
                     unit.MP += flatMpRecovery;
                     fsm.Controller.Print("MsgAddDueTo", unit, cause, mp, flatMpRecovery);
                 }

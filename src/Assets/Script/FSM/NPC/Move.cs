@@ -41,7 +41,7 @@ namespace Fenratro.FSM.NPC
                 Strategy_MoveComplete();
                 return;
             }
-            if (comp.item.Item == null || comp.item.Item.MoveType == Data.MoveType.Interrupt)
+            if (comp.item.Item == null || comp.item.Item.MoveType == Data.MoveType.None)
             {
                 fsm.SendEvent("INTERRUPT");
                 return;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bnoerj.AI.Steering;
 using Fenratro.Data.Graph;
-using Fenratro.Extensions;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

@@ -5,7 +5,6 @@ using Artemis.Manager;
 using Bnoerj.AI.Steering;
 using Fenratro.Data.Graph;
 using UnityEngine;
-using Fenratro.Extensions;
 
 namespace Fenratro.Features.Steering
 {

@@ -21,7 +21,7 @@ namespace Fenratro.Flow
             int avg = exp / count;
             var telents = Game.Teammates.GetAllData<CharacterData>();
 
-            var tip = exp > 0 ? SetFlagAction.Method.Increase : SetFlagAction.Method.Decrease;
+            var tip = exp > 0 ? SetFlagAction.Method.Add : SetFlagAction.Method.Sub;
 
             Game.Event.Send(new HintEventArgs
             {

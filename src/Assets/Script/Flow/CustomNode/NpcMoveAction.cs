@@ -7,6 +7,7 @@ using Fenratro.Flow;
 using Fenratro.FSM;
 using Fenratro.FSM.NPC;
 using Fenratro.FSM.Player;
+using Fenratro.Utility;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;
@@ -40,6 +41,21 @@ namespace Fenratro.Flow
                 trans = (Transform)Graph.GetVariable("Transform");
             }
             return trans;
+        }
+
+        public override bool GetValue()
+        {
+            entity = npcId.IsNullOrEmpty() ? Graph?.GetVariable<Entity>() : GetEntity(npcId);
+            obj = entity?.GetComponent<NpcObjectComponent>()?.Object;
+            if (obj == null)
+            {
+                return false;
+            }
+            var trans = GetMoviePoint();
+            var rotation = trans != null ? trans.rotation * Quaternion.Euler(vector) : Quaternion.Euler(vector);
+            float turn = Mathf.DeltaAngle(obj.transform.eulerAngles.y, rotation.eulerAngles.y);
+            tween = obj.transform.DORotate(rotation.eulerAngles, time > 0 ? time : Mathf.Abs(turn) / 180f).OnComplete(OnComplete);
+            return base.GetValue();
         }
 
         public override void Pause()
@@ -172,7 +188,7 @@ namespace Fenratro.Flow
             if (trans != null)
             {
                 var vector = trans.rotation * position;
-                position = trans.localEulerAngles + vector;
+                position = trans.position + vector;
             }
         }
 

@@ -90,7 +90,7 @@ namespace Fenratro.Flow
                     TalkItem = item,
                     CallBack = OnComplete,
                     TargetEntity = entity
-                }, sendNow: true);
+                }, buffered: false);
             }
             else
             {
@@ -138,7 +138,7 @@ namespace Fenratro.Flow
                     TalkItem = item,
                     CallBack = OnComplete,
                     TargetEntity = entity
-                }, sendNow: true);
+                }, buffered: false);
             }
             else
             {
@@ -199,7 +199,7 @@ namespace Fenratro.Flow
                 {
                     TalkItem = item,
                     CallBack = OnComplete
-                }, sendNow: true);
+                }, buffered: false);
             }
             else
             {

@@ -143,7 +143,7 @@ namespace Fenratro.UI
             }
 
             var item = buttons[index];
-            cell.SetCellView(Game.PlayData.SelectedTalk.Contains(item.Id), item == null ? string.Empty : item.Message);
+            cell.SetCellView(new object[] { Game.PlayData.SelectedTalk.Contains(item.Id), item == null ? string.Empty : item.Message });
 
             cell.Confrim.DownEvent.AddListener(() => { BunttonNext(item); });
         }

@@ -103,7 +103,7 @@ namespace Fenratro.UI
                     {
                         if (inventoryEx.Item is NormalInventoryItem item)
                         {
-                            if (item.UseTIme == InventoryUseTime.Battle || item.UseTIme == InventoryUseTime.Never)
+                            if (item.UseTIme == InventoryUseTime.Battle || item.UseTIme == InventoryUseTime.None)
                                 return;
                         }
 

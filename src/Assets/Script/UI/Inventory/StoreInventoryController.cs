@@ -1,5 +1,6 @@
 using Fenratro.Data;
 using Fenratro.Events;
+using Fenratro.Utility;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

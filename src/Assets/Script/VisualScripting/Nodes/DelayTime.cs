@@ -1,4 +1,5 @@
 using UnityEngine;
+using Fenratro.Events;
 
 namespace Fenratro.VisualScripting
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Fenratro.Events;
 using System.Collections.Generic;
 using Fenratro.Features;
 

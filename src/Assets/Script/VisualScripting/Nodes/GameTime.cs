@@ -1,4 +1,5 @@
 using Fenratro;
+using Fenratro.Events;
 using UnityEngine;
 
 namespace Fenratro.VisualScripting

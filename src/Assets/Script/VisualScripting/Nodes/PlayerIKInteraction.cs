@@ -113,7 +113,7 @@ namespace Fenratro.VisualScripting
 
             if (handle)
                 Destroy(handle);
-            Logger.Log("End !!");
+            Fenratro.Logger.Log("End !!");
         }
 
         [Input("IK Open")]

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Fenratro.Events;
 
 namespace Fenratro.VisualScripting
 {
@@ -34,7 +35,7 @@ namespace Fenratro.VisualScripting
             Vector3 worldDir = Vector3.ProjectOnPlane(windDir, Vector3.up).normalized;
 
             float sampleX = transform.position.x + worldDir.x * prlin;
-            float sampleZ = transform.position.y + worldDir.y * prlin;
+            float sampleZ = transform.position.z + worldDir.z * prlin;
 
             float noise = Mathf.PerlinNoise(sampleX, sampleZ);
 

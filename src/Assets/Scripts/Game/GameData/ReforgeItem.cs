@@ -95,7 +95,7 @@ namespace Fenratro.Data
 
         [FieldOrder(30)]
         [DisplayName("傷害")]
-        [FieldConverter(typeof(Converter.EnumIntArrayConverter<HurtType>))]
+        [FieldConverter(typeof(EnumIntArrayConverter<HurtType>))]
         public EnumArray<HurtType, int> Hurt
         {
             get => _hurt;

@@ -41,6 +41,12 @@ namespace Fenratro.Data
         BladeSword = 10,
 
         [DisplayName("弓箭傷害")]
-        Bow = 11
+        Bow = 11,
+
+        [DisplayName("極應力属性")]
+        極應力属性 = 12,
+
+        [DisplayName("真實被穿透")]
+        真實被穿透 = 13
     }
 }

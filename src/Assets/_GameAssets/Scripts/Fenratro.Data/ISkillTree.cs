@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Fenratro.Utility;
 
 namespace Fenratro.Data
 {
@@ -9,5 +10,7 @@ namespace Fenratro.Data
         List<SkillNodeItem> this[SkillNodeType type] { get; }
 
         IEnumerable<SkillNodeItem> GetNodes();
+
+        void GetNeigongPassiveProperties(LearnedSkillTree tree, ref EnumDictionary<CharacterProperty, int> dict);
     }
 }

@@ -42,7 +42,7 @@ namespace Fenratro.Data
         void ShowInteractDialog(string characterID
             , InteractTriggerTime triggerTime
             , InteractTriggerType triggerType
-            , Area? area);
+            , Area? area = null);
 
         /// <summary>開始對話互動</summary>
         void StartInteractTalk();

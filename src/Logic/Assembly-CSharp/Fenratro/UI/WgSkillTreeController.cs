@@ -108,7 +108,7 @@ namespace Fenratro.UI
                 {
                     if (item.CurrentState != eSkillNodeType.Clicked)
                     {
-                        item.CurrentState = CheckNodeCondition(item) ? eSkillNodeType.HaveClicked : eSkillNodeType.None;
+                        item.CurrentState = CheckNodeCondition(item) ? eSkillNodeType.CanClick : eSkillNodeType.None;
                         NodeClicked?.Invoke(item.Id, item.CurrentState);
                     }
                 }

@@ -3,6 +3,7 @@ using Fenratro.Data;
 using Fenratro.Features;
 using Fenratro.Utility;
 using System;
+using System.Linq;
 using System.ComponentModel;
 using static UnityEngine.Mathf;
 

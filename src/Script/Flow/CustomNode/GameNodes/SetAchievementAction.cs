@@ -28,7 +28,7 @@ namespace Fenratro.Flow
         public override bool GetValue()
         {
             if (!Application.isPlaying) return false;
-            if (mode == AchievementMode.Local) return SetValue(Game.Blackboard);
+            if (mode == AchievementMode.OneGame) return SetValue(Game.Blackboard);
 
             bool success = SetValue(Game.Achievement);
             SetPlatformValue();
@@ -133,7 +133,7 @@ namespace Fenratro.Flow
         protected override int GetFlag()
         {
             if (!Application.isPlaying) return int.MinValue;
-            if (mode == AchievementMode.Local)
+            if (mode == AchievementMode.OneGame)
             {
                 if (Game.Blackboard?.EntryList().ContainsKey(flagName) == false)
                 {

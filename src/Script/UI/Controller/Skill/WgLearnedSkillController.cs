@@ -1,4 +1,5 @@
 using Fenratro.Data;
+using Fenratro.Utility;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -188,9 +188,9 @@ namespace Fenratro.FSM.Battle
 			{
 				RestCamera();
 			}
-			else if ((int)e.Key >= (int)Key.SkillSlot1 && (int)e.Key <= (int)Key.Skill7)
+			else if ((int)e.Key >= (int)Key.SkillShortcut1 && (int)e.Key <= (int)Key.SkillShortcut7)
 			{
-				var value = Mathf.Clamp((int)e.Key - (int)Key.SkillSlot1, 0, 6);
+				var value = Mathf.Clamp((int)e.Key - (int)Key.SkillShortcut1, 0, 6);
 				fsm.ui.SkillOnClick(value);
 			}
 		}
@@ -443,8 +443,8 @@ namespace Fenratro.FSM.Battle
 
 		private void OnAttack(Vector3 position)
 		{
-			fsm.Controller.CreateAttackEvent(fsm.Controller.Current, position, currentSkill, useActionPoint: true);
-			SendEvent(ATTACK);
+			fsm.Controller.CreateAttackEvent(fsm.Controller.Current, position, currentSkill, needCounterAttack: true);
+			SendEvent(BattleStateMachine.ATTACK);
 		}
 
 		private bool IsSkillTarget(BattleUnit unit)

@@ -281,11 +281,11 @@ namespace Fenratro.UI
         {
             CharacterPropertyArray characterPropertyArray = new CharacterPropertyArray();
 
-            for (CharacterProperty i = CharacterProperty.HP; i <= CharacterProperty.S_Curse; i += 1)
+            for (CharacterProperty i = CharacterProperty.HP; i <= CharacterProperty.Drunk; i += 1)
             {
                 characterPropertyArray[i].Base = 1000;
             }
-            for (CharacterProperty i = CharacterProperty.Fight; i <= CharacterProperty.J_Control; i += 1)
+            for (CharacterProperty i = CharacterProperty.Fight; i <= CharacterProperty.Qinggong; i += 1)
             {
                 characterPropertyArray[i].Base = 100;
             }

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace Fenratro.Flow
 {
     [JsonObjectAttribute]
-    public class BaseFlowGraph : INodeGraph
+    public class BaseFlowGraph : INodeGraph, IEnumerable<OutputNode>
     {
         [JsonIgnore]
         public Dictionary<string, OutputNode> Variables
@@ -51,7 +51,7 @@ namespace Fenratro.Flow
             new Dictionary<string, UnityEngine.Object>();
 
         protected Dictionary<string, OutputNode> _variables;
-        protected List<OutputNode> nodes;
+        protected List<OutputNode> nodes = new List<OutputNode>();
         private IOutput _output;
 
         public BaseFlowGraph()

@@ -121,7 +121,7 @@ namespace Fenratro.UI
         /// <returns>旗標目前數值</returns>
         protected int GetCurrentValue(string flagName)
         {
-            var flags = (currentMode == AchievementMode.Current) ? gameBlackboard : achievementManager;
+            var flags = (currentMode == AchievementMode.OneGame) ? gameBlackboard : achievementManager;
             if (flags == null) { return 0; }
 
             return flags.GetEntry<int>(flagName);
@@ -167,7 +167,7 @@ namespace Fenratro.UI
         /// <returns>是否達成條件</returns>
         protected bool GetAchieveState(AchievementItem item)
         {
-            if (item.Mode == AchievementMode.Current)
+            if (item.Mode == AchievementMode.OneGame)
             {
                 return Game.PlayData.AvailableAchievement.Exists(str => str == item.Id);
             }
@@ -204,7 +204,7 @@ namespace Fenratro.UI
         /// <returns>獎勵是否已領取過</returns>
         protected bool GetRewardState(string id)
         {
-            var flags = (currentMode == AchievementMode.Current) ? gameBlackboard : achievementManager;
+            var flags = (currentMode == AchievementMode.OneGame) ? gameBlackboard : achievementManager;
             if (flags == null) { return false; }
 
             string rewardFlag = GameConfig.AchievementRewardTitle + id;

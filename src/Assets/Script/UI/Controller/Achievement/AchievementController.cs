@@ -194,7 +194,7 @@ namespace Fenratro.UI
                     item.RewardEvent.GetValue<bool>();
 
                     string rewardFlag = GameConfig.AchievementRewardTitle + item.Id;
-                    BlackBoard flags = (item.Mode == AchievementMode.Current) ? gameBlackboard : achievementManager;
+                    BlackBoard flags = (item.Mode == AchievementMode.OneGame) ? gameBlackboard : achievementManager;
                     if (flags != null)
                     {
                         flags.SetEntry<int>(rewardFlag, 1);

@@ -171,7 +171,7 @@ namespace Fenratro.UI
                 {
                     var condition = item.Condition[node.Id];
 
-                    cond = (item.Mode == AchievementMode.Current) ? gameBlackboard.GetEntry<int>(node.Id) >= condition :
+                    cond = (item.Mode == AchievementMode.OneGame) ? gameBlackboard.GetEntry<int>(node.Id) >= condition :
                                                                     achievementManager.GetEntry<int>(node.Id) >= condition;
                 }
                 else
@@ -248,7 +248,7 @@ namespace Fenratro.UI
                     item.RewardEvent.GetValue<bool>();
 
                     string rewardFlag = GameConfig.AchievementRewardTitle + item.Id;
-                    BlackBoard flags = (item.Mode == AchievementMode.Current) ? gameBlackboard : achievementManager;
+                    BlackBoard flags = (item.Mode == AchievementMode.OneGame) ? gameBlackboard : achievementManager;
                     if (flags != null)
                     {
                         flags.SetEntry<int>(rewardFlag, 1);
@@ -267,7 +267,7 @@ namespace Fenratro.UI
         {
             if (!condition.HasData()) { return (0, 0); }
 
-            var flags = (currentMode == AchievementMode.Current) ? gameBlackboard : achievementManager;
+            var flags = (currentMode == AchievementMode.OneGame) ? gameBlackboard : achievementManager;
             if (flags == null) { return (0, 0); }
 
             int current = 0, target = 0;

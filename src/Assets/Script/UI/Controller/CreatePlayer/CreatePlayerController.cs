@@ -592,7 +592,7 @@ namespace Fenratro.UI
                     }
                     QuestionFlagItem flagItem = flagItems[total.Key];
                     //處理遊戲開局旗標
-                    if(flagItem.FlagType == QuestionFlagType.GameFlag)
+                    if(flagItem.FlagType == QuestionFlagType.Flag)
                     {
                         if (!flagDic.ContainsKey(flagItem.FlagId))
                         {

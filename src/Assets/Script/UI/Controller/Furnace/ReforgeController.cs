@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Fenratro.Battle;
 using Fenratro.Data;
+using Fenratro.Utility;
 using UnityEngine;
 
 namespace Fenratro.UI

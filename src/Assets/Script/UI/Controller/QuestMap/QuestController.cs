@@ -151,7 +151,7 @@ namespace Fenratro.UI
 				QuestItem item = Game.Data.Get<QuestItem>(questId);
 				this[QuestState.InProgress].Add(item);
 				//如果是主線任務
-				if (item.Type == QuestType.主線)
+				if (item.Type == QuestType.Main)
 				{
 					//如果主線任務沒有支線任務&&座標不是0 (沒座標的任務不需顯示)
 					if (item.SideQuests == null || item.SideQuests.Count <= 0)
@@ -183,7 +183,7 @@ namespace Fenratro.UI
 				QuestItem item = Game.Data.Get<QuestItem>(questId);
 				this[QuestState.InProgress].Remove(item);
 
-				if (item.Type == QuestType.主線)
+				if (item.Type == QuestType.Main)
 				{
 					if (item.SideQuests != null && item.SideQuests.Count > 0)
 					{
@@ -270,7 +270,7 @@ namespace Fenratro.UI
 			if (item != null)
 			{
 				//打點只是追蹤，所以可以追蹤父任務跟子任務
-				if (item.CurrentType != QuestType.主線)
+				if (item.CurrentType != QuestState.InProgress)
 				{ //不是主線任務被點到不會有反應
 					showTip?.Invoke();
 					return;
@@ -327,7 +327,7 @@ namespace Fenratro.UI
 				//直接讀進行中任務
 				foreach (QuestItem s in item.SideQuests)
 				{
-					if (s.CurrentType == QuestType.主線)
+					if (s.CurrentType == QuestState.InProgress)
 					{
 						if (s.Position == Vector3.zero)//座標為0就不置中
 						{

@@ -511,6 +511,33 @@ namespace Fenratro.UI.Battle
 
 		#region Control 更新相關
 
+		public void Enter(MouseInteractiveState state)
+		{
+			controllable = state;
+		}
+
+		private void Update()
+		{
+			if (controllable == null || NowState != (int)State.None)
+			{
+				return;
+			}
+			Vector2 pos = isMouse ? (Vector2)Input.mousePosition : CursorPos;
+			bool onEdge = TriggerEdge(ref pos);
+			CursorPos = pos;
+			controllable.UpdatePoint(pos, onEdge);
+		}
+
+		public override void OnKeyDown(InputEventArgs e)
+		{
+			CameraControl(e);
+			if (controllable != null && NowState == (int)State.None)
+			{
+				controllable.OnKeyDown(e);
+			}
+			base.OnKeyDown(e);
+		}
+
 		public void ResetCursorPos(Vector2 pos)
 		{
 			if (mouseCursor)

@@ -191,7 +191,7 @@ namespace Fenratro.UI
 			Dictionary<CharacterProperty, int> skillProperty = new Dictionary<CharacterProperty, int>();
 			foreach (var item in character.Data)
 			{
-				if ((int)item.Key >= (int)CharacterProperty.SkillAttack && (int)item.Key <= (int)CharacterProperty.SkillMagicGain)
+				if ((int)item.Key >= (int)CharacterProperty.Fight && (int)item.Key <= (int)CharacterProperty.Qinggong)
 				{
 					int value = item.Value.Value;
 					skillProperty.Add(item.Key, value);

@@ -229,7 +229,7 @@ namespace Fenratro.UI
                 DisableEffectCell();
                 
 
-                if (normalItem.UseTIme == InventoryUseTime.Battle || normalItem.UseTIme == InventoryUseTime.Non)
+                if (normalItem.UseTIme == InventoryUseTime.Battle || normalItem.UseTIme == InventoryUseTime.None)
                 {
                     SetCell(warnimgImage, " ", StringTable($"InventoryTip{(int)normalItem.UseTIme}"));
                     isHide = false;

@@ -269,6 +269,27 @@ namespace Fenratro.UI
             }
         }
 
+        /// <summary>
+        /// 找出中心游標下的圖示
+        /// </summary>
+        public void GetMainIcon()
+        {
+            mainIcon = null;
+            Vector2 centerViewport = Camera.main.ScreenToViewportPoint(center.transform.position);
+            lock (icons)
+            {
+                foreach (var icon in icons)
+                {
+                    if (icon.inBrowserViewport && icon is WgMapIcon mapIcon
+                        && Vector2.Distance(Camera.main.ScreenToViewportPoint(mapIcon.transform.position), centerViewport) <= centerDetectRadius)
+                    {
+                        mainIcon = mapIcon;
+                        break;
+                    }
+                }
+            }
+        }
+
         public void ResetCenter()
         {
             center.transform.localPosition = new Vector3(0, 0, 0);

@@ -117,7 +117,7 @@ public class CompassController
             {
                 foreach (var item in trackedQuest.SideQuests)
                 {
-                    if (item.CurrentType != QuestType.Main)
+                    if (item.CurrentType != QuestState.InProgress)
                     {
                         continue;
                     }
@@ -193,7 +193,7 @@ public class CompassController
             }
             foreach (var item in trackId.SideQuests)
             {
-                if (item.CurrentType != QuestType.Main)
+                if (item.CurrentType != QuestState.InProgress)
                 {
                     continue;
                 }

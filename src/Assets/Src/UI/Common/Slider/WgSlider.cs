@@ -22,6 +22,9 @@ namespace Fenratro.UI {
             ratio = currentRatio;
             differ = currentDiffer;
         }
+        public void SetSliderValue(float value) {
+            slider.value = value;
+        }
         public void SliderOnValueChange(float value) {
             OnValueChange?.Invoke(value);
             textValue.text = string.Format("{0:0.00}", value * ratio + differ);

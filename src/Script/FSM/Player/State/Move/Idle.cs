@@ -116,26 +116,26 @@ namespace Fenratro.FSM.Player
                 {
                     case Key.Main:
                     case Key.Team:
-                        index = (int)UIMain.PageEnum.Team;
+                        index = (int)UITab.Team;
                         break;
                     case Key.Skill:
                     case Key.DpadUp:
-                        index = (int)UIMain.PageEnum.Skill;
+                        index = (int)UITab.Skill;
                         break;
                     case Key.Talent:
                     case Key.DpadDown:
-                        index = (int)UIMain.PageEnum.Talent;
+                        index = (int)UITab.Talent;
                         break;
                     case Key.Map:
                     case Key.DpadLeft:
-                        index = (int)UIMain.PageEnum.Map;
+                        index = (int)UITab.QuestMap;
                         break;
                     case Key.Alchemy:
                     case Key.DpadRight:
-                        index = (int)UIMain.PageEnum.Alchemy;
+                        index = (int)UITab.Alchemy;
                         break;
                     case Key.Achievement:
-                        index = (int)UIMain.PageEnum.Achievement;
+                        index = (int)UITab.Achievement;
                         break;
                     case Key.MouseRight:
                     case Key.MouseLeft:

@@ -81,7 +81,7 @@ namespace Fenratro.FSM.Player
                     return;
                 }
             }
-            if(target.velocity.magnitude < 0.1f)
+            if(fsm.target.velocity.magnitude < 0.1f)
             {
                 SendEvent("FINISHED");
             }

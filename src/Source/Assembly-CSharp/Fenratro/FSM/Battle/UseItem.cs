@@ -23,7 +23,7 @@ namespace Fenratro.FSM.Battle
 
             if (fsm.HasTalk)
             {
-                SendEvent("TALK".GetHashCode());
+                SendEvent("TALK");
             }
             else
             {

@@ -78,6 +78,11 @@ namespace Fenratro.GameInput
             }   
         }
 
+        public void SetCurrentInputNavigation(UIBehaviour behaviour)
+        {
+            SetCurrent(behaviour.gameObject);
+        }
+
         public virtual void OnLeftStickMove(Vector2 diretion)
         {
             ExecuteLeftStickMove(diretion);

@@ -119,10 +119,10 @@ namespace Fenratro.UI.Skill
             teammateTabController = new TeammatesController(Fenratro.Game.Teammates);
             teammateTabController.OnCharacterChange += OnCharacterChange;
 
-            learnedSkillController = new WgLearnedTreeController();
+            learnedSkillController = new WgLearnedTreeController(null);
             learnedSkillController.UpdataTree += Updatetree;
 
-            skillTreeController = new WgSkillTreeController();
+            skillTreeController = new WgSkillTreeController(null);
             skillTreeController.ShowSkillTip += skillTip.ShowTip;
             skillTreeController.HideTip += skillTip.Hide;
             skillTreeController.UpdateTree += learnedSkillController.UpdateModelView;

@@ -1,0 +1,9 @@
+using System;
+
+namespace Fenratro.Events
+{
+	[Serializable]
+	public class IntegerEvent : UnityEngine.Events.UnityEvent<int>
+	{
+	}
+}
