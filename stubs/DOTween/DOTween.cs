@@ -77,7 +77,7 @@ namespace DG.Tweening
 		internal float elapsed, waited;
 		internal object target;
 		internal Sequence owner;
-		internal TweenCallback onStart, onComplete;
+		internal TweenCallback onStart, onUpdate, onComplete;
 
 		internal float LoopsDuration { get { return loops < 0 ? float.PositiveInfinity : duration * loops; } }
 
@@ -109,6 +109,8 @@ namespace DG.Tweening
 			if (loopType == LoopType.Yoyo && loop % 2 == 1)
 				t = 1f - t;
 			Apply(loopType == LoopType.Incremental ? loop : 0, Evaluate(t));
+			if (withCallbacks)
+				onUpdate?.Invoke();
 			if (position >= LoopsDuration && !completed)
 			{
 				completed = true;
@@ -160,6 +162,14 @@ namespace DG.Tweening
 
 	public abstract class Tweener : Tween
 	{
+	}
+
+	// A sequence's callback: an empty tween that completes where it is placed.
+	internal sealed class CallbackTween : Tween
+	{
+		internal CallbackTween(TweenCallback callback) { onComplete = callback; }
+
+		internal override void Apply(int increments, float t) { }
 	}
 
 	public sealed class Sequence : Tween

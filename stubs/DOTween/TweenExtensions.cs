@@ -20,6 +20,8 @@ namespace DG.Tweening
 
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween { t.onStart = action; return t; }
 
+		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween { t.onUpdate = action; return t; }
+
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween { t.onComplete = action; return t; }
 
 		public static Sequence Append(this Sequence s, Tween t) { return s.Place(s.End, t); }
@@ -27,6 +29,8 @@ namespace DG.Tweening
 		public static Sequence Join(this Sequence s, Tween t) { return s.Place(s.LastStart, t); }
 
 		public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s.Place(atPosition, t); }
+
+		public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s.Place(s.End, new CallbackTween(callback)); }
 
 		public static Sequence AppendInterval(this Sequence s, float interval) { s.Interval(interval); return s; }
 	}

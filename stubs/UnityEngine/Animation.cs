@@ -7,7 +7,6 @@ namespace UnityEngine
 {
 	public struct Keyframe
 	{
-		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
 		public float time { get; set; }
 		public float value { get; set; }
 		public float inTangent { get; set; }
@@ -18,7 +17,6 @@ namespace UnityEngine
 	public class AnimationCurve
 	{
 		List<Keyframe> list = new List<Keyframe>();
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 		public Keyframe[] keys { get => list.ToArray(); set => list = value.OrderBy(k => k.time).ToList(); }
 		public int length => list.Count;
 		// cubic Hermite between the keys around the time, clamped outside them
@@ -175,7 +173,6 @@ namespace UnityEngine
 
 	public class AnimationState
 	{
-		public AnimationClip clip { get; internal set; }
 		public string name { get; internal set; }
 	}
 

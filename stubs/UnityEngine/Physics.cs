@@ -66,7 +66,6 @@ namespace UnityEngine
 	public class Collision
 	{
 		public Collider collider { get; set; }
-		public Transform transform => collider != null ? collider.transform : null;
 		public ContactPoint[] contacts { get; set; } = new ContactPoint[0];
 	}
 
@@ -102,8 +101,6 @@ namespace UnityEngine
 	{
 		public Vector3 velocity { get; set; }
 		public float mass { get; set; } = 1f;
-		public float drag { get; set; }
-		public float angularDrag { get; set; } = 0.05f;
 		public bool useGravity { get; set; } = true;
 		public bool isKinematic { get; set; }
 		public RigidbodyConstraints constraints { get; set; }

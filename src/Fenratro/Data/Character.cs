@@ -174,7 +174,7 @@ namespace Fenratro.Data
 				exp = ExpGain(this, exp);
 
 			int last = Level;
-			AddExp(exp);
+			base.AddExp(exp);
 			if (Level != last)
 			{
 				int levels = Level - last;
@@ -230,14 +230,14 @@ namespace Fenratro.Data
 		}
 
 		/// <summary>
-		/// 讀取完成: 接上武功學會的事件, 套用稱號
+		/// 讀取完成: 接上武功學會的事件, 由 NicknameID 取回稱號 (稱號加成已在存檔的 Extra 中)
 		/// </summary>
 		public void Initialized()
 		{
 			SkillTree.SkillLearned -= OnSkillLearned;
 			SkillTree.SkillLearned += OnSkillLearned;
 			if (!string.IsNullOrEmpty(NicknameID) && Nickname == null)
-				EquipNickName(NicknameID);
+				Nickname = Game.Data.Get<NicknameItem>(NicknameID);
 		}
 
 		private void OnSkillLearned(string skillId)

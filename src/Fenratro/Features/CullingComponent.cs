@@ -18,7 +18,10 @@ namespace Fenratro.Features
 		/// </summary>
 		public int CurrentLevelIndex { get; private set; } = int.MaxValue;
 
-		public bool Visible { get; set; }
+		/// <summary>
+		/// 在某個距離帶內
+		/// </summary>
+		public bool Visible => CurrentLevelIndex != int.MaxValue;
 
 		public void OnEnabled(Entity e)
 		{

@@ -47,7 +47,7 @@ namespace Fenratro.Features
 			var points = item.Item.Points;
 			if (points == null || points.Count == 0)
 			{
-				Strategy.Arrive();
+				Strategy.Go(origin);
 				return;
 			}
 			index %= points.Count;
@@ -63,7 +63,7 @@ namespace Fenratro.Features
 			var points = item.Item.Points;
 			if (points == null || points.Count == 0)
 			{
-				Strategy.Arrive();
+				Strategy.Go(origin);
 				return;
 			}
 			if (points.Count > 1 && (index + step >= points.Count || index + step < 0))
@@ -91,7 +91,7 @@ namespace Fenratro.Features
 			var points = item.Item.Points;
 			if (points == null || points.Count == 0)
 			{
-				Strategy.Arrive();
+				Strategy.Go(origin);
 				return;
 			}
 			Strategy.Go(points[Random.Range(0, points.Count)]);

@@ -21,6 +21,11 @@ namespace Fenratro.UI
 
 		protected UIInputSelectable blockInputSelectable;
 
+		/// <summary>
+		/// 目前狀態的輸入區塊
+		/// </summary>
+		protected UIInputSelectable current => blockInputSelectable;
+
 		public int NowState { get; private set; }
 
 		public Action OnClose;
@@ -92,6 +97,11 @@ namespace Fenratro.UI
 		{
 			inputs.TryGetValue(state, out blockInputSelectable);
 			blockInputSelectable?.EnterState();
+		}
+
+		protected void OnStateEnter(Enum state)
+		{
+			OnStateEnter(Convert.ToInt32(state));
 		}
 
 		public virtual void OnKeyDown(InputEventArgs e)

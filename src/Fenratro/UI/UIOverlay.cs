@@ -21,6 +21,19 @@ namespace Fenratro.UI
 			return Instantiate(prefab, transform);
 		}
 
+		/// <summary>
+		/// 複製按鈕到這一層並接管輸入
+		/// </summary>
+		public void CreateWidgetByButtons(WgButton[] buttons)
+		{
+			var block = CreateWidget<UIBlock>(null);
+			foreach (var button in buttons)
+			{
+				block.InputSelectable.SetInputButton(Instantiate(button, block.transform));
+			}
+			Init(new List<UIInputSelectable> { block.InputSelectable });
+		}
+
 		public void Init(List<UIInputSelectable> inputSelectables)
 		{
 			for (int i = 0; i < inputSelectables.Count; i++)

@@ -9,7 +9,7 @@ namespace Fenratro.UI
 	public class UIScrollCellBase : WgButton
 	{
 		[SerializeField]
-		protected Text text;
+		public Text text;
 
 		public virtual void SetCellView(object param)
 		{

@@ -468,7 +468,7 @@ namespace Fenratro.Features
 				case1 = Npc.AppearCondition.GetValue<bool>();
 			}
 
-			if (Npc.AppearTimes != null && Npc.AppearTimes.Count >= 0) {
+			if (Npc.AppearTimes != null && Npc.AppearTimes.Count > 0) {
 				int current = Game.Time.CurrentTime.Hour;
 				case2 = Npc.AppearTimes.Any(range => range.Item1 <= current && range.Item2 >= current);
 			}
@@ -614,7 +614,7 @@ namespace Fenratro.Features
 			var interactiveCom = Owner.GetComponent<InteractiveComponent>(); 
 			if (interactiveCom != null) {
 				var mouseInteractive = go.AddComponent<MouseInteractive>();
-				if (mouseInteractive == null) {
+				if (mouseInteractive != null) {
 					mouseInteractive.Click = new MouseInteractive.MouseEvent();
 					mouseInteractive.Click.AddListener(interactiveCom.OnClick);
 				}

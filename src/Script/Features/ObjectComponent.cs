@@ -41,6 +41,8 @@ namespace Fenratro.Features
         public virtual void OnEnabled(Entity e)
         {
             Owner = e;
+            PlayerEnter += entity => Game.PlayerFSM?.OnPlayerEnter(entity);
+            PlayerLeave += entity => Game.PlayerFSM?.OnPlayerLeave(entity);
         }
 
         public virtual void OnDisabled(Entity e)

@@ -23,6 +23,7 @@ namespace UnityEngine
 		public readonly float height;
 
 		public SpaceAttribute() { height = 8f; }
+		public SpaceAttribute(float height) { this.height = height; }
 	}
 
 	public sealed class RangeAttribute : PropertyAttribute

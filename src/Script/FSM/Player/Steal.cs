@@ -555,7 +555,7 @@ namespace Fenratro.FSM.Player
             //NPC目光瞬間對向偷竊者，回到原來的樣子
             fsm.animation.Steal = false;
             var nearestNpc = entity?.GetComponent<NpcObjectComponent>();
-            noticeFace = nearestNpc.Object.transform.rotation;
+            noticeFace = nearestNpc?.Object != null ? nearestNpc.Object.transform.rotation : noticeFace;
 
             if (nearestNpc?.Npc != null)
             {

@@ -307,7 +307,7 @@ namespace Fenratro.FSM.Player
             }
         }
 
-        internal HashSet<Artemis.Entity> NearEntities { get; private set; }
+        internal HashSet<Artemis.Entity> NearEntities { get; private set; } = new HashSet<Artemis.Entity>();
 
         internal Artemis.Entity NearestEntity { get; private set; }
 
@@ -412,8 +412,8 @@ namespace Fenratro.FSM.Player
             (AnimationClip s, AnimationClip r, AnimationClip l) LoadRunClips(string sprint, string turnRight, string turnLeft)
             {
                 return (Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + sprint + ".anim"),
-                        Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnLeft + ".anim"),
-                        Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnRight + ".anim"));
+                        Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnRight + ".anim"),
+                        Resource.Load<AnimationClip>(GameConfig.NpcAnimationPath + turnLeft + ".anim"));
             }
         }
 
@@ -430,7 +430,7 @@ namespace Fenratro.FSM.Player
             animation = player.GetComponent<PlayerAnimationComponent>();
             positionComponent = player.GetComponent<PositionComponent>();
 
-            while (Player == null)
+            if (Player == null)
             {
                 Player = GameObject.FindGameObjectWithTag("Player");
             }
@@ -537,7 +537,7 @@ namespace Fenratro.FSM.Player
                 Artemis.Entity nearestEntity = null;
                 float distance = float.MaxValue;
 
-                foreach (var entity in NearEntities)
+                foreach (var entity in NearEntities.ToList())
                 {
                     try
                     {

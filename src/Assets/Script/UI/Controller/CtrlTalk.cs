@@ -3,7 +3,6 @@ using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
 using Artemis;
-using Fenratro.Attribute;
 using Fenratro.Audio;
 using Fenratro.Data;
 using Fenratro.Features;

@@ -8,6 +8,7 @@ using Newtonsoft.Json;
 using Ninject;
 using System.Threading.Tasks;
 using Fenratro.Data;
+using Fenratro.Mod;
 
 namespace Fenratro.Platform
 {
@@ -242,6 +243,21 @@ namespace Fenratro.Platform
             {
                 return false;
             }
+        }
+
+        public Task<bool> UpdateModAsync(ModInfo info, bool create = false)
+        {
+            return Task.FromResult(false);
+        }
+
+        public Task<bool> SyncMods()
+        {
+            return Task.FromResult(false);
+        }
+
+        public List<ModInfo> GetMods()
+        {
+            return new List<ModInfo>();
         }
     }
 }

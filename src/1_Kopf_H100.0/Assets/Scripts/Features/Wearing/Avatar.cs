@@ -1037,7 +1037,7 @@ namespace Fenratro.Features.Wearing
 
         void CheckCharacter(ICharacter data)
         {
-            if (data.GetHashCode() != _lastHash)
+            if (data?.GetHashCode() != _lastHash)
             {
                 RemoveListener();
                 _characterData = data;
@@ -1261,7 +1261,7 @@ namespace Fenratro.Features.Wearing
         async void ChangeUnderwear(AppearanceItem appearanceItem)
         {
             string modelPath = GameConfig.DefaultBaseModelPath;
-            string backupModelPath = string.Format(GameConfig.HumanModelPathFormat, appearanceItem.ModelName);
+            string backupModelPath = string.Format(GameConfig.HumanModelPathFormat, appearanceItem?.ModelName);
             if (appearanceItem != null && !string.IsNullOrEmpty(appearanceItem.ModelName))
             {
                 if (appearanceItem.ModelName.StartsWith("ma"))

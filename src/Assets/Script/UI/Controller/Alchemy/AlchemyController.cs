@@ -1,6 +1,7 @@
 namespace Fenratro.UI
 {
     using Battle;
+    using Fenratro.Battle;
     using Data;
     using Flow;
     using System;
@@ -133,7 +134,7 @@ namespace Fenratro.UI
         private void GetSkills()
         {
             // 先取得角色技能樹
-            List<CharacterData> characters = Game.Teammates.GetAllData<CharacterData>();
+            var characters = Game.Teammates.GetAllData<CharacterData>();
             foreach (var item in characters)
             {
                 foreach (var item2 in item.SkillTree.LearnedSkill)

@@ -15,7 +15,7 @@ namespace Fenratro.UI
         private Image hintImage;
         #endregion
         #region Method
-        public void SetHint(string text, bool enabled)
+        public void SetHint(string text, bool enabled = true)
         {
             hintImage.gameObject.SetActive(enabled);
             hintText.text = text;

@@ -123,7 +123,7 @@ namespace Fenratro.UI
                     inventoryController.Close -= ui.Close;
                     inventoryController.RemoveView(inventory);
                 }
-                OnStateEnter(State.Reforge);
+                OnStateEnter((int)State.Reforge);
             };
             inventoryController.AddView(inventory);
         }

@@ -1,0 +1,7 @@
+namespace Fenratro.UI
+{
+	public enum UIAnimationType
+	{
+		None
+	}
+}

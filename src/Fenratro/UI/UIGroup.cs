@@ -1,0 +1,7 @@
+namespace Fenratro.UI
+{
+	public enum UIGroup
+	{
+		Gui
+	}
+}
