@@ -215,7 +215,7 @@ namespace rail
 
 		public IRailFile CreateFile(string filename, out RailResult result)
 		{
-			Directory.CreateDirectory(Folder);
+			Directory.CreateDirectory(Path.GetDirectoryName(PathOf(filename)));
 			File.WriteAllBytes(PathOf(filename), new byte[0]);
 			result = RailResult.kSuccess;
 			return new IRailFile(PathOf(filename), new byte[0]);
@@ -240,7 +240,7 @@ namespace rail
 
 		static List<string> Names()
 		{
-			return Directory.Exists(Folder) ? Directory.GetFiles(Folder).Select(Path.GetFileName).OrderBy(n => n).ToList() : new List<string>();
+			return Directory.Exists(Folder) ? Directory.GetFiles(Folder, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(Folder, f).Replace('\\', '/')).OrderBy(n => n).ToList() : new List<string>();
 		}
 	}
 

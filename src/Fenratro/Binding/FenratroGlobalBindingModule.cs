@@ -35,7 +35,7 @@ namespace Fenratro
             Bind<ITeammate>().To<Teammate>().InSingletonScope();
             Bind<ITimeSystem>().To<TimeSystem>().InSingletonScope();
             Bind<IAudioManager>().To<AudioManager>().InSingletonScope();
-            Bind<IEventRouter>().To<EventRouter>().InSingletonScope();
+            Bind<IEventRouter>().ToMethod(context => context.Kernel.Get<EventRouter>()).InSingletonScope();
             Bind<IWorldPreLoader>().To<WorldPreLoader>().InSingletonScope();
             
             Bind<EventRouter>().ToSelf().InSingletonScope();
@@ -48,6 +48,10 @@ namespace Fenratro
             Bind<AchievementManager>().ToSelf().InSingletonScope();
             Bind<CharacterManager>().ToSelf().InSingletonScope();
             Bind<ICoroutineRunner>().ToMethod(context => context.Kernel.Get<UpdaterManager>()).InSingletonScope();
+            Bind<ResourceManager>().ToMethod(context => (ResourceManager)context.Kernel.Get<IResourceProvider>());
+            Bind<TimeSystem>().ToMethod(context => (TimeSystem)context.Kernel.Get<ITimeSystem>());
+            Bind<WorldPreLoader>().ToMethod(context => (WorldPreLoader)context.Kernel.Get<IWorldPreLoader>());
+            Bind<NormalEventController>().ToSelf().InSingletonScope();
         }
 
         private SystemSetting OnCreateSystemSetting(IContext context) =>

@@ -56,11 +56,11 @@ namespace Fenratro.Data
 		{
 			const BindingFlags flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
 			name = name.Trim();
-			MemberInfo member = typeof(T).GetProperty(name, flags);
+			MemberInfo member = typeof(T).GetProperties(flags).FirstOrDefault(p => p.Name == name && p.CanWrite);
 			Type type = (member as PropertyInfo)?.PropertyType;
-			if (member == null || !((PropertyInfo)member).CanWrite)
+			if (member == null)
 			{
-				member = typeof(T).GetField(name, flags);
+				member = typeof(T).GetFields(flags).FirstOrDefault(f => f.Name == name);
 				type = (member as FieldInfo)?.FieldType;
 			}
 			if (member == null)

@@ -11,7 +11,7 @@ namespace Fenratro.Data
 	/// <summary>
 	/// 任務 (主任務與其子任務)
 	/// </summary>
-	public class QuestItem : Item, IAfterItemParse, IMapInfoBase
+	public class QuestItem : Item, IAfterItemParse, IQuestInfo
 	{
 		public string Name { get; set; }
 

@@ -55,7 +55,8 @@ namespace Fenratro
         }
         private AudioController OnCreateAudioController(IContext context)
         {
-            if (!UnityEngine.Object.FindObjectOfType<AudioController>())
+            var found = UnityEngine.Object.FindObjectOfType<AudioController>();
+            if (!found)
             {
                 var prefab = Resources.Load<GameObject>("Audio/Audio");
                 var main = Kernel.Get<GameObject>(GameConfig.MainGameObjectName);
@@ -64,7 +65,7 @@ namespace Fenratro
                     return UnityEngine.Object.Instantiate(prefab.GetComponent<AudioController>(), main.transform);
                 }
             }
-            return null;
+            return found;
         }
         private UpdaterManager OnCreateUpdaterManager(IContext context)
         {

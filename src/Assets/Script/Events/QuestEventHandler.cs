@@ -522,7 +522,7 @@ namespace Fenratro.Events
             data.InProgressQuest.Remove(quest.Id);
             quest.CurrentType = QuestState.Failed;
             data.FailQuest.Add(quest.Id);
-            trigger?.ForEach((t) => t.RemoveThisTrigger());
+            trigger?.ToList().ForEach((t) => t.RemoveThisTrigger());
 
             TimerUnregister(quest);
             OnQuestEnded(quest);

@@ -104,11 +104,11 @@ namespace Fenratro.UI
             {
                 return;
             }
+            repairCost = ComputeRepairCosts(SelectItems.Values.ToList());
             foreach (var item in SelectItems)
             {
                 ApplyRepair(item.Value);
             }
-            repairCost = ComputeRepairCosts(SelectItems.Values.ToList());
             haveMoey -= repairCost;
             new SetMoneyAction
             {
