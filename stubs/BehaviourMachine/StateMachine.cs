@@ -60,7 +60,8 @@ namespace BehaviourMachine
 	{
 		ParentBehaviour owner;
 
-		public List<StateTransition> transitions = new List<StateTransition>();
+		// an array, replaced on add and remove: a state may remove its transitions while walking them
+		public StateTransition[] transitions = new StateTransition[0];
 
 		// The machine holding this state: the other ParentBehaviour on this GameObject.
 		public ParentBehaviour parent
@@ -72,11 +73,11 @@ namespace BehaviourMachine
 		public StateTransition AddTransition(int eventID)
 		{
 			var t = new StateTransition { eventID = eventID };
-			transitions.Add(t);
+			transitions = transitions.Append(t).ToArray();
 			return t;
 		}
 
-		public void RemoveTransition(StateTransition transition) { transitions.Remove(transition); }
+		public void RemoveTransition(StateTransition transition) { transitions = transitions.Where(t => t != transition).ToArray(); }
 
 		// A state sends through its machine, and only while it is the machine's enabled state.
 		public bool SendEvent(int eventID) { return parent && parent.enabledState == this && parent.SendEvent(eventID); }

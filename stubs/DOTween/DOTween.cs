@@ -46,6 +46,7 @@ namespace DG.Tweening
 		{
 			if (!runner)
 			{
+				active.Clear();
 				var go = new GameObject("[DOTween]");
 				UnityEngine.Object.DontDestroyOnLoad(go);
 				runner = go.AddComponent<DOTweenComponent>();

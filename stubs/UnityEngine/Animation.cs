@@ -16,7 +16,7 @@ namespace UnityEngine
 	[Serializable]
 	public class AnimationCurve
 	{
-		List<Keyframe> list = new List<Keyframe>();
+		[SerializeField] List<Keyframe> list = new List<Keyframe>();
 		public Keyframe[] keys { get => list.ToArray(); set => list = value.OrderBy(k => k.time).ToList(); }
 		public int length => list.Count;
 		// cubic Hermite between the keys around the time, clamped outside them

@@ -171,9 +171,17 @@ namespace UnityEngine
 
 		static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true)))
+			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField), true) || IsEngineProperty(f)))
 				return false;
 			return IsSerializable(f.FieldType);
+		}
+
+		// the engine serialises its components' settable properties too (Animator.runtimeAnimatorController, Text.text, ...)
+		static bool IsEngineProperty(FieldInfo f)
+		{
+			var t = f.DeclaringType;
+			return t.Namespace != null && t.Namespace.StartsWith("UnityEngine") && t.Assembly == typeof(Object).Assembly && f.Name.EndsWith(">k__BackingField")
+				&& t.GetProperty(f.Name.Substring(1, f.Name.IndexOf('>') - 1))?.GetSetMethod() != null;
 		}
 
 		static bool IsSerializable(Type t)

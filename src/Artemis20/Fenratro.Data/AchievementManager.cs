@@ -102,7 +102,7 @@ namespace Fenratro.Data
                 return;
             }
 
-            var bb = item.Mode == AchievementMode.Total ? Game.Blackboard : (BlackBoard)this;
+            var bb = item.Mode == AchievementMode.OneGame ? Game.Blackboard : (BlackBoard)this;
             List<string> triggerEntry = new List<string>();
 
             TriggerMultiCondition trigger;
@@ -198,7 +198,7 @@ namespace Fenratro.Data
             {
                 if (item.DayLimited < currentDay)
                 {
-                    var bb = item.Mode == AchievementMode.Total ? Game.Blackboard : (BlackBoard)this;
+                    var bb = item.Mode == AchievementMode.OneGame ? Game.Blackboard : (BlackBoard)this;
                     if (bb.TriggerList().ContainsKey(item.Id))
                     {
                         var triggers = bb.TriggerList(item.Id);

@@ -450,7 +450,7 @@ namespace Fenratro
 				&& GameConfig.IsAssetBundleLoadScene
 				&& scene.name.Contains("Main"))
 			{
-                if (Platform.GetFileCount() > 0)
+                if (Platform.ListFile().Count > 0)
                 {
                     FSM.SendEvent("TITLE");
                 }

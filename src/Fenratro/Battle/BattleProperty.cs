@@ -32,12 +32,12 @@ namespace Fenratro.Battle
 		Sprained = 407,
 		Frozen = 409,
 
-		// 天賦 (連續五項)
-		Critical = 500,
-		Release = 501,
-		Combo = 502,
-		CounterAttack = 503,
-		Trick = 504,
+		// 天賦 (連續五項, 與 TalentProperty 回合/暴擊… 同值)
+		Critical = 201,
+		Release = 202,
+		Combo = 203,
+		CounterAttack = 204,
+		Trick = 205,
 		Dodge = 520,
 
 		Attack = 600,

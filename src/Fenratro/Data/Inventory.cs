@@ -51,10 +51,13 @@ namespace Fenratro.Data
 				int last = stack.Count;
 				stack.Count += count;
 				OnItemCountChanged(stack.ItemId, last, stack.Count);
+				// the added part, as listeners of ItemAdded (quest item counts) expect
+				OnItemAdded(new InventoryEx {ItemId = stack.ItemId, Count = count});
 				return;
 			}
 
-			if (Contains(item))
+			// a stack taken from another inventory stays that inventory's: this one gets its own
+			if (Contains(item) || !(item.Item is EquipInventoryItem))
 				item = item.Clone();
 			item.Count = count;
 			base.Add(item);
@@ -71,10 +74,15 @@ namespace Fenratro.Data
 				return;
 
 			int last = stack.Count;
-			stack.Count = Math.Max(0, last - count);
-			if (stack.Count == 0)
+			// a slot taken out whole keeps its count (an equipment piece going to a slot is still one piece)
+			if (last - count <= 0)
 				base.Remove(stack);
-			OnItemCountChanged(stack.ItemId, last, stack.Count);
+			else
+			{
+				stack.Count = last - count;
+				OnItemRemoved(new InventoryEx {ItemId = stack.ItemId, Count = count});
+			}
+			OnItemCountChanged(stack.ItemId, last, Math.Max(0, last - count));
 		}
 
 		public override bool Remove(InventoryEx item)
@@ -82,7 +90,7 @@ namespace Fenratro.Data
 			var stack = Find(i => i != null && i.IsTheSame(item));
 			if (stack == null)
 				return false;
-			Remove(stack, stack.Count);
+			Remove(stack, 1);
 			return true;
 		}
 

@@ -7,6 +7,7 @@ namespace Fenratro.Flow
 	/// <summary>
 	/// 依序執行所有動作
 	/// </summary>
+	[Newtonsoft.Json.JsonObject]
 	public class MultiAction : ActionNode, IEnumerable<ActionNode>
 	{
 		public List<ActionNode> actionListNode = new List<ActionNode>();

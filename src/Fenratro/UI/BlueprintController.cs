@@ -109,47 +109,41 @@ namespace Fenratro.UI
 			}
 		}
 
+		/// <summary>
+		/// 費用如淬鍊: 放入材料的售價總和
+		/// </summary>
 		private void Refresh()
 		{
 			int haveMoney = Game.PlayData.Player.Data[CharacterProperty.Money].Value;
 			costsMoney = materials.Sum(m => m?.Item?.SellPrice ?? 0);
 			UpdateMoney?.Invoke(haveMoney, costsMoney);
-			UpdateForgeProperty?.Invoke(equip, forge, CreateForgeItem(), HurtAddition());
+			UpdateForgeProperty?.Invoke(equip, forge, CreateForgeItem(), 0);
 			SetConfirmState?.Invoke(materials.All(m => m != null) && costsMoney <= haveMoney);
 		}
 
 		/// <summary>
-		/// 材料硬度的總和加到傷害上
-		/// </summary>
-		private int HurtAddition()
-		{
-			return materials.Sum(m => (m?.Item as NormalInventoryItem)?.Hardness ?? 0);
-		}
-
-		/// <summary>
-		/// 鍛造出的裝備: 品級取材料中最低的, 耐久與重量為材料的總和
+		/// 鍛造出的裝備, 記下用掉的材料 (拆解時退回)
 		/// </summary>
 		private InventoryEx CreateForgeItem()
 		{
-			List<InventoryEx> used = materials.Where(m => m != null).ToList();
 			InventoryEx final = new InventoryEx() { ItemId = forge.BaseEquipId };
-			final.Level = used.Count > 0 ? used.Min(m => m.Level) : InventoryLevel.White;
-			final.MaxDurability = used.Sum(m => m.Item.Durability);
-			final.Weight = used.Sum(m => m.Item.Weight);
-			final.ForgeMaterials = used.GroupBy(m => m.ItemId).ToDictionary(g => g.Key, g => g.Count());
+			final.ForgeMaterials = materials.Where(m => m != null).GroupBy(m => m.ItemId).ToDictionary(g => g.Key, g => g.Count());
 			return final;
 		}
 
 		/// <summary>
-		/// 在鍛造屬性顯示的範圍內決定傷害
+		/// 傷害與孔數在鍛造屬性顯示的範圍內 (WgForgeProperty)
 		/// </summary>
 		private void RollHurt(InventoryEx final)
 		{
+			if (final.Item?.ParentType == InventoryType.Weapon)
+			{
+				final.QuenchHoleCount = final.Level == InventoryLevel.White ? 0 : final.Level == InventoryLevel.Green ? UnityEngine.Random.Range(0, 2) : final.Level == InventoryLevel.Blue ? UnityEngine.Random.Range(1, 3) : 2;
+			}
 			HurtRang range = forge.HurtRangs.Find(x => x.Level == final.Level);
-			if (final.Item == null || final.Hurt == null || range == null)
+			if (final.Hurt == null || range == null)
 				return;
 
-			int hurtAddition = HurtAddition();
 			foreach (HurtType type in forge.HurtType)
 			{
 				int hurt = equip.Hurt[type];
@@ -157,8 +151,8 @@ namespace Fenratro.UI
 					continue;
 
 				float baseHurt = type != default(HurtType) ? hurt * .5f : 0f;
-				float min = Mathf.RoundToInt((baseHurt + range.HurtRange.Min + hurtAddition) * (1.0f - range.FloatRate * .01f));
-				float max = Mathf.RoundToInt(baseHurt + range.HurtRange.Max + hurtAddition);
+				float min = Mathf.RoundToInt((baseHurt + range.HurtRange.Min) * (1.0f - range.FloatRate * .01f));
+				float max = Mathf.RoundToInt(baseHurt + range.HurtRange.Max);
 				if (forge.HasRoof)
 				{
 					min = Mathf.Min(min, forge.RoofValue);

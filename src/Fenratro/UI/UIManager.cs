@@ -207,6 +207,13 @@ namespace Fenratro.UI
 				foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					var fieldType = field.FieldType;
+					// Unity's serializer leaves no serialized list or array null
+					if ((fieldType.IsArray || fieldType.IsGenericType && fieldType.GetGenericTypeDefinition() == typeof(List<>))
+						&& (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null) && field.GetValue(component) == null)
+					{
+						field.SetValue(component, fieldType.IsArray ? Array.CreateInstance(fieldType.GetElementType(), 0) : Activator.CreateInstance(fieldType));
+						continue;
+					}
 					bool isGameObject = fieldType == typeof(GameObject);
 					if (!isGameObject && (!typeof(Component).IsAssignableFrom(fieldType) || fieldType.IsAbstract)
 						|| !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null
@@ -215,6 +222,7 @@ namespace Fenratro.UI
 						continue;
 					}
 					var child = new GameObject(field.Name);
+					child.AddComponent<RectTransform>();
 					child.transform.SetParent(component.transform, false);
 					if (isGameObject)
 					{

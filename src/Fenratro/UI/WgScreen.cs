@@ -24,6 +24,7 @@ namespace Fenratro.UI
 		protected override void Start()
 		{
 			base.Start();
+			isFullScreen = GameSetting.FullScreen;
 			if (blockTitle != null)
 			{
 				blockTitle.text = StringTable?.GetValue("UISettingScreen");
@@ -45,12 +46,14 @@ namespace Fenratro.UI
 			{
 				toggleFullScreen.IsOn = isFullScreen;
 			}
+			new GraphicsSettingController { Model = GameSetting.Graphics }.ApplySetting();
 		}
 
 		public override void Apply()
 		{
 			GameSetting.FullScreen = isFullScreen;
 			Screen.SetResolution(Mathf.Max(640, (int)GameSetting.WindowSizeX), Mathf.Max(480, (int)GameSetting.WindowSizeY), GameSetting.FullScreen);
+			new GraphicsSettingController { Model = GameSetting.Graphics }.ApplySetting();
 			GameSetting.SaveToFile();
 		}
 	}

@@ -751,7 +751,7 @@ namespace Fenratro.Features
 			if (currentValue > 0) {
                 var closest = (int)CullingManager.GetValueByLevel(CullingLevel.Closest);
                 var near = (int)CullingManager.GetValueByLevel(CullingLevel.Near);
-                if (currentValue.Between(closest, near)) {
+                if (currentValue.Between(closest, near, true)) {
                     PlayerEnter?.Invoke(Owner);
                 }
             }

@@ -105,8 +105,8 @@ namespace Fenratro.Map
                     param.Position = new Vector3(i * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize, GetLinksAverageHeight(i, j), j * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize);
                     manager.CreateEntity(EntityType.NAVMESH, $"navmesh_x{i}_z{j}", param);
 
-                    pos.x = i;
-                    pos.y = j;
+                    pos.x = i * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize;
+                    pos.y = j * NavMeshSettings.BlockSize + NavMeshSettings.HalfBlockSize;
                     if (!createdBlocks.ContainsKey(pos))
                     {
                         var block = CreateTile(ref pos);

@@ -29,7 +29,7 @@ namespace Fenratro.Mod
                 var dic = systemSetting.IsRemoteMod ? remoteMods : localMods;
                 if (dic.ContainsKey(systemSetting.CurrentMod))
                 {
-                    path = dic[systemSetting.CurrentMod].path + "\\Mod.config";
+                    path = Path.Combine(dic[systemSetting.CurrentMod].path, ModInfo.FileName);
                 }
 
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))

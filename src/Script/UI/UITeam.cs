@@ -82,13 +82,18 @@ namespace Fenratro.UI
 			teammateTabController.OnCharacterChange += overview.SetData;
 		}
 
+		private void EnterTeammates() => EnterState((int)State.Teammmates);
+		private void EnterInventoryTypes() => EnterState((int)State.InventoryTypes);
+		private void EnterInventory() => EnterState((int)State.Inventory);
+		private void EnterOverview() => EnterState((int)State.CharacterOverview);
+
 		private void AddListeners()
 		{
 			//切換分頁
-			teammareTabs.EnterBlock += () => EnterState((int)State.Teammmates);
-			inventoryTabs.EnterBlock += () => EnterState((int)State.InventoryTypes);
-			inventory.EnterBlock += () => EnterState((int)State.Inventory);
-			overview.EnterBlock += () => EnterState((int)State.CharacterOverview);
+			teammareTabs.EnterBlock += EnterTeammates;
+			inventoryTabs.EnterBlock += EnterInventoryTypes;
+			inventory.EnterBlock += EnterInventory;
+			overview.EnterBlock += EnterOverview;
 			overview.OnEquipmentSelect += tip.ShowTip;
 			overview.OnEquipmentDeselect += tip.Hide;
 			overview.OnEquipmentCancel += inventoryController.UseItem;
@@ -131,10 +136,10 @@ namespace Fenratro.UI
 				teammateTabController.OnClose();
 				teammateTabController.RemoveView(teammareTabs);
 			}
-			teammareTabs.EnterBlock -= () => EnterState((int)State.Teammmates);
-			inventoryTabs.EnterBlock -= () => EnterState((int)State.InventoryTypes);
-			inventory.EnterBlock -= () => EnterState((int)State.Inventory);
-			overview.EnterBlock -= () => EnterState((int)State.CharacterOverview);
+			teammareTabs.EnterBlock -= EnterTeammates;
+			inventoryTabs.EnterBlock -= EnterInventoryTypes;
+			inventory.EnterBlock -= EnterInventory;
+			overview.EnterBlock -= EnterOverview;
 			overview.OnEquipmentSelect -= tip.ShowTip;
 			overview.OnEquipmentDeselect -= tip.Hide;
 			overview.OnEquipmentCancel -= inventoryController.UseItem;

@@ -199,7 +199,7 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		// Art is not here: a sprite or texture is a blank placeholder of that name; prefabs and anything else are absent.
+		// Art is not here: a sprite, texture or audio clip is a blank placeholder of that name; prefabs and anything else are absent.
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
@@ -211,6 +211,8 @@ namespace UnityEngine
 				return Sprite.Create(new Texture2D(32, 32) { name = name }, new Rect(0, 0, 32, 32), new Vector2(0.5f, 0.5f));
 			if (systemTypeInstance == typeof(Texture2D) || systemTypeInstance == typeof(Texture))
 				return new Texture2D(32, 32) { name = name };
+			if (systemTypeInstance == typeof(AudioClip))
+				return new AudioClip { name = name };
 			return null;
 		}
 

@@ -258,7 +258,7 @@ namespace Fenratro.Data
 
         public void OnEvent(BattleEventType type, params object[] args)
         {
-            luaEvent[BufferOrder.Zero].OnEvent(type, args);
+            luaEvent[BufferOrder.Zero]?.OnEvent(type, args);
         }
 
         public void AddLuaEvnet(string characterId, ILuaScript lua)

@@ -325,7 +325,7 @@ namespace Fenratro.Platform
 							byte[] data = new byte[file.GetSize()];
 							file.Read(data, (uint)data.Length);
 							TitleSave sdata = GameDataHepler.GetTitleSave(data);
-							data_list.Add(sdata);
+							if (sdata != null) data_list.Add(sdata);
 						}
 						catch(Exception e)
 						{

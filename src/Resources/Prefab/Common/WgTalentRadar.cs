@@ -57,7 +57,7 @@ namespace Fenratro.UI
 		{
 			talents = new Dictionary<TalentProperty, RadarTalentData>();
 
-			foreach (TalentProperty type in System.Enum.GetValues(typeof(TalentType)))
+			foreach (TalentProperty type in System.Enum.GetValues(typeof(TalentProperty)))
 			{
 				talents.Add(type, new RadarTalentData());
 				talents[type].talentType = type;

@@ -62,7 +62,7 @@ namespace Fenratro.UI
 		private void OnTabChanged(int index)
 		{
 			var previous = controller.TeammateTagIndex;
-			if (characterTags.Count > index)
+			if (characterTags.Count > previous)
 			{
 				var tag = characterTags[previous];
 				if (tag != null)

@@ -13,7 +13,7 @@ namespace Fenratro.FSM.Battle
 		{
 			base.OnEnable();
 
-			var list = fsm.preCreateInfos;
+			var list = new List<Fenratro.Battle.BattleCreateInfo>(fsm.preCreateInfos);
 			if(!list.HasData())
 			{
 				SendEvent(nextState);
@@ -42,7 +42,7 @@ namespace Fenratro.FSM.Battle
 			{
                 // 轉移鏡頭
                 fsm.cameraTarget.DOMove(info.Position, 0.2f);
-				fsm.CreateBattleUnits(new List<BattleCreateInfo>() { info });
+				fsm.CreateBattleUnits(new List<BattleCreateInfo>() { info }).ForEach(unit => unit.OnEvent(BattleEventType.BeginBattle));
 				await 0.1f;
 			}
 

@@ -135,7 +135,7 @@ namespace Fenratro.Features {
             if (table.Count > 0)
             {
                 var token = table[0];
-                while (token.Time < CurrentTime)
+                while (token.Time <= CurrentTime)
                 {
                     token.Invoke();
                     table.RemoveAt(0);

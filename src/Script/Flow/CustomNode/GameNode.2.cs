@@ -596,6 +596,17 @@ namespace Fenratro.Flow
     public class GameEndingAction : GameAction
     {
         [InputField("結局編號")] public string endingId;
+
+        public override bool GetValue()
+        {
+            var ending = Game.FSM.GetComponent<Fenratro.FSM.Main.Ending>();
+            if (ending)
+            {
+                ending.endingId = endingId;
+            }
+            Game.FSM.SendEvent(Fenratro.FSM.Main.MainStateMachine.GAMEOVER);
+            return base.GetValue();
+        }
     }
 
     #endregion

@@ -14,6 +14,8 @@ namespace Fenratro.Battle
 		static LuaAI()
 		{
 			UserData.RegisterType<AIStatus>();
+			UserData.RegisterType<BattleUnit>();
+			UserData.RegisterType<BattleController>();
 		}
 
 		/// <summary>

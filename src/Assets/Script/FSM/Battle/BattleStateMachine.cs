@@ -275,11 +275,13 @@ namespace Fenratro.FSM.Battle
                 infor.SetId(id);
                 infor.UnitParty = party;
                 infor.Position = position;
-                var units = CreateBattleUnits(new List<BattleCreateInfo>() { infor });
-                for (int i = 0; i < units.Count; i++)
+                preCreateInfos.Add(infor);
+                var createState = GetComponent<CreateUnit>();
+                foreach (var transition in enabledState.transitions)
                 {
-                    units[i].OnEvent(BattleEventType.BeginBattle);
+                    createState.AddTransition(transition.eventID).destination = transition.destination;
                 }
+                enabledState.AddTransition(CreateEvent.id).destination = createState;
             }
             catch (Exception ex)
             {
@@ -313,7 +315,7 @@ namespace Fenratro.FSM.Battle
             for (int i = 0; i < list.Count; i++)
             {
                 var b = list[i];
-                if (controller.Unit.FindIndex(u => (u.Id.Contains(b.Id))) > -1)
+                if (controller.Unit.FindIndex(u => (u.Id.Contains(b.NpcId))) > -1)
                 {
                     Logger.LogError("有重複的戰鬥人員 :  " + b.Id);
                     continue;

@@ -10,7 +10,7 @@ namespace Fenratro.FSM.NPC
     {
         protected override void OnEnable()
         {
-            fsm.Entity.GetComponent<SteererComponent>().Wander();
+            fsm.Entity.GetComponent<SteererComponent>()?.Wander();
             StartCoroutine(ChangeState());
         }
 

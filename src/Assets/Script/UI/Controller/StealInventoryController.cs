@@ -43,7 +43,7 @@ namespace Fenratro.UI
             }
             var prob = probabilitys[index];
             UnityEngine.Random.InitState(Guid.NewGuid().GetHashCode());
-            if(UnityEngine.Random.Range(0, 100) <= prob)
+            if(UnityEngine.Random.Range(0, 100) < prob)
             {
                 SuccessSteal?.Invoke(index);
             }

@@ -59,7 +59,7 @@ namespace Fenratro.UI
 
         ~WgSkillTreeController()
         {
-            Model.SkillTree[bookId].PropertyChanged -= LearnSkillPropertyChange;
+            if (skillTree != null) skillTree.PropertyChanged -= LearnSkillPropertyChange;
         }
 
         public void Remove()

@@ -101,7 +101,7 @@ namespace Fenratro.UI
             overlay.Init(new List<UIInputSelectable>() { tree.InputSelectable });
             overlay.OnClose += () =>
             {
-                treeController.RemoveView(talentTree);
+                treeController.RemoveView(tree);
                 wgTreeSelectView.UpdateView(character);
                 selectController.UpdateInfomation();
             };

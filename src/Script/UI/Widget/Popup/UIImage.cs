@@ -21,6 +21,7 @@ namespace Fenratro.UI
 
         public void SetImage(Sprite sprite, bool fullScreen, bool autoClose)
         {
+            isAutoClose = autoClose;
             if (sprite == null)
             {
                 Logger.LogError("找不到要顯示的圖片，所以不顯示。");

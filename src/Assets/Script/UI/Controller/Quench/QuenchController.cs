@@ -83,7 +83,7 @@ namespace Fenratro.UI
 				return;
 			}
 			AddEffects();
-			InventoryEx equipEx = Game.PlayData.PlayerInventory.Find(item => item.Id == quenchItemEx.Id);
+			InventoryEx equipEx = Game.PlayData.PlayerInventory.Find(item => item.Id != null && item.Id == quenchItemEx.Id);
 			if (equipEx != null)
 			{
 				Game.PlayData.PlayerInventory.Remove(equipEx, 1);

@@ -54,7 +54,7 @@ namespace Fenratro.UI
                 {
                     if (item.Value != null)
                     {
-                        Game.PlayData.PlayerInventory.Add(item.Value);
+                        Game.PlayData.PlayerInventory.Add(item.Value, 1);
                     }
                 }
             }
@@ -170,13 +170,13 @@ namespace Fenratro.UI
             {
                 if (materialDic[idx] != null)
                 {
-                    playerInventory.Add(materialDic[idx]);
+                    playerInventory.Add(materialDic[idx], 1);
                 }
             }
             materialDic[idx] = itemEx;
             if (itemEx != null)
             {
-                playerInventory.Remove(itemEx);
+                playerInventory.Remove(itemEx, 1);
                 SetMaterialIcon?.Invoke(idx, itemEx?.Item?.Icon);
             }
             else

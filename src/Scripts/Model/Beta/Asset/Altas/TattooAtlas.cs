@@ -79,10 +79,13 @@ namespace Fenratro.UI
             blueprintController.OnBlueprintChange(forgeItem);
         }
 
+        private void EnterBlueprintTree() => EnterState((int)State.BlueprintTree);
+        private void EnterBlueprint() => EnterState((int)State.BluePrint);
+
         void AddListeners()
         {
-            blueprintTree.EnterBlock += () => EnterState((int)State.BlueprintTree);
-            blueprint.EnterBlock += () => EnterState((int)State.BluePrint);
+            blueprintTree.EnterBlock += EnterBlueprintTree;
+            blueprint.EnterBlock += EnterBlueprint;
 
             confirm.Confrim.DownEvent.AddListener(ConfirmOnClick);
         }
@@ -116,8 +119,8 @@ namespace Fenratro.UI
                 forgeContorller.OnBlueprintChange -= OnBlueprintChange;
             }
 
-            blueprintTree.EnterBlock -= () => EnterState((int)State.BlueprintTree);
-            blueprint.EnterBlock -= () => EnterState((int)State.BluePrint);
+            blueprintTree.EnterBlock -= EnterBlueprintTree;
+            blueprint.EnterBlock -= EnterBlueprint;
             confirm.Confrim.DownEvent.RemoveAllListeners();
         }
 

@@ -79,7 +79,7 @@ namespace Fenratro.UI
                             int hurt = equip.Hurt[forge.HurtType[i]];
                             HurtRang target = forge.HurtRangs.Find(x => x.Level == itemLevel);
 
-                            float float_rate = forge.HurtRangs[(int)baseEquip.Level].FloatRate * .01f;
+                            float float_rate = target.FloatRate * .01f;
 
                             float min = isWeapon ?
                                 hurt * .5f + target.HurtRange.Min + hurtAddition:

@@ -1,0 +1,129 @@
+using System.Collections.Generic;
+using System.Linq;
+using Fenratro.Data;
+using Fenratro.UI;
+using UnityEngine;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+	public class CraftTests : GameTest
+	{
+		static Character player;
+
+		static int Count(string id) => player.Inventory.Where(i => i.ItemId == id).Sum(i => i.Count);
+
+		static void Give(string id, int count) => player.Inventory.Add(new InventoryEx { ItemId = id }, count);
+
+		static int Money => player.Data[CharacterProperty.Money].Value;
+
+		public CraftTests()
+		{
+			player = CharacterTests.NewPlayer();
+		}
+
+		[Fact]
+		public void AlchemyConsumesMaterialsAndAddsProduct()
+		{
+			Game.Blackboard.SetEntry("Drug_af001", 1);
+			var alchemy = new AlchemyController(null);
+			alchemy.LoadData(true, true, true, false);
+			var formula = alchemy.GetFormulas(AlchemyType.Drug).Single();
+			Give("n3001", 1);
+			Assert.False(alchemy.IsMaterialEnough(formula));
+
+			Give("n3001", 2);
+			Assert.True(alchemy.IsMaterialEnough(formula));
+			// UIAlchemy.StartMaking
+			foreach (var material in alchemy.GetMaterials(formula.ItemId, AlchemyType.Drug))
+				alchemy.RemoveItem(material.Key, material.Value);
+			alchemy.AddItem(formula.ItemId, 1);
+			Assert.Equal(1, Count("n3001"));
+			Assert.Equal(3, Count("n0001"));
+		}
+
+		// UIForge's joining: the blueprint tree chooses the blueprint; each grid gets the material picked in the forge inventory
+		static BlueprintController Blueprint(List<bool> confirm)
+		{
+			Game.Blackboard.SetEntry("Forge_fg001", 1);
+			var tree = new BlueprintTreeController();
+			var blueprint = new BlueprintController();
+			blueprint.SetConfirmState = confirm.Add;
+			tree.OnBlueprintChange += blueprint.OnBlueprintChange;
+			tree.GenerateTreeView = nodes => nodes.SelectMany(n => n.Childrens).Single(n => n.ID == "fg001").ConfrimDown();
+			tree.UpdateBlueprintTree();
+			var parts = new[] { EquipPartType.Blade, EquipPartType.Blade, EquipPartType.Hilt };
+			var items = new[] { "n3002", "n3002", "n3003" };
+			for (int i = 0; i < 3; i++)
+			{
+				var material = player.Inventory.FirstOrDefault(m => m.ItemId == items[i]);
+				if (material != null)
+					blueprint.SetMaterial(i, parts[i], material);
+			}
+			return blueprint;
+		}
+
+		[Fact]
+		public void ForgeMakesTheEquipment()
+		{
+			Give("n3002", 3);
+			Give("n3003", 1);
+			var confirm = new List<bool>();
+			Blueprint(confirm).FinishForge();
+
+			Assert.True(confirm.Last());
+			Assert.Equal(1, Count("n3002"));
+			Assert.Equal(0, Count("n3003"));
+			Assert.Equal(100 - 70, Money);
+			var sword = player.Inventory.Single(i => i.ItemId == "e0001");
+			Assert.Equal(new Dictionary<string, int> { { "n3002", 2 }, { "n3003", 1 } }, sword.ForgeMaterials);
+			Assert.InRange(sword.Hurt[HurtType.Sword], 9, 15);
+			PlayerLoop.Run(30);
+		}
+
+		[Theory]
+		[InlineData(100, 1)]
+		[InlineData(50, 2)]
+		public void ForgeRefusedWithoutMaterialsOrMoney(int money, int stones)
+		{
+			player.Data[CharacterProperty.Money].Base = money;
+			Give("n3002", stones);
+			Give("n3003", 1);
+			var confirm = new List<bool>();
+			var blueprint = Blueprint(confirm);
+			Assert.False(confirm.Last());
+
+			blueprint.MaterialDontUse();
+			Assert.Equal(stones, Count("n3002"));
+			Assert.Equal(1, Count("n3003"));
+		}
+
+		[Theory]
+		[InlineData(1, 100, true)]
+		[InlineData(0, 100, false)]
+		[InlineData(1, 20, false)]
+		public void QuenchWritesEffectAndTakesMoney(int holes, int money, bool done)
+		{
+			player.Data[CharacterProperty.Money].Base = money;
+			var sword = new InventoryEx { ItemId = "e0001", QuenchHoleCount = holes };
+			player.Inventory.Add(sword, 1);
+			Give("n3004", 1);
+			var quench = new QuenchController();
+			var confirm = new List<bool>();
+			quench.SetConfirmState = confirm.Add;
+			quench.SetMaterial(0, sword);
+			if (holes > 0)
+				quench.SetMaterial(1, player.Inventory.First(i => i.ItemId == "n3004"));
+			if (confirm.LastOrDefault())
+				quench.StartQuench();
+			if (!done)
+				quench.ReturnInventory();
+
+			Assert.Equal(done, player.Inventory.Any(i => i.ItemId == "e0001" && i.QuenchEffect.FirstOrDefault() == "b_fire"));
+			Assert.Equal(done ? money - 50 : money, Money);
+			Assert.Equal(done ? 0 : 1, Count("n3004"));
+			Assert.Equal(2, Count("n0001"));
+			PlayerLoop.Run(30);
+		}
+	}
+}

@@ -1,0 +1,293 @@
+using System.Collections.Generic;
+using System.Linq;
+using Fenratro.Data;
+using Fenratro.Events;
+using Fenratro.Flow;
+using Fenratro.FSM.Main;
+using Fenratro.UI;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+	// Jobs 29-34: dialogue, quests, map, hints, hearsay, party
+	public class StoryTests : GameTest
+	{
+		public StoryTests()
+		{
+			MainFsm();
+			CreatePlayer();
+		}
+
+		static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
+
+		static void Field(object o, string name, object value) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
+
+		static BaseFlowGraph Flag(string name, int value) => new BaseFlowGraph { Output = new SetBlackboardAction { flagName = name, value = value, method = SetFlagAction.Method.Assign } };
+
+		static NpcTalkItem Talk(string id, string message, NpcTalkItem.eTalkItemType type = NpcTalkItem.eTalkItemType.Dialog)
+		{
+			var item = new NpcTalkItem { Id = id, TalkID = "0", Message = message, TalkItemType = type };
+			Game.Data.Add(item);
+			return item;
+		}
+
+		[Fact]
+		public void DialogueWalksToTheChosenOptionAndRunsItsAction()
+		{
+			var start = Talk("t1", "hello");
+			var ask = start.NextDialog = Talk("t2", "which?", NpcTalkItem.eTalkItemType.Option);
+			var yes = Talk("t3", "yes");
+			var no = Talk("t4", "no");
+			yes.Action = Flag("said_yes", 1);
+			no.Action = Flag("said_no", 1);
+			ask.ButtonList = new List<NpcTalkItem> { yes, no };
+			bool ended = false;
+			Game.Setting.TalkVoiceOpen = false;
+
+			Game.Event.Send(new TalkEventArgs { TalkItem = start, CallBack = () => ended = true }, false);
+			var ui = Game.UI.Get<UITalk>();
+			var ctrl = (CtrlTalk)ui.Controller;
+			// Unity's part: the prefab's two option buttons
+			var buttons = new List<WgTalkButton>();
+			for (int i = 0; i < 2; i++)
+			{
+				var button = new GameObject("Option").AddComponent<WgTalkButton>();
+				button.transform.SetParent(Field<GameObject>(ui, "buttonParent").transform);
+				Field(button, "text", new GameObject("Text").AddComponent<Text>());
+				Field(button, "backGround", button.gameObject.AddComponent<Image>());
+				buttons.Add(button);
+			}
+			Field(ui, "buttonList", buttons);
+			typeof(UIForm).GetMethod("SetInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, new[] { typeof(int), typeof(GameInput.UIInputSelectable) })
+				.Invoke(ui, new object[] { 2, Field<GameObject>(ui, "buttonParent").AddComponent<GameInput.UIInputSelectable>() });
+			Assert.Equal("hello", ctrl.Model.Message);
+			ui.NextTalk();
+			Assert.Equal("which?", ctrl.Model.Message);
+			ui.NextTalk();
+			Assert.Equal("yes", Field<Text>(buttons[0], "text").text);
+			buttons[0].Confrim.DownEvent.Invoke();
+
+			Assert.Equal(1, Game.Blackboard.GetEntry<int>("said_yes"));
+			Assert.Null(Game.Blackboard.GetEntry("said_no"));
+			Assert.Contains("t3", Game.PlayData.SelectedTalk);
+			Assert.True(ended);
+			Assert.Null(Game.UI.Get<UITalk>());
+		}
+
+		// Unity's part: the hint form's prefab holds its icon and two message rows (icon, text)
+		static List<Transform> Hint()
+		{
+			var hint = Game.UI.Open<UIHint>();
+			var rows = new List<Transform>();
+			for (int i = 0; i < 2; i++)
+			{
+				var row = new GameObject("Msg").AddComponent<RectTransform>();
+				row.SetParent(hint.transform);
+				new GameObject("Icon").AddComponent<Image>().transform.SetParent(row);
+				new GameObject("Text").AddComponent<Text>().transform.SetParent(row);
+				rows.Add(row);
+			}
+			Field(hint, "sprites", new List<Sprite> { Sprite.Create(null, default, default) });
+			Field(hint, "WgItemMsg", rows);
+			return rows;
+		}
+
+		[Fact]
+		public void HintsQueueTheirMessages()
+		{
+			var rows = Hint();
+			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "金創藥", Value = "2" }, false);
+			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "鐵劍", Value = "1" }, false);
+			Assert.Equal("獲得 金創藥 x2", rows[0].GetChild(1).GetComponent<Text>().text);
+			Assert.Empty(rows[1].GetChild(1).GetComponent<Text>().text);
+			UnityEngine.PlayerLoop.Run(100);
+			Assert.Equal("獲得 鐵劍 x1", rows[1].GetChild(1).GetComponent<Text>().text);
+		}
+
+		[Theory]
+		[InlineData(1, "welcome")]
+		[InlineData(0, "go away")]
+		public void DialogueTakesTheFalseBranchWhenItsConditionFails(int flag, string shown)
+		{
+			Game.Blackboard.SetEntry("friend", flag);
+			var talk = Talk("c1", "welcome");
+			talk.Condition = new BaseFlowGraph { Output = new CheckFlagAction { flagName = "friend", op = Operator.Equal, value = 1 } };
+			talk.NextFalseDialog = Talk("c2", "go away");
+			Game.Setting.TalkVoiceOpen = false;
+			Game.Event.Send(new TalkEventArgs { TalkItem = talk }, false);
+			Assert.Equal(shown, ((CtrlTalk)Game.UI.Get<UITalk>().Controller).Model.Message);
+		}
+
+		QuestHandler quests;
+
+		// as Loading registers it on leaving (the router holds listeners weakly)
+		void ListenToQuests() => Game.Event.AddListener<QuestEventArgs>(quests = new QuestHandler());
+
+		static void Quest(string id, QuestEventType type) => new GivenQuestAction { questId = id, type = type }.GetValue();
+
+		// a main quest with one side quest that needs three n0001 (the player starts with two); finishing sets a flag
+		QuestItem MainQuest()
+		{
+			ListenToQuests();
+			var main = new QuestItem { Id = "q1", Name = "尋藥", Type = QuestType.Main, SideQuestId = "q1_1", CompleteAction = Flag("q1_done", 1), NeedInventory = new Dictionary<string, int>() };
+			var side = new QuestItem { Id = "q1_1", Name = "採藥", Type = QuestType.Side, NeedInventory = new Dictionary<string, int> { ["n0001"] = 3 } };
+			main.SideQuests = new List<QuestItem> { side };
+			main.AcceptAction = new BaseFlowGraph { Output = new GivenQuestAction { questId = "q1_1", type = QuestEventType.Accept } };
+			main.OnAfterItemParse(Game.Resource, Game.Data);
+			Game.Data.Add(main);
+			Game.Data.Add(side);
+			return main;
+		}
+
+		[Fact]
+		public void QuestAcceptedProgressedAndFinishedOnce()
+		{
+			var quest = Game.PlayData.Quest;
+			MainQuest();
+			Quest("q1", QuestEventType.Accept);
+			Assert.Equal(new[] { "q1", "q1_1" }, quest.InProgressQuest.ToArray());
+			Assert.Equal("q1", quest.TrackedQuestID);
+			var tip = Game.UI.Get<UIQuestTipMessage>().GetComponentsInChildren<Text>(true);
+			Assert.Contains(tip, t => t.text == "尋藥");
+			Assert.Contains(tip, t => t.text == "任務開始");
+
+			Hint();
+			new InventoryAction { inventoryId = "n0001", count = 1, state = SetFlagAction.Method.Sub }.GetValue();
+			new InventoryAction { inventoryId = "n0001", count = 1 }.GetValue();
+			UnityEngine.PlayerLoop.Run(3);
+			Assert.Contains("q1_1", quest.InProgressQuest);
+			new InventoryAction { inventoryId = "n0001", count = 1 }.GetValue();
+			UnityEngine.PlayerLoop.Run(3);
+			Assert.Equal(new[] { "q1_1", "q1" }, quest.CompletedQuest.ToArray());
+			Assert.Empty(quest.InProgressQuest);
+			Assert.Equal(string.Empty, quest.TrackedQuestID);
+
+			Quest("q1", QuestEventType.Finish);
+			Assert.Equal(2, quest.CompletedQuest.Count);
+			Assert.Equal(1, Game.Blackboard.GetEntry<int>("q1_done"));
+		}
+
+		[Fact]
+		public void GivingUpAQuestFailsIt()
+		{
+			MainQuest();
+			Quest("q1", QuestEventType.Accept);
+			Quest("q1", QuestEventType.GiveUp);
+			Assert.Equal(new[] { "q1" }, Game.PlayData.Quest.FailQuest.ToArray());
+			Assert.DoesNotContain("q1", Game.PlayData.Quest.InProgressQuest);
+		}
+
+		// a morning hearsay of half a day (until 20:00) told by talk "h_talk", under the flag rumour_ok; the clock then runs from the new game's 7:00 to 8:00
+		static HearsayData HearsayAtEight(int flag)
+		{
+			Game.Blackboard.SetEntry("rumour_ok", flag);
+			var condition = new CheckFlagAction { flagName = "rumour_ok", op = Operator.Equal, value = 1 };
+			Game.Data.Add(new HearsayEventItem { Id = "h1", TriggerType = HearsayTriggerType.OnMorning, TriggerRate = 100, EventDuring = 0.5f, TalkItem = Talk("h_talk", "聽說了嗎"), FinishedAction = Flag("h1_over", 1), EventCondition = new BaseFlowGraph { Output = condition } });
+			var handler = new HearsayEventHandler(Game.Event, Game.Data, Game.Time, Game.PlayData, Game.PlayData.Hearsay);
+			handler.RegisterTimeEvent(true);
+			Game.Event.AddListener<HearsayEventArgs>(handler);
+			Game.Time.SetTimeProvider(new Features.TODTimeProvider(new GameObject("Sky").AddComponent<TOD_Sky>()));
+			Game.Time.AddHours(1);
+			return Game.PlayData.Hearsay;
+		}
+
+		[Theory]
+		[InlineData(1, 1)]
+		[InlineData(0, 0)]
+		public void HearsayHappensAtEightWhenItsConditionHolds(int flag, int happened)
+		{
+			var hearsay = HearsayAtEight(flag);
+			Assert.Equal(happened, hearsay.InprogressHearsay.Count(h => h.EventId == "h1"));
+			Assert.Equal(happened, hearsay.InquiryHearsay.Count);
+		}
+
+		[Fact]
+		public void InquiringHearsayTellsItOnce()
+		{
+			var hearsay = HearsayAtEight(1);
+			Game.Setting.TalkVoiceOpen = false;
+			new InquireHearsayAction { entityId = GameConfig.PlayerTag }.GetValue();
+			UnityEngine.PlayerLoop.Frame();
+			var ui = Game.UI.Get<UITalk>();
+			Assert.Equal("聽說了嗎", ((CtrlTalk)ui.Controller).Model.Message);
+			ui.NextTalk();
+			Assert.Empty(hearsay.InquiryHearsay);
+			Assert.Single(hearsay.InprogressHearsay);
+		}
+
+		[Fact]
+		public void HearsayEndsAtItsFinishingTime()
+		{
+			var hearsay = HearsayAtEight(1);
+			Game.Time.AddHours(11);
+			Assert.Single(hearsay.InprogressHearsay);
+			Game.Time.AddHours(1);
+			Assert.Empty(hearsay.InprogressHearsay);
+			Assert.Equal("h1", hearsay.CompletedHearsay.Single().EventId);
+			Assert.Equal(1, Game.Blackboard.GetEntry<int>("h1_over"));
+		}
+
+		[Fact]
+		public void TeammateJoinsWithItemsAndLeaves()
+		{
+			Hint();
+			var npc = new NpcItem { Id = "npc_friend", Name = "阿牛", CharacterId = "Story_Friend", CharacterItem = Game.Data.Get<CharacterPropertyItem>("Story_Friend") };
+			Game.EntityManager.CreateEntity(Features.EntityType.NPC, npc, null, Game.Updater.Frame);
+			var friend = Game.EntityManager.GetComponent<CharacterData>("npc_friend");
+			int before = Game.PlayData.PlayerInventory.CheckCount(Game.PlayData.PlayerInventory.FindAll(i => i.ItemId == "n0001"));
+
+			new TeammateAction { NpcId = "npc_friend", method = SetFlagAction.Method.Add }.GetValue();
+			Assert.True(Game.Teammates.ContainsCharacterId("Story_Friend"));
+			Assert.Empty(friend.Inventory);
+			Assert.Equal(before + 3, Game.PlayData.PlayerInventory.CheckCount(Game.PlayData.PlayerInventory.FindAll(i => i.ItemId == "n0001")));
+			Assert.Equal(AddTeammateResult.AlreadyExists, Game.Teammates.AddByEntityID("npc_friend"));
+
+			new TeammateAction { NpcId = "npc_friend", method = SetFlagAction.Method.Sub }.GetValue();
+			Assert.Equal(0, Game.Teammates.GetCount());
+			UnityEngine.PlayerLoop.Run(30);
+		}
+
+		[Fact]
+		public void MapListsVisitedAreasAndUnlockedTeleportersAndTeleports()
+		{
+			Game.Data.Add(new AreaItem { Id = "ar_visited", Name = "村口" });
+			Game.Data.Add(new AreaItem { Id = "ar_unknown", Name = "深山" });
+			Game.Data.Add(new TeleporterItem { Id = "tp_ferry", Name = "渡口", Position = new Vector3(10, 0, 20) });
+			Game.Data.Add(new TeleporterItem { Id = "tp_locked", Name = "山門" });
+			new UnlockArea { areaId = "ar_visited" }.GetValue();
+			new UnlockTeleporter { id = "tp_ferry" }.GetValue();
+			// Unity's part: the main machine's transition on TELEPORTER
+			var fsm = Game.FSM;
+			var teleport = fsm.gameObject.AddComponent<MainState>();
+			teleport.enabled = false;
+			fsm.AddTransition(fsm.enabledState, MainStateMachine.TELEPORTER, teleport);
+
+			var map = new MapController();
+			Assert.Contains(map.GetAreas, a => a.Id == "ar_visited");
+			Assert.DoesNotContain(map.GetAreas, a => a.Id == "ar_unknown");
+			Assert.Equal(new[] { "tp_ferry" }, map.GetTeleporters.Select(t => t.Id));
+			map.Transfer("山門");
+			Assert.NotSame(teleport, fsm.enabledState);
+			map.Transfer("渡口");
+			Assert.Same(teleport, fsm.enabledState);
+			Assert.Equal(new Vector3(10, 1, 20), ((TelporterEventArgs)typeof(FSM.GameStateMachine).GetProperty("eventArgs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(fsm)).Position);
+		}
+
+		[Fact]
+		public void CompassShowsTheTrackedQuest()
+		{
+			ListenToQuests();
+			Game.Data.Add(new QuestItem { Id = "q2", Name = "送信", Type = QuestType.Main, SideQuestId = "", Position = new Vector3(0, 0, 50) });
+			Quest("q2", QuestEventType.Accept);
+			var icons = new List<string>();
+			var bar = new GameObject("Bar").AddComponent<RectTransform>().gameObject;
+			var compass = new CompassController(new GameObject("Camera").transform, bar, new StringTableController());
+			compass.createIconEvent += (type, id, name, position) => icons.Add(type + " " + id);
+			compass.EnterEvent();
+			Assert.Contains("Quest q2", icons);
+			Assert.Equal("送信", new MapInfo().Quests.Single().Name);
+		}
+	}
+}

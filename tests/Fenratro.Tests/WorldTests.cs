@@ -1,0 +1,256 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Fenratro.Controller;
+using Fenratro.Data;
+using Fenratro.Features;
+using Fenratro.Flow;
+using Fenratro.FSM.Main;
+using Fenratro.FSM.NPC;
+using Fenratro.FSM.Player;
+using Fenratro.Resource;
+using Fenratro.UI;
+using Fenratro.Utility.Pool;
+using RootMotion.FinalIK;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using Xunit;
+
+namespace Fenratro.Tests
+{
+	// Jobs 35-38: flow scripts, time, NPC behaviour, player control
+	public class WorldTests : GameTest
+	{
+		public WorldTests()
+		{
+			if (Game.Data.Get<AppearanceItem>(GameConfig.PlayerAppearanceId) == null)
+				Game.Data.Add(new AppearanceItem { Id = GameConfig.PlayerAppearanceId, ModelName = "ma00000" });
+			// a new process: no instance pooled from the scenes of earlier tests
+			typeof(ObjectPoolManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		public override void Dispose()
+		{
+			if (assets != null)
+				UnityEngine.Object.DestroyImmediate(assets.gameObject);
+			base.Dispose();
+		}
+
+		static int Flag(string name) => Game.Blackboard.GetEntry<int>(name);
+
+		static int Money => Game.PlayData.Player.Data[CharacterProperty.Money].Value;
+
+		// a flow-graph field of a data table row, as FileHelpers reads it
+		static BaseFlowGraph Flow(string cell) => (BaseFlowGraph)new BaseFlowGraphConverter().StringToField(cell);
+
+		[Fact]
+		public void FlowScriptFromTableStringRunsItsActions()
+		{
+			MainFsm();
+			CreatePlayer();
+			// Unity's part: the hint form's prefab holds its icon and a message row (icon, text)
+			var hint = Game.UI.Open<UIHint>();
+			var row = new GameObject("Msg").AddComponent<RectTransform>();
+			row.SetParent(hint.transform);
+			new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(row);
+			new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(row);
+			typeof(UIHint).GetField("sprites", Any).SetValue(hint, new List<Sprite> { Sprite.Create(null, default, default) });
+			typeof(UIHint).GetField("WgItemMsg", Any).SetValue(hint, new List<Transform> { row });
+
+			Flow("{MultiAction: [{SetBlackboardAction: 3, 2, \"Hero\"}, {SetMoneyAction: 30, 1}, {InventoryAction: 0, \"n0001\", 2}]}").GetValue();
+			PlayerLoop.Run(3);
+			Assert.Equal(3, Flag("Hero"));
+			Assert.Equal(70, Money);
+			Assert.Equal(4, Game.PlayData.PlayerInventory.Where(i => i.ItemId == "n0001").Sum(i => i.Count));
+		}
+
+		[Theory]
+		[InlineData("{CheckFlagAction: \"Hero\", 1, 3}", true)]
+		[InlineData("{CheckFlagAction: \"Hero\", 0, 3}", false)]
+		[InlineData("{CheckInventoryCountAction: \"n0001\", 1, 2}", true)]
+		[InlineData("{LogicalNode: 0, [{CheckFlagAction: \"Hero\", 1, 3}, {CheckMoneyAction: 2, 50}]}", false)]
+		[InlineData("{LogicalNode: 1, [{CheckFlagAction: \"Hero\", 1, 3}, {CheckMoneyAction: 2, 50}]}", true)]
+		public void FlowConditionsFromTableStringsAnswer(string cell, bool expected)
+		{
+			CreatePlayer();
+			Game.Blackboard.SetEntry("Hero", 3);
+			Assert.Equal(expected, Flow(cell).GetValue<bool>());
+		}
+
+		[Theory]
+		[InlineData(2, 1)]
+		[InlineData(3, 0)]
+		public void TimeFiresHourMinuteEventsAndDueTokens(int dueHours, int fired)
+		{
+			Game.PlayData.GameWorldTime = new DateTime(2018, 7, 10, 8, 0, 0);
+			Game.Time.SetTimeProvider(new TODTimeProvider(new GameObject("Sky").AddComponent<TOD_Sky>()));
+			int hours = 0, minutes = 0;
+			Game.Time.OnHour += () => hours++;
+			Game.Time.OnMinute += () => minutes++;
+			Game.Time.Register("due", new SetBlackboardAction { flagName = "Due", value = 1, method = SetFlagAction.Method.Add }, 0, dueHours);
+			Game.Time.AddHours(2);
+			PlayerLoop.Frame();
+			Assert.Equal(new DateTime(2018, 7, 10, 10, 0, 0), Game.PlayData.GameWorldTime);
+			Assert.Equal((2, 120), (hours, minutes));
+			Assert.Equal(fired, Flag("Due"));
+		}
+
+		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+
+		// prefabs are assets, not live objects: kept under an inactive holder, their copies come alive
+		static Transform assets;
+
+		static GameObject Prefab(string path, GameObject go)
+		{
+			if (assets == null)
+			{
+				assets = new GameObject("Prefabs").transform;
+				assets.gameObject.SetActive(false);
+			}
+			go.transform.SetParent(assets);
+			Prefabs["GameObject:" + path] = go;
+			return go;
+		}
+
+		static Dictionary<string, UnityEngine.Object> Prefabs => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", Any).GetValue(Game.Resource);
+
+		// Unity's part: the main state machine in the game, the NPC model and the prefab "FSM/NPCStateMachine.prefab" with its states and transitions
+		static NpcObjectComponent Npc(NpcItem item)
+		{
+			var main = new GameObject("MainStateMachine");
+			main.SetActive(false);
+			var fsm = main.AddComponent<MainStateMachine>();
+			var inGame = main.AddComponent<InGame>();
+			inGame.enabled = false;
+			fsm.startState = main.AddComponent<MainState>();
+			fsm.AddTransition(fsm.startState, "INGAME", inGame);
+			main.SetActive(true);
+			Set("FSM", fsm);
+			Game.Kernel.Inject(fsm);
+			typeof(MainStateMachine).GetMethod("ReSetEvent", Any).Invoke(fsm, null);
+			Game.Setting.UseMinimap = Game.Setting.UseCompass = Game.Setting.TalkVoiceOpen = false;
+			fsm.SendEvent("INGAME");
+
+			Prefab(string.Format(GameConfig.HumanModelPathFormat, "ma00000"), new GameObject("ma00000").AddComponent<Animator>().gameObject);
+			var go = Prefab("FSM/NPCStateMachine.prefab", new GameObject("NPCStateMachine"));
+			var npc = go.AddComponent<NPCStateMachine>();
+			var idle = go.AddComponent<FSM.NPC.Idle>();
+			var move = go.AddComponent<FSM.NPC.SchedulerMove>();
+			var talk = go.AddComponent<FSM.NPC.Talk>();
+			var interrupt = go.AddComponent<Interrupt>();
+			foreach (var state in go.GetComponents<NPCState>())
+				state.enabled = false;
+			npc.startState = idle;
+			npc.AddTransition(idle, NPCStateMachine.SCHEDULERMOVE, move);
+			npc.AddTransition(move, "FINISHED", idle);
+			npc.AddTransition(idle, NPCStateMachine.TALK, talk);
+			npc.AddTransition(talk, NPCStateMachine.TALKEND, idle);
+			npc.AddTransition(idle, NPCStateMachine.INTERRUPT, interrupt);
+			npc.AddTransition(interrupt, "FINISHED", idle);
+			npc.AddTransition(interrupt, NPCStateMachine.TALK, talk);
+
+			item.Appearance = new AppearanceItem { Id = "app_" + item.Id, ModelName = "ma00000" };
+			Game.Data.Add(item);
+			return Game.EntityManager.CreateEntity(EntityType.NPC, item, null, Game.Updater.Frame).GetComponent<NpcObjectComponent>();
+		}
+
+		// Unity's part: the scene's camera rig and player object, and the prefab "FSM/PlayerStateMachine" with its states and transitions
+		static PlayerStateMachine Player()
+		{
+			var rig = new GameObject("CameraRig").AddComponent<com.ootii.Cameras.CameraController>();
+			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			camera.transform.SetParent(rig.transform);
+			camera.transform.position = new Vector3(0, 2, -4);
+			var profile = new PostProcessProfile();
+			profile.settings.Add(new MotionBlur());
+			camera.gameObject.AddComponent<PostProcessVolume>().sharedProfile = profile;
+			Set("CameraController", rig);
+			Prefabs["AnimatorOverrideController:Characters/Animator/J2PlayerOverride2.overrideController"] = new AnimatorOverrideController();
+			var go = Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine"));
+			var fsm = go.AddComponent<PlayerStateMachine>();
+			go.AddComponent<Thrust>();
+			var empty = go.AddComponent<EmptyState>();
+			var idle = go.AddComponent<FSM.Player.Idle>();
+			var move = go.AddComponent<FSM.Player.Move>();
+			foreach (var state in go.GetComponents<PlayerState>())
+				state.enabled = false;
+			fsm.startState = empty;
+			fsm.AddTransition(empty, PlayerStateMachine.FINISHED, idle);
+			fsm.AddTransition(idle, PlayerStateMachine.MOVE, move);
+			fsm.AddTransition(move, PlayerStateMachine.FINISHED, idle);
+
+			var body = new GameObject("Player") { tag = GameConfig.PlayerTag };
+			body.AddComponent<Rigidbody>();
+			body.AddComponent<CapsuleCollider>();
+			body.AddComponent<WaterRipple>();
+			var model = new GameObject("ma00000");
+			model.AddComponent<Animator>();
+			model.AddComponent<GrounderFBBIK>();
+			model.AddComponent<FullBodyBipedIK>();
+			model.transform.SetParent(body.transform);
+			Game.PlayData.PlayerPostioion = Vector3.zero;
+			Game.Character.Reset(Game.PlayData.Character);
+			var player = Game.EntityManager.CreatePlayerEntity();
+			Game.PlayerFSM = Game.PlayData.CreatePlayer(player, Game.Character[GameConfig.PlayerTag]);
+			PlayerLoop.Frame();
+			// as Loading.OnLoadEnd
+			Game.Kernel.Inject(Game.PlayerFSM);
+			Game.PlayerFSM.Resume();
+			PlayerLoop.Run(60);
+			return Game.PlayerFSM;
+		}
+
+		[Fact]
+		public void PlayerInteractsWithNearNpcAndThrustFillsItsBar()
+		{
+			var player = Player();
+			var bar = (UnityEngine.UI.Image)typeof(UIThrustBar).GetField("foreground", Any).GetValue(Game.UI.Get<UIThrustBar>());
+			player.OnMove(Vector2.up);
+			player.OnKeyDown(new InputEventArgs { Key = Key.AddSpeed });
+			PlayerLoop.Run(50);
+			Assert.IsType<FSM.Player.Move>(player.enabledState);
+			Assert.InRange(bar.fillAmount, 0.01f, 0.95f);
+			player.OnKeyUp(new InputEventArgs { Key = Key.AddSpeed });
+			PlayerLoop.Run(300);
+			Assert.Equal(1f, bar.fillAmount);
+
+			var talk = new NpcTalkItem { Id = "t_near", TalkID = "97", Message = "well met", TalkItemType = NpcTalkItem.eTalkItemType.Dialog };
+			Game.Data.Add(talk);
+			var npc = Npc(new NpcItem { Id = "npc_near", Name = "near", Position = player.Player.transform.position + Vector3.forward, TalkItem = talk });
+			PlayerLoop.Run(100);
+			player.OnKeyDown(new InputEventArgs { Key = Key.Confrim });
+			Assert.Equal("well met", ((CtrlTalk)Game.UI.Get<UITalk>().Controller).Model.Message);
+		}
+
+		[Fact]
+		public void ScheduledNpcWalksToItsSchedulePoint()
+		{
+			Player();
+			var npc = Npc(new NpcItem { Id = "npc_walker", Name = "walker", Position = new Vector3(1, 0, 1), DefScheduleId = "s_walk" });
+			PlayerLoop.Run(200);
+			Assert.InRange(Vector3.Distance(npc.Object.transform.position, new Vector3(3, 0, 4)), 0f, 0.1f);
+			Assert.Equal(1, Flag("Arrived"));
+		}
+
+		[Fact]
+		public void NpcTalkAndInterruptStatesSwitch()
+		{
+			Player();
+			var talk = new NpcTalkItem { Id = "t_hello", TalkID = "98", Message = "hello", TalkItemType = NpcTalkItem.eTalkItemType.Dialog };
+			Game.Data.Add(talk);
+			var npc = Npc(new NpcItem { Id = "npc_talker", Name = "talker", Position = new Vector3(1, 0, 1), TalkItem = talk });
+			PlayerLoop.Run(5);
+			Game.EntityManager.GetComponent<TargetComponent>("npc_talker").ActionList[MouseClickType.NpcTalk].Action();
+			Assert.IsType<Interrupt>(npc.FSM.enabledState);
+			PlayerLoop.Frame();
+			Assert.IsType<FSM.NPC.Talk>(npc.FSM.enabledState);
+			Game.UI.Get<UITalk>().NextTalk();
+			Assert.IsType<FSM.NPC.Idle>(npc.FSM.enabledState);
+			npc.PauseMove();
+			Assert.IsType<Interrupt>(npc.FSM.enabledState);
+			PlayerLoop.Run(400);
+			Assert.IsType<FSM.NPC.Idle>(npc.FSM.enabledState);
+		}
+	}
+}
