@@ -62,7 +62,7 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
-		Material[] shared = new Material[0];
+		[SerializeField] Material[] shared = new Material[0];
 		public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set => shared = new[] { value }; }
 		public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = (Material[])value.Clone(); }
 		// the first read makes the renderer's own copies, as Unity does

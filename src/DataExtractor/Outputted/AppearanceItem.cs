@@ -9,24 +9,24 @@ namespace Fenratro.Data
     [DelimitedRecord("\t")]
     public class AppearanceItem : Item, IAfterItemParse
     {
-        private string _desc;
-        private string _modelName;
-        private List<string> _hair;
-        private Color _hairColor;
-        private string _head;
-        private List<string> _body;
-        private PartColor _bodyColor;
-        private List<string> _feet;
-        private PartColor _footColor;
-        private List<string> _foot;
-        private PartColor _feetColor;
-        private float _wrinkle;
-        private float _obesity;
-        private Scar _scar1;
-        private Scar _scar2;
-        private Scar _scar3;
-        private string _lip;
-        private string _makeUp;
+        [FieldOrder(5)] private string _desc;
+        [FieldOrder(10)] private string _modelName;
+        [FieldOrder(15), FieldConverter(typeof(StringListConverter))] private List<string> _hair;
+        [FieldOrder(80), FieldConverter(typeof(ColorConverter))] private Color _hairColor;
+        [FieldOrder(95)] private string _head;
+        [FieldOrder(20), FieldConverter(typeof(StringListConverter))] private List<string> _body;
+        [FieldOrder(65), FieldConverter(typeof(JsonConverter<PartColor>))] private PartColor _bodyColor;
+        [FieldOrder(25), FieldConverter(typeof(StringListConverter))] private List<string> _feet;
+        [FieldOrder(70), FieldConverter(typeof(JsonConverter<PartColor>))] private PartColor _footColor;
+        [FieldOrder(30), FieldConverter(typeof(StringListConverter))] private List<string> _foot;
+        [FieldOrder(75), FieldConverter(typeof(JsonConverter<PartColor>))] private PartColor _feetColor;
+        [FieldOrder(85)] private float _wrinkle;
+        [FieldOrder(90)] private float _obesity;
+        [FieldOrder(50), FieldConverter(typeof(JsonConverter<Scar>))] private Scar _scar1;
+        [FieldOrder(55), FieldConverter(typeof(JsonConverter<Scar>))] private Scar _scar2;
+        [FieldOrder(60), FieldConverter(typeof(JsonConverter<Scar>))] private Scar _scar3;
+        [FieldOrder(100)] private string _lip;
+        [FieldOrder(105)] private string _makeUp;
 
         [DisplayName("描述"), FieldOrder(5)] public string Desc { get => _desc; set { if (string.Equals(_desc, value, StringComparison.Ordinal)) { return; } _desc = value; OnPropertyChanged("Desc"); } }
 

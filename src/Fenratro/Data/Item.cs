@@ -9,6 +9,7 @@ namespace Fenratro.Data
 	/// </summary>
 	public abstract class Item : IItem, INotifyPropertyChanged
 	{
+		[FieldOrder(0)]
 		private string m_Id;
 		[FieldOrder(0)]
 		public string Id
