@@ -133,7 +133,6 @@ public class ActionParser : Parser
 	{
 		public MainContext(ParserRuleContext parent, int state) : base(parent, state) { }
 		public override int RuleIndex => RULE_main;
-		public ValueContext value() => GetRuleContext<ValueContext>(0);
 		public override void EnterRule(IParseTreeListener listener) => (listener as IActionListener)?.EnterMain(this);
 		public override void ExitRule(IParseTreeListener listener) => (listener as IActionListener)?.ExitMain(this);
 	}
@@ -142,8 +141,6 @@ public class ActionParser : Parser
 	{
 		public ActionContext(ParserRuleContext parent, int state) : base(parent, state) { }
 		public override int RuleIndex => RULE_action;
-		public HeaderContext header() => GetRuleContext<HeaderContext>(0);
-		public ArgumentsContext arguments() => GetRuleContext<ArgumentsContext>(0);
 		public override void EnterRule(IParseTreeListener listener) => (listener as IActionListener)?.EnterAction(this);
 		public override void ExitRule(IParseTreeListener listener) => (listener as IActionListener)?.ExitAction(this);
 	}
@@ -152,8 +149,6 @@ public class ActionParser : Parser
 	{
 		public HeaderContext(ParserRuleContext parent, int state) : base(parent, state) { }
 		public override int RuleIndex => RULE_header;
-		public ITerminalNode DIGITS() => GetToken(ActionLexer.DIGITS, 0);
-		public ITerminalNode STRING() => GetToken(ActionLexer.STRING, 0);
 		public override void EnterRule(IParseTreeListener listener) => (listener as IActionListener)?.EnterHeader(this);
 		public override void ExitRule(IParseTreeListener listener) => (listener as IActionListener)?.ExitHeader(this);
 	}
@@ -196,7 +191,6 @@ public class ActionParser : Parser
 	{
 		public ArrayContext(ParserRuleContext parent, int state) : base(parent, state) { }
 		public override int RuleIndex => RULE_array;
-		public ArgumentsContext arguments() => GetRuleContext<ArgumentsContext>(0);
 		public override void EnterRule(IParseTreeListener listener) => (listener as IActionListener)?.EnterArray(this);
 		public override void ExitRule(IParseTreeListener listener) => (listener as IActionListener)?.ExitArray(this);
 	}

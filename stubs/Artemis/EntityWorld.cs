@@ -122,8 +122,6 @@ namespace Artemis
 			UniqueId = uniqueId;
 		}
 
-		public void AddComponent(IComponent component) => Add(component.GetType(), component);
-
 		public void AddComponent<T>(T component) where T : IComponent => Add(typeof(T), component);
 
 		public T GetComponent<T>() where T : IComponent => components.TryGetValue(typeof(T), out var component) ? (T)component : default(T);

@@ -165,14 +165,6 @@ namespace DG.Tweening
 	{
 	}
 
-	// A sequence's callback: an empty tween that completes where it is placed.
-	internal sealed class CallbackTween : Tween
-	{
-		internal CallbackTween(TweenCallback callback) { onComplete = callback; }
-
-		internal override void Apply(int increments, float t) { }
-	}
-
 	public sealed class Sequence : Tween
 	{
 		readonly List<(float start, Tween tween)> items = new List<(float, Tween)>();

@@ -28,10 +28,6 @@ namespace DG.Tweening
 
 		public static Sequence Join(this Sequence s, Tween t) { return s.Place(s.LastStart, t); }
 
-		public static Sequence Insert(this Sequence s, float atPosition, Tween t) { return s.Place(atPosition, t); }
-
-		public static Sequence AppendCallback(this Sequence s, TweenCallback callback) { return s.Place(s.End, new CallbackTween(callback)); }
-
 		public static Sequence AppendInterval(this Sequence s, float interval) { s.Interval(interval); return s; }
 	}
 
@@ -70,8 +66,6 @@ namespace DG.Tweening
 			t.killed = true;
 			DOTween.Unregister(t);
 		}
-
-		public static bool IsActive(this Tween t) { return !t.killed; }
 
 		public static bool IsComplete(this Tween t) { return t.completed; }
 

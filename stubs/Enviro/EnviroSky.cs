@@ -64,7 +64,7 @@ public class EnviroSky : MonoBehaviour
 
 public class EnviroSkyRendering : MonoBehaviour
 {
-	public enum VolumtericResolution { Full, Half, Quarter }
+	public enum VolumtericResolution { Full, Half }
 
 	public bool volumeLighting = true;
 	public VolumtericResolution Resolution = VolumtericResolution.Half;

@@ -52,7 +52,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { Remove(call); }
 
 		public void Invoke(T0 arg0)
 		{
@@ -64,13 +63,5 @@ namespace UnityEngine.Events
 	[Serializable]
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
-		public void AddListener(UnityAction<T0, T1> call) { Add(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { Remove(call); }
-
-		public void Invoke(T0 arg0, T1 arg1)
-		{
-			foreach (var call in Calls())
-				((UnityAction<T0, T1>)call)(arg0, arg1);
-		}
 	}
 }

@@ -58,8 +58,6 @@ namespace UnityEngine.UI
 			set { m_OnValueChanged = value; }
 		}
 
-		public Vector2 velocity { get; set; }
-
 		// The scroll position is kept as set (0..1 on each axis) and shown on the scrollbars.
 		public Vector2 normalizedPosition
 		{

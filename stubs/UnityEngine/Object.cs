@@ -40,16 +40,9 @@ namespace UnityEngine
 
 		public override int GetHashCode() { return instanceId; }
 
-		public static Object Instantiate(Object original) { return Clone(original, null, false); }
-		public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false); }
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) { return Clone(original, parent, instantiateInWorldSpace); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, false, position, rotation); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, false, position, rotation); }
 		public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false); }
 		public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false); }
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, false, position, rotation); }
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, false, position, rotation); }
 
 		public static void Destroy(Object obj) { Destroy(obj, 0f); }
 
@@ -106,7 +99,7 @@ namespace UnityEngine
 				obj.destroyed = true;
 		}
 
-		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? position = null, Quaternion? rotation = null)
+		static Object Clone(Object original, Transform parent, bool worldStays)
 		{
 			if (IsNull(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
@@ -126,10 +119,6 @@ namespace UnityEngine
 			clone.name = source.name + "(Clone)";
 			if (parent != null)
 				clone.transform.SetParent(parent, worldStays);
-			if (position.HasValue)
-				clone.transform.position = position.Value;
-			if (rotation.HasValue)
-				clone.transform.rotation = rotation.Value;
 			if (clone.activeInHierarchy)
 				clone.transform.Activate(true);
 			return map[original];

@@ -74,7 +74,7 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 	}
 
-	public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
+	public enum ForceMode { Force = 0, Impulse = 1, Acceleration = 5 }
 
 	[Flags]
 	public enum RigidbodyConstraints

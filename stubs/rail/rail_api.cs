@@ -19,7 +19,7 @@ namespace rail
 
 	public enum RailSystemState { kSystemStatePlatformOffline, kSystemStatePlatformExit }
 
-	public enum EnumRailDirtyWordsType { kRailDirtyWordsTypeNormalAllowWords, kRailDirtyWordsTypeEvilWords }
+	public enum EnumRailDirtyWordsType { kRailDirtyWordsTypeNormalAllowWords }
 
 	public enum EnumRailSpaceWorkType { kRailSpaceWorkTypeMod }
 
@@ -34,7 +34,6 @@ namespace rail
 
 	public class RailID
 	{
-		public ulong id_;
 	}
 
 	public class SpaceWorkID

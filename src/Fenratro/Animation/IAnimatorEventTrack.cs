@@ -7,8 +7,6 @@ namespace Fenratro.Animation
 	/// </summary>
 	public interface IAnimatorEventTrack
 	{
-		float Time { get; set; }
-
 		void Update(GameObject go, float currentTime);
 	}
 }

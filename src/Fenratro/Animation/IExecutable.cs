@@ -5,6 +5,5 @@ namespace Fenratro.Animation
 	/// </summary>
 	public interface IExecutable
 	{
-		void Execute();
 	}
 }

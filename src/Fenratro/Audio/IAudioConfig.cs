@@ -10,9 +10,5 @@ namespace Fenratro.Audio
 		Dictionary<string, List<string>> AreaMappingBGM { get; }
 
 		string BackgroundMusicPath { get; }
-
-		Dictionary<string, List<string>> IDMappingSoundEffect { get; }
-
-		string SoundEffectPath { get; }
 	}
 }

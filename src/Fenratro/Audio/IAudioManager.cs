@@ -22,8 +22,6 @@ namespace Fenratro.Audio
 
 		void PlayActionBGM(string audioClipPath, bool repeat);
 
-		void PlayActionBGM(AudioClip clip, bool repeat);
-
 		void StopAllBGM();
 
 		void FadeOutAllBGM(System.Action callback);

@@ -5,14 +5,5 @@ namespace Fenratro.Audio
 	/// </summary>
 	public interface ISoundEffect
 	{
-		void SetId(string id);
-
-		string GetId();
-
-		void PlayOnce();
-
-		void PlayRepeat();
-
-		void Stop();
 	}
 }

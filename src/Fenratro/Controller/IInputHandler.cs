@@ -5,6 +5,5 @@ namespace Fenratro.Controller
 	/// </summary>
 	public interface IInputHandler
 	{
-		InputType InputType { get; }
 	}
 }

@@ -17,13 +17,5 @@ namespace Fenratro.Data
 			base.Add(bookId, skill);
 			ItemAdded?.Invoke(bookId, skill);
 		}
-
-		public new bool Remove(string bookId)
-		{
-			if (!base.Remove(bookId))
-				return false;
-			ItemRemove?.Invoke(bookId);
-			return true;
-		}
 	}
 }

@@ -1,6 +1,3 @@
-using System.Collections;
-using UnityEngine;
-
 namespace Fenratro.Resource
 {
 	/// <summary>
@@ -8,6 +5,5 @@ namespace Fenratro.Resource
 	/// </summary>
 	public interface ICoroutineRunner
 	{
-		Coroutine StartCoroutine(IEnumerator routine);
 	}
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace Fenratro.UI
 {
 	/// <summary>
@@ -7,6 +5,5 @@ namespace Fenratro.UI
 	/// </summary>
 	public interface INewHintView
 	{
-		void OnViewExit(Action callback);
 	}
 }

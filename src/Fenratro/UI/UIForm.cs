@@ -99,11 +99,6 @@ namespace Fenratro.UI
 			blockInputSelectable?.EnterState();
 		}
 
-		protected void OnStateEnter(Enum state)
-		{
-			OnStateEnter(Convert.ToInt32(state));
-		}
-
 		public virtual void OnKeyDown(InputEventArgs e)
 		{
 			blockInputSelectable?.OnKeyDown(e.Key);

@@ -143,11 +143,6 @@ namespace Fenratro.Utility
 				}
 			}
 		}
-
-		public static string GetString(this IDataProvider data, string id)
-		{
-			return data.Get<StringTableItem>(id)?.StringValue;
-		}
 		#endregion
 
 		#region 向量

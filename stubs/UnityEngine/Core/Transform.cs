@@ -183,8 +183,7 @@ namespace UnityEngine
 	{
 		public enum Axis
 		{
-			Horizontal = 0,
-			Vertical = 1
+			Horizontal = 0
 		}
 
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
