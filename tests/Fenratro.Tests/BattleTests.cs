@@ -6,7 +6,6 @@ using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Features;
 using Fenratro.FSM.Battle;
-using Fenratro.Resource;
 using Fenratro.UI;
 using Fenratro.UI.Battle;
 using ThreeEyedGames;
@@ -24,19 +23,12 @@ namespace Fenratro.Tests
 		public BattleTests()
 		{
 			// Unity's part: the "Audio/Audio" prefab with its mixer and sources
-			var audio = new GameObject("Audio").AddComponent<Fenratro.Audio.AudioController>();
-			foreach (var field in typeof(Fenratro.Audio.AudioController).GetFields(Any))
-				if (field.FieldType == typeof(UnityEngine.Audio.AudioMixer))
-					field.SetValue(audio, new UnityEngine.Audio.AudioMixer());
-				else if (field.FieldType == typeof(AudioSource))
-					field.SetValue(audio, audio.gameObject.AddComponent<AudioSource>());
-			Set("Audio", new Fenratro.Audio.AudioManager(Game.Resource, audio));
+			AudioPrefab(new UnityEngine.Audio.AudioMixer());
 			Game.Data.Add(new AppearanceItem { Id = "app_battle", ModelName = "ma_battle" });
 			Game.Data.Add(new AppearanceItem { Id = GameConfig.PlayerAppearanceId, ModelName = "ma_battle" });
 			Game.Data.Add(new SkillNodeItem { Id = "sk_strike", Name = "直拳", Type = SkillNodeType.Active, AffectedType = Affected.Enemy, HurtType = HurtType.Fight, BasicAttack = 20, ActionPointCost = 3, Selector = new UnitSelector { Range = 2 } });
 			// Unity's part: the model prefab of that appearance
-			var cache = (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);
-			cache["GameObject:" + string.Format(GameConfig.HumanModelPathFormat, "ma_battle")] = new GameObject("ma_battle").AddComponent<Animator>().gameObject;
+			Assets["GameObject:" + string.Format(GameConfig.HumanModelPathFormat, "ma_battle")] = new GameObject("ma_battle").AddComponent<Animator>().gameObject;
 			// and the HUD prefab, with what it holds (the queue's unit widget, shortcut slots, inventory tabs and equip cells, layout groups)
 			var hud = new GameObject("UIBattle");
 			hud.SetActive(false);
@@ -65,13 +57,13 @@ namespace Fenratro.Tests
 			}
 			foreach (var buffers in ui.GetComponentsInChildren<WgBuffers>(true))
 				buffers.gameObject.AddComponent<UnityEngine.UI.HorizontalLayoutGroup>();
-			cache["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattle")] = hud;
+			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattle")] = hud;
 			var summary = new GameObject("UIBattleSummary");
 			summary.SetActive(false);
 			var text = ((Component)typeof(UIBattleSummary).GetField("textGainItem", Any).GetValue(Fill(summary.AddComponent<UIBattleSummary>(), 2)));
 			text.gameObject.AddComponent<UnityEngine.UI.Text>();
 			Field(summary.GetComponentInChildren<WgDropItem>(true), "typeIcon", Enumerable.Range(0, 10).Select(i => Resources.Load<Sprite>("Type" + i)).ToArray());
-			cache["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattleSummary")] = summary;
+			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattleSummary")] = summary;
 		}
 
 		static Character Learn(Character character)

@@ -26,20 +26,6 @@ namespace Fenratro.Tests
 			return Game.PlayData.Player;
 		}
 
-		// Unity's part: the hint form's prefab holds its message rows (an icon and a text each)
-		static void HintPrefab()
-		{
-			var hint = Game.UI.Open<UIHint>();
-			var row = new GameObject("WgItemMsg");
-			row.AddComponent<RectTransform>();
-			new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(row.transform);
-			new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(row.transform);
-			row.transform.SetParent(hint.transform);
-			var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
-			typeof(UIHint).GetField("sprites", flags).SetValue(hint, new System.Collections.Generic.List<Sprite> { null });
-			typeof(UIHint).GetField("WgItemMsg", flags).SetValue(hint, new System.Collections.Generic.List<Transform> { row.transform });
-		}
-
 		static void Confirm(bool yes = true)
 		{
 			var dialog = Game.UI.Get<UICommonDialog>();

@@ -12,6 +12,7 @@ using Fenratro.Controller;
 using Fenratro.Data;
 using Fenratro.Events;
 using Fenratro.FSM.Main;
+using Fenratro.FSM.Player;
 using Fenratro.Features;
 using Fenratro.Map;
 using Fenratro.Mod;
@@ -19,6 +20,7 @@ using Fenratro.Resource;
 using Fenratro.UI;
 using Ninject;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -96,16 +98,19 @@ namespace Fenratro.Tests
 		}
 
 		// Unity's part: the main state machine of the prefab "FSM/MainStateMachine.prefab", from an empty state to the title
-		protected static MainStateMachine MainFsm()
+		protected static MainStateMachine MainFsm() => MainFsm<Title>(MainStateMachine.TITLE);
+
+		// the same, from an empty state to a state T on the event
+		protected static MainStateMachine MainFsm<T>(string to) where T : MainState
 		{
 			var go = new GameObject("MainStateMachine");
 			go.SetActive(false);
 			var fsm = go.AddComponent<MainStateMachine>();
 			var empty = go.AddComponent<MainState>();
-			var title = go.AddComponent<Title>();
-			title.enabled = false;
+			var next = go.AddComponent<T>();
+			next.enabled = false;
 			fsm.startState = empty;
-			fsm.AddTransition(empty, MainStateMachine.TITLE, title);
+			fsm.AddTransition(empty, to, next);
 			go.SetActive(true);
 			Set("FSM", fsm);
 			Game.Kernel.Inject(fsm);
@@ -137,6 +142,85 @@ namespace Fenratro.Tests
 			var player = Game.EntityManager.CreatePlayerEntity();
 			Game.PlayerFSM = Game.PlayData.CreatePlayer(player, Game.Character[GameConfig.PlayerTag]);
 			return player;
+		}
+
+		// Unity's part: the assets that the resource provider hands out, by "Type:path"
+		protected static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);
+
+		// Unity's part: the hint form's prefab holds its icon and its message rows (an icon and a text each)
+		protected static List<Transform> HintPrefab(int count = 1)
+		{
+			var hint = Game.UI.Open<UIHint>();
+			var rows = new List<Transform>();
+			for (int i = 0; i < count; i++)
+			{
+				var row = new GameObject("WgItemMsg").AddComponent<RectTransform>();
+				row.SetParent(hint.transform);
+				new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(row);
+				new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(row);
+				rows.Add(row);
+			}
+			typeof(UIHint).GetField("sprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hint, new List<Sprite> { Sprite.Create(null, default, default) });
+			typeof(UIHint).GetField("WgItemMsg", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(hint, rows);
+			return rows;
+		}
+
+		// Unity's part: the "Audio/Audio" prefab with its mixer and sources, as the game's audio
+		protected static AudioController AudioPrefab(AudioMixer mixer)
+		{
+			var audio = new GameObject("Audio").AddComponent<AudioController>();
+			foreach (var field in typeof(AudioController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+				if (field.FieldType == typeof(AudioMixer))
+					field.SetValue(audio, mixer);
+				else if (field.FieldType == typeof(AudioSource))
+					field.SetValue(audio, new GameObject(field.Name).AddComponent<AudioSource>());
+			Set("Audio", new AudioManager(Game.Resource, audio));
+			return audio;
+		}
+
+		// Unity's part: the scene's camera rig
+		protected static Camera CameraRig()
+		{
+			var rig = new GameObject("CameraRig").AddComponent<com.ootii.Cameras.CameraController>();
+			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			camera.transform.SetParent(rig.transform);
+			camera.transform.position = new Vector3(0, 2, -4);
+			Set("CameraController", rig);
+			return camera;
+		}
+
+		// Unity's part: the prefab "FSM/PlayerStateMachine" (go) with Idle and a state T the event leads to and back, the scene's player body; then Loading's CreatePlayer
+		protected static PlayerStateMachine Player<T>(GameObject go, string to) where T : PlayerState
+		{
+			Assets["AnimatorOverrideController:Characters/Animator/J2PlayerOverride2.overrideController"] = new AnimatorOverrideController();
+			var fsm = go.AddComponent<PlayerStateMachine>();
+			go.AddComponent<Thrust>();
+			var empty = go.AddComponent<EmptyState>();
+			var idle = go.AddComponent<FSM.Player.Idle>();
+			var next = go.AddComponent<T>();
+			foreach (var state in go.GetComponents<PlayerState>())
+				state.enabled = false;
+			fsm.startState = empty;
+			fsm.AddTransition(empty, PlayerStateMachine.FINISHED, idle);
+			fsm.AddTransition(idle, to, next);
+			fsm.AddTransition(next, PlayerStateMachine.FINISHED, idle);
+			var body = new GameObject("Player") { tag = GameConfig.PlayerTag };
+			body.AddComponent<Rigidbody>();
+			body.AddComponent<CapsuleCollider>();
+			body.AddComponent<WaterRipple>();
+			var model = new GameObject("ma00000");
+			model.AddComponent<Animator>();
+			model.AddComponent<RootMotion.FinalIK.GrounderFBBIK>();
+			model.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
+			model.transform.SetParent(body.transform);
+			Game.PlayData.PlayerPostioion = Vector3.zero;
+			Game.Character.Reset(Game.PlayData.Character);
+			Game.PlayerFSM = Game.PlayData.CreatePlayer(Game.EntityManager.CreatePlayerEntity(), Game.Character[GameConfig.PlayerTag]);
+			Game.PlayerFSM.gameObject.SetActive(true);
+			PlayerLoop.Frame();
+			Game.Kernel.Inject(Game.PlayerFSM); // as Loading.OnLoadEnd
+			Game.PlayerFSM.Resume();
+			return Game.PlayerFSM;
 		}
 
 		// A folder under data/ that the test writes, removed after it

@@ -23,13 +23,7 @@ namespace Fenratro.Tests
 		// Unity's part: the "Audio/Audio" prefab with its mixer and sources
 		public MenuTests()
 		{
-			var audio = new GameObject("Audio").AddComponent<AudioController>();
-			foreach (var field in typeof(AudioController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-				if (field.FieldType == typeof(AudioMixer))
-					field.SetValue(audio, mixer);
-				else if (field.FieldType == typeof(AudioSource))
-					field.SetValue(audio, audio.gameObject.AddComponent<AudioSource>());
-			Set("Audio", new AudioManager(Game.Resource, audio));
+			AudioPrefab(mixer);
 		}
 
 		public override void Dispose()

@@ -9,7 +9,6 @@ using Fenratro.Events;
 using Fenratro.Features;
 using Fenratro.FSM.Main;
 using Fenratro.FSM.Player;
-using Fenratro.Resource;
 using Fenratro.UI;
 using Fenratro.Map;
 using Fenratro.Utility;
@@ -30,14 +29,8 @@ namespace Fenratro.Tests
 		// Unity's part: the "Audio/Audio" prefab with its mixer and sources; the sky whose clock the game reads
 		protected SceneTest()
 		{
-			AudioRig = new GameObject("Audio").AddComponent<AudioController>();
-			foreach (var field in typeof(AudioController).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-				if (field.FieldType == typeof(AudioMixer))
-					field.SetValue(AudioRig, Mixer);
-				else if (field.FieldType == typeof(AudioSource))
-					field.SetValue(AudioRig, new GameObject(field.Name).AddComponent<AudioSource>());
-			Game.Kernel.Rebind<IAudioManager>().ToConstant(new AudioManager(Game.Resource, AudioRig));
-			Set("Audio", Game.Kernel.Get<IAudioManager>());
+			AudioRig = AudioPrefab(Mixer);
+			Game.Kernel.Rebind<IAudioManager>().ToConstant(Game.Audio);
 			Game.PlayData.GameWorldTime = new DateTime(2020, 1, 1, 10, 0, 0);
 			Game.Time.SetTimeProvider(new TODTimeProvider(new GameObject("Sky").AddComponent<TOD_Sky>()));
 		}
@@ -238,10 +231,6 @@ namespace Fenratro.Tests
 
 	public class EndingTests : SceneTest
 	{
-		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
-		static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", Any).GetValue(Game.Resource);
-
 		// Unity's part: a prefab as the resource provider hands it out (inactive where its own scripts must not wake in the scene)
 		static T Prefab<T>(string path, bool active = false) where T : UnityEngine.Component
 		{
@@ -257,9 +246,7 @@ namespace Fenratro.Tests
 		{
 			if (Game.Data.Get<AppearanceItem>(GameConfig.PlayerAppearanceId) == null)
 				Game.Data.Add(new AppearanceItem { Id = GameConfig.PlayerAppearanceId, ModelName = "ma00000" });
-			var rig = new GameObject("CameraRig").AddComponent<com.ootii.Cameras.CameraController>();
-			new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>().transform.SetParent(rig.transform);
-			Set("CameraController", rig);
+			CameraRig();
 			var body = new GameObject("Player") { tag = GameConfig.PlayerTag };
 			body.AddComponent<CapsuleCollider>();
 			body.AddComponent<Rigidbody>();
@@ -286,17 +273,7 @@ namespace Fenratro.Tests
 			card.gameObject.AddComponent<Animator>().runtimeAnimatorController = new RuntimeAnimatorController { name = "ed_village" };
 			card.gameObject.AddComponent<Text>().text = "Loading";
 			Prefab<Image>("UI/Fieldboard.prefab").gameObject.AddComponent<RectTransform>();
-			var go = new GameObject("MainStateMachine");
-			go.SetActive(false);
-			var fsm = go.AddComponent<MainStateMachine>();
-			var empty = go.AddComponent<MainState>();
-			var ending = go.AddComponent<Ending>();
-			ending.enabled = false;
-			fsm.startState = empty;
-			fsm.AddTransition(empty, MainStateMachine.GAMEOVER, ending);
-			go.SetActive(true);
-			Set("FSM", fsm);
-			Game.Kernel.Inject(fsm);
+			var ending = MainFsm<Ending>(MainStateMachine.GAMEOVER).GetComponent<Ending>();
 			Game.Kernel.Inject(ending);
 
 			new Fenratro.Flow.GameEndingAction { endingId = endingId }.GetValue();

@@ -76,28 +76,10 @@ namespace Fenratro.Tests
 			Assert.Null(Game.UI.Get<UITalk>());
 		}
 
-		// Unity's part: the hint form's prefab holds its icon and two message rows (icon, text)
-		static List<Transform> Hint()
-		{
-			var hint = Game.UI.Open<UIHint>();
-			var rows = new List<Transform>();
-			for (int i = 0; i < 2; i++)
-			{
-				var row = new GameObject("Msg").AddComponent<RectTransform>();
-				row.SetParent(hint.transform);
-				new GameObject("Icon").AddComponent<Image>().transform.SetParent(row);
-				new GameObject("Text").AddComponent<Text>().transform.SetParent(row);
-				rows.Add(row);
-			}
-			Field(hint, "sprites", new List<Sprite> { Sprite.Create(null, default, default) });
-			Field(hint, "WgItemMsg", rows);
-			return rows;
-		}
-
 		[Fact]
 		public void HintsQueueTheirMessages()
 		{
-			var rows = Hint();
+			var rows = HintPrefab(2);
 			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "金創藥", Value = "2" }, false);
 			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "鐵劍", Value = "1" }, false);
 			Assert.Equal("獲得 金創藥 x2", rows[0].GetChild(1).GetComponent<Text>().text);
@@ -153,7 +135,7 @@ namespace Fenratro.Tests
 			Assert.Contains(tip, t => t.text == "尋藥");
 			Assert.Contains(tip, t => t.text == "任務開始");
 
-			Hint();
+			HintPrefab(2);
 			new InventoryAction { inventoryId = "n0001", count = 1, state = SetFlagAction.Method.Sub }.GetValue();
 			new InventoryAction { inventoryId = "n0001", count = 1 }.GetValue();
 			UnityEngine.PlayerLoop.Run(3);
@@ -232,7 +214,7 @@ namespace Fenratro.Tests
 		[Fact]
 		public void TeammateJoinsWithItemsAndLeaves()
 		{
-			Hint();
+			HintPrefab(2);
 			var npc = new NpcItem { Id = "npc_friend", Name = "阿牛", CharacterId = "Story_Friend", CharacterItem = Game.Data.Get<CharacterPropertyItem>("Story_Friend") };
 			Game.EntityManager.CreateEntity(Features.EntityType.NPC, npc, null, Game.Updater.Frame);
 			var friend = Game.EntityManager.GetComponent<CharacterData>("npc_friend");

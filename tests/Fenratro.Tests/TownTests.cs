@@ -9,7 +9,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Fenratro.Controller;
 using Fenratro.FSM.Player;
-using Object = UnityEngine.Object;
 using Xunit;
 
 namespace Fenratro.Tests
@@ -35,18 +34,6 @@ namespace Fenratro.Tests
 		}
 
 		static void SetField(object owner, string name, object value) => owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
-
-		// Unity's part: the UIHint prefab's message row (icon, text) and sprite, shown on money and item changes
-		static void HintPrefab()
-		{
-			var row = new GameObject("WgItemMsg");
-			row.AddComponent<RectTransform>();
-			new GameObject("Icon").AddComponent<Image>().transform.SetParent(row.transform);
-			new GameObject("Text").AddComponent<Text>().transform.SetParent(row.transform);
-			var hint = Game.UI.Open<UIHint>();
-			SetField(hint, "sprites", new List<Sprite> { null });
-			SetField(hint, "WgItemMsg", new List<Transform> { row.transform });
-		}
 
 		// Unity's part: the prefab's six type tabs of an inventory, each with its "new" badge
 		static void PrefabTabs(WgInventoryTabs tabs)
@@ -242,51 +229,17 @@ namespace Fenratro.Tests
 			Assert.Equal(allowed ? 20 + 3 * 15 : 20, Game.PlayData.Player.Data[CharacterProperty.HP].Value);
 		}
 
-		static Dictionary<string, Object> Assets => (Dictionary<string, Object>)typeof(Fenratro.Resource.ResourceManager).GetField("cache", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Game.Resource);
-
 		// Unity's part: the scene's camera and player body, the prefab "FSM/PlayerStateMachine" with Idle and Steal, the steal slider prefab; then Loading's CreatePlayer
 		static PlayerStateMachine StealingPlayer()
 		{
-			var rig = new GameObject("CameraRig").AddComponent<com.ootii.Cameras.CameraController>();
-			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			camera.transform.SetParent(rig.transform);
-			camera.transform.position = new Vector3(0, 2, -4);
-			Set("CameraController", rig);
-			Assets["AnimatorOverrideController:Characters/Animator/J2PlayerOverride2.overrideController"] = new AnimatorOverrideController();
+			CameraRig();
 			Set("Audio", new Fenratro.Audio.AudioManager(Game.Resource, new GameObject("Audio").AddComponent<Fenratro.Audio.AudioController>())); // the prefab "Audio/Audio" in the scene
 			Assets["WgFilled:UI/Widget/WgStealSlider.prefab"] = new GameObject("WgStealSlider").AddComponent<WgFilled>();
 			Game.Data.Add(new AppearanceItem { Id = GameConfig.PlayerAppearanceId, ModelName = "ma00000" });
 			var go = new GameObject("PlayerStateMachine");
 			go.SetActive(false);
 			Assets["GameObject:FSM/PlayerStateMachine"] = go;
-			var fsm = go.AddComponent<PlayerStateMachine>();
-			go.AddComponent<Thrust>();
-			var empty = go.AddComponent<EmptyState>();
-			var idle = go.AddComponent<FSM.Player.Idle>();
-			var steal = go.AddComponent<FSM.Player.Steal>();
-			foreach (var state in go.GetComponents<PlayerState>())
-				state.enabled = false;
-			fsm.startState = empty;
-			fsm.AddTransition(empty, PlayerStateMachine.FINISHED, idle);
-			fsm.AddTransition(idle, PlayerStateMachine.STEAL, steal);
-			fsm.AddTransition(steal, PlayerStateMachine.FINISHED, idle);
-			var body = new GameObject("Player") { tag = GameConfig.PlayerTag };
-			body.AddComponent<Rigidbody>();
-			body.AddComponent<CapsuleCollider>();
-			body.AddComponent<WaterRipple>();
-			var model = new GameObject("ma00000");
-			model.AddComponent<Animator>();
-			model.AddComponent<RootMotion.FinalIK.GrounderFBBIK>();
-			model.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
-			model.transform.SetParent(body.transform);
-			Game.PlayData.PlayerPostioion = Vector3.zero;
-			Game.Character.Reset(Game.PlayData.Character);
-			Game.PlayerFSM = Game.PlayData.CreatePlayer(Game.EntityManager.CreatePlayerEntity(), Game.Character[GameConfig.PlayerTag]);
-			Game.PlayerFSM.gameObject.SetActive(true);
-			PlayerLoop.Frame();
-			Game.Kernel.Inject(Game.PlayerFSM); // as Loading.OnLoadEnd
-			Game.PlayerFSM.Resume();
-			return Game.PlayerFSM;
+			return Player<FSM.Player.Steal>(go, PlayerStateMachine.STEAL);
 		}
 
 		// fm_steal (120 - stealPrice, clamped to 100) gives the merchant's n0001 100%; the one-hand weapon it wields is 0% and the try is seen

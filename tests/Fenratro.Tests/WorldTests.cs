@@ -9,10 +9,8 @@ using Fenratro.Flow;
 using Fenratro.FSM.Main;
 using Fenratro.FSM.NPC;
 using Fenratro.FSM.Player;
-using Fenratro.Resource;
 using Fenratro.UI;
 using Fenratro.Utility.Pool;
-using RootMotion.FinalIK;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using Xunit;
@@ -49,14 +47,7 @@ namespace Fenratro.Tests
 		{
 			MainFsm();
 			CreatePlayer();
-			// Unity's part: the hint form's prefab holds its icon and a message row (icon, text)
-			var hint = Game.UI.Open<UIHint>();
-			var row = new GameObject("Msg").AddComponent<RectTransform>();
-			row.SetParent(hint.transform);
-			new GameObject("Icon").AddComponent<UnityEngine.UI.Image>().transform.SetParent(row);
-			new GameObject("Text").AddComponent<UnityEngine.UI.Text>().transform.SetParent(row);
-			typeof(UIHint).GetField("sprites", Any).SetValue(hint, new List<Sprite> { Sprite.Create(null, default, default) });
-			typeof(UIHint).GetField("WgItemMsg", Any).SetValue(hint, new List<Transform> { row });
+			HintPrefab();
 
 			Flow("{MultiAction: [{SetBlackboardAction: 3, 2, \"Hero\"}, {SetMoneyAction: 30, 1}, {InventoryAction: 0, \"n0001\", 2}]}").GetValue();
 			PlayerLoop.Run(3);
@@ -109,25 +100,14 @@ namespace Fenratro.Tests
 				assets.gameObject.SetActive(false);
 			}
 			go.transform.SetParent(assets);
-			Prefabs["GameObject:" + path] = go;
+			Assets["GameObject:" + path] = go;
 			return go;
 		}
-
-		static Dictionary<string, UnityEngine.Object> Prefabs => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", Any).GetValue(Game.Resource);
 
 		// Unity's part: the main state machine in the game, the NPC model and the prefab "FSM/NPCStateMachine.prefab" with its states and transitions
 		static NpcObjectComponent Npc(NpcItem item)
 		{
-			var main = new GameObject("MainStateMachine");
-			main.SetActive(false);
-			var fsm = main.AddComponent<MainStateMachine>();
-			var inGame = main.AddComponent<InGame>();
-			inGame.enabled = false;
-			fsm.startState = main.AddComponent<MainState>();
-			fsm.AddTransition(fsm.startState, "INGAME", inGame);
-			main.SetActive(true);
-			Set("FSM", fsm);
-			Game.Kernel.Inject(fsm);
+			var fsm = MainFsm<InGame>("INGAME");
 			typeof(MainStateMachine).GetMethod("ReSetEvent", Any).Invoke(fsm, null);
 			Game.Setting.UseMinimap = Game.Setting.UseCompass = Game.Setting.TalkVoiceOpen = false;
 			fsm.SendEvent("INGAME");
@@ -158,45 +138,11 @@ namespace Fenratro.Tests
 		// Unity's part: the scene's camera rig and player object, and the prefab "FSM/PlayerStateMachine" with its states and transitions
 		static PlayerStateMachine Player()
 		{
-			var rig = new GameObject("CameraRig").AddComponent<com.ootii.Cameras.CameraController>();
-			var camera = new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			camera.transform.SetParent(rig.transform);
-			camera.transform.position = new Vector3(0, 2, -4);
+			var camera = CameraRig();
 			var profile = new PostProcessProfile();
 			profile.settings.Add(new MotionBlur());
 			camera.gameObject.AddComponent<PostProcessVolume>().sharedProfile = profile;
-			Set("CameraController", rig);
-			Prefabs["AnimatorOverrideController:Characters/Animator/J2PlayerOverride2.overrideController"] = new AnimatorOverrideController();
-			var go = Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine"));
-			var fsm = go.AddComponent<PlayerStateMachine>();
-			go.AddComponent<Thrust>();
-			var empty = go.AddComponent<EmptyState>();
-			var idle = go.AddComponent<FSM.Player.Idle>();
-			var move = go.AddComponent<FSM.Player.Move>();
-			foreach (var state in go.GetComponents<PlayerState>())
-				state.enabled = false;
-			fsm.startState = empty;
-			fsm.AddTransition(empty, PlayerStateMachine.FINISHED, idle);
-			fsm.AddTransition(idle, PlayerStateMachine.MOVE, move);
-			fsm.AddTransition(move, PlayerStateMachine.FINISHED, idle);
-
-			var body = new GameObject("Player") { tag = GameConfig.PlayerTag };
-			body.AddComponent<Rigidbody>();
-			body.AddComponent<CapsuleCollider>();
-			body.AddComponent<WaterRipple>();
-			var model = new GameObject("ma00000");
-			model.AddComponent<Animator>();
-			model.AddComponent<GrounderFBBIK>();
-			model.AddComponent<FullBodyBipedIK>();
-			model.transform.SetParent(body.transform);
-			Game.PlayData.PlayerPostioion = Vector3.zero;
-			Game.Character.Reset(Game.PlayData.Character);
-			var player = Game.EntityManager.CreatePlayerEntity();
-			Game.PlayerFSM = Game.PlayData.CreatePlayer(player, Game.Character[GameConfig.PlayerTag]);
-			PlayerLoop.Frame();
-			// as Loading.OnLoadEnd
-			Game.Kernel.Inject(Game.PlayerFSM);
-			Game.PlayerFSM.Resume();
+			Player<FSM.Player.Move>(Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine")), PlayerStateMachine.MOVE);
 			PlayerLoop.Run(60);
 			return Game.PlayerFSM;
 		}
