@@ -105,7 +105,7 @@ namespace Fenratro.Tests
 		public void QuenchWritesEffectAndTakesMoney(int holes, int money, bool done)
 		{
 			player.Data[CharacterProperty.Money].Base = money;
-			var sword = new InventoryEx { ItemId = "e0001", QuenchHoleCount = holes };
+			var sword = new InventoryEx { ItemId = "e0001", QuenchHoleCount = holes, QuenchEffect = { "b_ice", "" } }; // quenched before
 			player.Inventory.Add(sword, 1);
 			Give("n3004", 1);
 			var quench = new QuenchController();

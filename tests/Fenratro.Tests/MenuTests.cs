@@ -167,7 +167,7 @@ namespace Fenratro.Tests
 		{
 			var hotkeys = Hotkeys();
 			hotkeys.OnKeyClick("Jump");
-			Assert.NotEmpty(hotkeys.ChangeKey(KeyCode.Delete));
+			Assert.Equal("Delete", hotkeys.ChangeKey(KeyCode.Delete)); // the key's own name and no text where the table has no row
 			hotkeys.OnKeyClick("Steal");
 			hotkeys.ChangeKey(KeyCode.Delete);
 			Confirm();
@@ -186,21 +186,21 @@ namespace Fenratro.Tests
 		}
 
 		[Theory]
-		[InlineData(KeyCode.Mouse0)]
-		[InlineData(KeyCode.UpArrow)]
-		public void ReservedKeysAreRefused(KeyCode code)
+		[InlineData(KeyCode.Mouse0, "")]
+		[InlineData(KeyCode.UpArrow, "UpArrow")]
+		public void ReservedKeysAreRefused(KeyCode code, string hint)
 		{
 			var hotkeys = Hotkeys();
 			hotkeys.OnKeyClick("Jump");
-			Assert.NotEmpty(hotkeys.ChangeKey(code));
+			Assert.Equal(hint, hotkeys.ChangeKey(code));
 			hotkeys.SaveHotkeysToData();
 			Assert.Equal(KeyCode.LeftAlt, Bound("Jump"));
 			Assert.Null(Game.UI.Get<UICommonDialog>());
 		}
 
-		static string AddMod()
+		string AddMod()
 		{
-			var folder = Path.Combine(DataFolder, "Mod", "Test");
+			var folder = Path.Combine(Folder("Mod"), "Test");
 			Directory.CreateDirectory(Path.Combine(folder, "Config", "TextFiles"));
 			File.WriteAllText(Path.Combine(folder, "Mod.config"), "{\"Id\":\"TestMod\",\"Name\":\"測試模組\"}");
 			File.WriteAllText(Path.Combine(folder, "Config", "TextFiles", "StringTableItem.txt"), "Id\tStringValue\nSaving\t模組存檔\n");
@@ -236,7 +236,10 @@ namespace Fenratro.Tests
 		[Fact]
 		public void AMissingModFallsBackToTheGame()
 		{
-			var mod = Wait(Game.Mod.SetMod("Gone"));
+			AddMod();
+			Game.Mod.Refresh();
+			Wait(() => Game.Mod.SetMod("TestMod"));
+			var mod = Wait(() => Game.Mod.SetMod("Gone"));
 			Assert.Equal("J2", mod.Id);
 			Assert.Equal("J2", Game.Setting.CurrentMod);
 			Assert.Equal(string.Empty, Game.Mod.GetCurrentModPath());

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Fenratro.Data;
 using Fenratro.Events;
@@ -159,6 +160,40 @@ namespace Fenratro.Tests
 			Quest("q1", QuestEventType.GiveUp);
 			Assert.Equal(new[] { "q1" }, Game.PlayData.Quest.FailQuest.ToArray());
 			Assert.DoesNotContain("q1", Game.PlayData.Quest.InProgressQuest);
+		}
+
+		// quest rows read from their table, as the game loads it
+		void QuestTable(string rows)
+		{
+			ListenToQuests();
+			File.WriteAllText(Path.Combine(Folder("Quests"), "QuestItem.txt"), "Id\tName\tType\tSideQuestId\n" + rows);
+			Game.Data.Reset<QuestItem>(Game.Resource, "Quests/");
+		}
+
+		[Fact]
+		public void AMainQuestWithoutSideQuestsIsAcceptedWhole()
+		{
+			QuestTable("q4\t尋人\tMain\t\n");
+			Quest("q4", QuestEventType.Accept);
+			Assert.Equal(new[] { "q4" }, Game.PlayData.Quest.InProgressQuest.ToArray());
+			Assert.Equal("q4", Game.PlayData.Quest.TrackedQuestID);
+		}
+
+		// the first side quest's SideQuestId names the next one
+		[Fact]
+		public void TheTrackerListsEachSideQuestOfTheTrackedQuest()
+		{
+			QuestTable("q3\t護送\tMain\tq3_1,q3_2\nq3_1\t上路\tSide\tq3_2\nq3_2\t過關\tSide\t\n");
+			Quest("q3", QuestEventType.Accept);
+			Quest("q3_1", QuestEventType.Accept);
+			var tracker = new TrackedQuestController();
+			var cells = new List<string>();
+			tracker.createSideQuest += (quest, needs) => cells.Add(quest.Id);
+			tracker.Initialize();
+			tracker.RegisterEvents();
+			Quest("q3_2", QuestEventType.Accept);
+			tracker.UnregisterEvents();
+			Assert.Equal(new[] { "q3_1", "q3_2" }, cells);
 		}
 
 		// a morning hearsay of half a day (until 20:00) told by talk "h_talk", under the flag rumour_ok; the clock then runs from the new game's 7:00 to 8:00

@@ -95,8 +95,9 @@ namespace Fenratro.Tests
 		public void RepairChargesTheCostBeforeRepair()
 		{
 			NewPlayer();
-			var sword = Give("e0001");
-			sword.Durability = 10;
+			Give("e0001"); // a whole one of the same kind, neither of them forged
+			var sword = new InventoryEx { ItemId = "e0001", Durability = 10 };
+			Game.PlayData.PlayerInventory.Add(sword, 1);
 			int cost = 0;
 			var controller = Joined(new RepairInventoryController(Game.PlayData.PlayerInventory) { UpdateTotalCost = c => cost = c, UpdateHaveMoney = _ => { } });
 			controller.DoOrder();

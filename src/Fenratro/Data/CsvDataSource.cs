@@ -75,12 +75,12 @@ namespace Fenratro.Data
 			if (string.IsNullOrWhiteSpace(line))
 				return null;
 
-			var cells = line.Split('\t');
+			var cells = line.Split('\t').Concat(Enumerable.Repeat(string.Empty, columns.Length)).ToArray();
 			var item = (T)Activator.CreateInstance(typeof(T), true);
 			for (int c = 0; c < columns.Length && c < cells.Length; c++)
 			{
 				var column = columns[c];
-				if (column == null || cells[c].Length == 0)
+				if (column == null || cells[c].Length == 0 && column.type != typeof(string))
 					continue;
 
 				object value;

@@ -217,7 +217,7 @@ namespace Fenratro.Data
 		public string GetString(string key)
 		{
 			var item = Get<StringTableItem>(key);
-			return item != null ? item.StringValue : key;
+			return item != null ? item.StringValue : string.Empty;
 		}
 
 		public void Reset(IResourceProvider resource, string path = "Config/TextFiles/")

@@ -60,6 +60,8 @@ namespace Fenratro.Data
 			if (Contains(item) || !(item.Item is EquipInventoryItem))
 				item = item.Clone();
 			item.Count = count;
+			if (item.Item is EquipInventoryItem && string.IsNullOrEmpty(item.Id))
+				item.Id = "InvNo" + Game.PlayData.NewInvenotyNo();
 			base.Add(item);
 			OnItemCountChanged(item.ItemId, 0, count);
 		}

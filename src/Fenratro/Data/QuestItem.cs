@@ -76,7 +76,7 @@ namespace Fenratro.Data
 
 		public void OnAfterItemParse(IResourceProvider res, IDataProvider data)
 		{
-			if (SideQuests == null)
+			if (SideQuests == null || Type != QuestType.Main)
 				return;
 			foreach (var side in SideQuests)
 				side.Parent = this;

@@ -138,10 +138,7 @@ namespace Fenratro.Mod
             }
             else
             {
-                var mod = new ModInfo();
-                systemSetting.CurrentMod = mod.Id;
-                systemSetting.IsRemoteMod = false;
-                return mod;
+                return await SetMod(ModInfo.DefaultId);
             }
         }
     }
