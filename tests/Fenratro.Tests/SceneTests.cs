@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// Audio, ending, world streaming, scene scripts, animation events (jobs 41-45).
+	// Audio, ending, world streaming, scene scripts, animation events, movie performances (jobs 41-45, 47).
 	public abstract class SceneTest : GameTest
 	{
 		protected readonly AudioMixer Mixer = new AudioMixer();
@@ -357,6 +357,31 @@ namespace Fenratro.Tests
 			PlayerLoop.Run(35);
 			Assert.True(done);
 			Assert.Null(Game.UI.Get<UIImage>());
+		}
+	}
+
+	public class PerformanceTests : SceneTest
+	{
+		[Fact]
+		public void MovieGraphRunsInPerformanceUntilItEnds()
+		{
+			// the movie of the flow node: Config/MovieEvent/mv_test.json, a camera shake and then the camera lock
+			System.IO.File.WriteAllText(System.IO.Path.Combine(Folder("Config", "MovieEvent"), "mv_test.json"),
+				"{\"Output\":{\"$type\":\"Fenratro.Flow.MultiAction, Fenratro\",\"actionListNode\":[{\"$type\":\"Fenratro.Flow.ShakeCamera, Fenratro\",\"shakeTime\":0.5},{\"$type\":\"Fenratro.Flow.LockCamera, Fenratro\"}]}}");
+			var camera = CameraRig();
+			// Unity's part: the main machine's transitions on PERFORMANCE and back on PERFORMANCEEND
+			var fsm = MainFsm<Performance>(MainStateMachine.PERFORMANCE);
+			var start = fsm.enabledState;
+			fsm.AddTransition(fsm.GetComponent<Performance>(), MainStateMachine.PERFORMANCEEND, start);
+
+			new Fenratro.Flow.RunMovieAction { PerformanceId = "mv_test" }.GetValue();
+			Until(() => fsm.enabledState is Performance);
+			PlayerLoop.Run(5);
+			Assert.NotEqual(new Vector3(0, 2, -4), camera.transform.position);
+			Assert.True(Game.CameraController.enabled);
+			Until(() => fsm.enabledState == start);
+			Assert.False(Game.CameraController.enabled);
+			Assert.Equal(40f, camera.fieldOfView);
 		}
 	}
 }

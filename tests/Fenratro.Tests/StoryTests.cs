@@ -17,6 +17,10 @@ namespace Fenratro.Tests
 		public StoryTests()
 		{
 			MainFsm();
+			// Unity's part: the prefab "FSM/PlayerStateMachine" that Loading's CreatePlayer instantiates
+			var prefab = new GameObject("PlayerStateMachine");
+			prefab.SetActive(false);
+			Assets["GameObject:FSM/PlayerStateMachine"] = prefab.AddComponent<FSM.Player.PlayerStateMachine>().gameObject;
 			CreatePlayer();
 		}
 
@@ -240,11 +244,11 @@ namespace Fenratro.Tests
 			Game.Data.Add(new TeleporterItem { Id = "tp_locked", Name = "山門" });
 			new UnlockArea { areaId = "ar_visited" }.GetValue();
 			new UnlockTeleporter { id = "tp_ferry" }.GetValue();
-			// Unity's part: the main machine's transition on TELEPORTER
-			var fsm = Game.FSM;
-			var teleport = fsm.gameObject.AddComponent<MainState>();
-			teleport.enabled = false;
-			fsm.AddTransition(fsm.enabledState, MainStateMachine.TELEPORTER, teleport);
+			// Unity's part: the main machine's transitions on TELEPORTER and back on TELEPORTER_END
+			var fsm = MainFsm<Teleporter>(MainStateMachine.TELEPORTER);
+			var start = fsm.enabledState;
+			var teleport = fsm.GetComponent<Teleporter>();
+			fsm.AddTransition(teleport, MainStateMachine.TELEPORTER_END, start);
 
 			var map = new MapController();
 			Assert.Contains(map.GetAreas, a => a.Id == "ar_visited");
@@ -254,7 +258,8 @@ namespace Fenratro.Tests
 			Assert.NotSame(teleport, fsm.enabledState);
 			map.Transfer("渡口");
 			Assert.Same(teleport, fsm.enabledState);
-			Assert.Equal(new Vector3(10, 1, 20), ((TelporterEventArgs)typeof(FSM.GameStateMachine).GetProperty("eventArgs", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(fsm)).Position);
+			Until(() => fsm.enabledState == start);
+			Assert.Equal(new Vector3(10, 1, 20), Game.PlayerFSM.Player.transform.position);
 		}
 
 		[Fact]

@@ -54,6 +54,8 @@ namespace Fenratro.Tests
 			Assert.Equal(3, Flag("Hero"));
 			Assert.Equal(70, Money);
 			Assert.Equal(4, Game.PlayData.PlayerInventory.Where(i => i.ItemId == "n0001").Sum(i => i.Count));
+			// a malformed cell (unclosed) parses to nothing, not to the cell parsed before it
+			Assert.Null(Flow("{SetBlackboardAction: 9, 2, \"my_bad\"").Output);
 		}
 
 		[Theory]
@@ -173,7 +175,22 @@ namespace Fenratro.Tests
 		public void ScheduledNpcWalksToItsSchedulePoint()
 		{
 			Player();
-			var npc = Npc(new NpcItem { Id = "npc_walker", Name = "walker", Position = new Vector3(1, 0, 1), DefScheduleId = "s_walk" });
+			var talk = new NpcTalkItem { Id = "t_walker", TalkID = "96", Message = "wait", TalkItemType = NpcTalkItem.eTalkItemType.Dialog };
+			Game.Data.Add(talk);
+			var npc = Npc(new NpcItem { Id = "npc_walker", Name = "walker", Position = new Vector3(1, 0, 1), DefScheduleId = "s_walk", TalkItem = talk });
+			// Unity's part: the main machine's transitions while a form is open
+			var fsm = Game.FSM;
+			var inGame = fsm.enabledState;
+			var open = fsm.gameObject.AddComponent<UIOpen>();
+			open.enabled = false;
+			fsm.AddTransition(inGame, MainStateMachine.UIOPEN, open);
+			fsm.AddTransition(open, "FINISHED", inGame);
+			PlayerLoop.Run(30);
+			// talked to mid-walk: after the talk the walk goes on to the point
+			Game.EntityManager.GetComponent<TargetComponent>("npc_walker").ActionList[MouseClickType.NpcTalk].Action();
+			PlayerLoop.Run(5);
+			Assert.Equal(0, Flag("Arrived"));
+			Game.UI.Get<UITalk>().NextTalk();
 			PlayerLoop.Run(200);
 			Assert.InRange(Vector3.Distance(npc.Object.transform.position, new Vector3(3, 0, 4)), 0f, 0.1f);
 			Assert.Equal(1, Flag("Arrived"));

@@ -85,6 +85,7 @@ namespace Fenratro.Data.Converter.NodeParser
             internal OutputNode Parse(string str, bool pooling)
             {
                 this.pooling = pooling;
+                result = null;
                 try
                 {
                     parser.Parse(str);
@@ -93,6 +94,7 @@ namespace Fenratro.Data.Converter.NodeParser
                         Logger.LogError(str);
                         Logger.LogError("Parser finished but stack count > 0, maybe something worng !!");
                         accessorStack.Clear();
+                        result = null;
                     }
                 }
                 catch (Exception e)

@@ -47,7 +47,11 @@ namespace Fenratro.Features
 		public void Pause()
 		{
 			paused = true;
-			running?.Pause();
+			// 暫停時送出的完成(如移動被停下)不是這一步的結束, 繼續時這一步重新接著做
+			var current = running;
+			running = null;
+			current?.Pause();
+			running = current;
 		}
 
 		public void Resume()
