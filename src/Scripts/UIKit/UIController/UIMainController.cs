@@ -51,10 +51,18 @@ namespace Fenratro.UI
 
         ~UIMainController()
         {
+            // Unity只記錄解構子的例外, .NET則會結束程式 (GameData已換過時沒有玩家)
+            try
+            {
             Game.PlayData.Player.Data[Data.CharacterProperty.Money].PropertyChanged -= OnMoneyChanged;
             Game.Time.OnHour -= OnTimeChanged;
 
             UnregisterEvents();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
         }
 
         public UIMainController(): base() 
