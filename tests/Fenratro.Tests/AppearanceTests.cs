@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Fenratro.Data;
 using Fenratro.UI;
 using FileHelpers;
@@ -13,13 +12,20 @@ namespace Fenratro.Tests
 {
 	public class AppearanceTests : GameTest
 	{
-		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+		// beside the navmesh placeholder that data/AssetBundles ships
+		static readonly string Sheet = Path.Combine(DataFolder, "AssetBundles", "AssetBundle.sheet");
+
+		public override void Dispose()
+		{
+			File.Delete(Sheet);
+			base.Dispose();
+		}
 
 		[Fact]
 		public void ChangedHairIsSavedIntoTheAppearanceRow()
 		{
 			// Unity's part: the asset bundle build's sheet of assets, the base model and a hair prefab, the editor scene's camera and form
-			File.WriteAllText(Path.Combine(Folder("AssetBundles"), "AssetBundle.sheet"),
+			File.WriteAllText(Sheet,
 				"{\"assetBuildInfos\":{\"assets/character/ma00000/prefab/ma00000.prefab\":\"c\",\"assets/character/ma01002/prefab/ma01002.prefab\":\"c\"}}");
 			var rows = Path.Combine(Folder("Mod"), "Config", "TextFiles");
 			Directory.CreateDirectory(rows);
@@ -76,16 +82,6 @@ namespace Fenratro.Tests
 		{
 			var widget = Fill(new GameObject(name).AddComponent<T>());
 			return widget.gameObject;
-		}
-
-		static object Field(object target, string name) => target.GetType().GetField(name, Any).GetValue(target);
-
-		static void Field(object target, string name, object value) => target.GetType().GetField(name, Any).SetValue(target, value);
-
-		static T Fill<T>(T component, int depth = 1) where T : Component
-		{
-			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
-			return component;
 		}
 	}
 }

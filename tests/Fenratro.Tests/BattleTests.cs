@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Fenratro.Battle;
 using Fenratro.Data;
 using Fenratro.Features;
@@ -82,16 +81,6 @@ namespace Fenratro.Tests
 			entity.AddComponent(new CharacterData(character));
 			entity.AddComponent(new PositionComponent { Position = position, Forward = Vector3.forward });
 			return character;
-		}
-
-		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
-		static void Field(object target, string name, object value) => target.GetType().GetField(name, Any).SetValue(target, value);
-
-		static T Fill<T>(T component, int depth = 1) where T : Component
-		{
-			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
-			return component;
 		}
 
 		BattleController Controller => (BattleController)typeof(BattleStateMachine).GetProperty("Controller", Any).GetValue(fsm);

@@ -168,14 +168,31 @@ namespace Fenratro.Tests
 
 			tree.UseNeigongClick();
 			Assert.Equal("sb001", player.CurrentNeiGongID);
-			new WglearnedTypeController(player, WgLearnedSkillController.CellType.Martial).ApplyCounterSkill("sn001");
-			Assert.Equal("sn001", Game.PlayData.SkillCounter[player.Id]);
 
 			int exp = player.Exp, level = player.Level;
 			tree.TransferExp();
 			Confirm();
 			Assert.Equal(0, book.CurrentExp);
 			Assert.True(player.Level > level || player.Exp > exp);
+
+			// UISkill's counter skill button lists the learned counter moves in a layer; a pick sets the character's counter skill
+			Game.Data.Get<SkillNodeItem>("sn001").IsCounter = true;
+			Game.Data.Add(new FormulaItem { Id = "fm_ap_recover", Formula = new Formula("Level + 2") }); // the teammate tag's row, which data/ lacks yet
+			// Unity's part: the prefab's teammate tab, the skill tree's node and edge, the learned list tip's layout
+			var prefab = FormPrefab<UISkill>();
+			var tab = new GameObject("Tab").AddComponent<WgButton>();
+			Fill((Component)tab.gameObject.AddComponent(typeof(UIForm).Assembly.GetType("Fenratro.UI.WgCharacterTag")));
+			tab.transform.SetParent(((Component)Field(prefab, "teammareTabs")).transform);
+			Fill(((GameObject)Field(Field(prefab, "wgSkillTree"), "passiveNodePrefab")).AddComponent<WgSkillNode>());
+			Fill(((GameObject)Field(Field(prefab, "wgSkillTree"), "wgEdgePrefab")).AddComponent<WgSkillEdge>());
+			((Component)Field(Field(prefab, "wgLearnedType"), "wgTip")).gameObject.AddComponent<UnityEngine.UI.VerticalLayoutGroup>();
+			var form = Game.UI.Open<UISkill>();
+			PlayerLoop.Frame();
+			((WgButton)Field(Field(form, "wgChangeBook"), "btnCounterSkill")).Confrim.DownEvent.Invoke();
+			var list = (Component)Field(Game.UI.Get<UIOverlay>().GetComponentInChildren<WgLearnedType>(), "scroll");
+			list.GetComponentsInChildren<UIScrollCellBase>().Single(cell => cell.name == "0").Confrim.DownEvent.Invoke();
+			Assert.Equal("sn001", Game.PlayData.SkillCounter[player.Id]);
+			Assert.Null(Game.UI.Get<UIOverlay>());
 			PlayerLoop.Run(30);
 		}
 	}

@@ -3,6 +3,7 @@ using System.Linq;
 using Fenratro.Data;
 using Fenratro.UI;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Fenratro.Tests
@@ -63,15 +64,58 @@ namespace Fenratro.Tests
 			return blueprint;
 		}
 
+		// UIBlacksmith's first tab: the blueprint chosen on its tree, each slot filled from the forge inventory, the confirm button gated until all are
 		[Fact]
 		public void ForgeMakesTheEquipment()
 		{
 			Give("n3002", 3);
 			Give("n3003", 1);
-			var confirm = new List<bool>();
-			Blueprint(confirm).FinishForge();
+			Game.Blackboard.SetEntry("Forge_fg001", 1);
+			// Unity's part: UIForge's prefab (tree cell, material slots, property rows, labelled buttons, effect curve), the inventory and final widgets
+			var prefab = FormPrefab<UIForge>();
+			var node = new GameObject("WgTreeCell").AddComponent<RectTransform>().gameObject.AddComponent<WgTreeCell>();
+			Fill(node).gameObject.SetActive(false);
+			Field(Field(Field(prefab, "blueprintTree"), "blueprintTree"), "prefab", node.gameObject);
+			for (int i = 0; i < 3; i++)
+				Fill(new GameObject("WgMaterial").AddComponent<WgMaterial>()).transform.SetParent(((GameObject)Field(Field(prefab, "blueprint"), "materialsParent")).transform);
+			TipRows((Component)Field(Field(prefab, "blueprint"), "forgeProperty"), 8);
+			foreach (var button in prefab.GetComponentsInChildren<WgButton>(true))
+				button.gameObject.AddComponent<Text>();
+			((Component)Field(prefab, "confirm")).gameObject.AddComponent<Fenratro.GameInput.InputNavigation>();
+			Field(prefab, "curve", new AnimationCurve());
+			Assets["WgInventory:UI/Widget/Forge/WgForgeInventory.prefab"] = Fill(new GameObject("WgForgeInventory").AddComponent<WgInventory>(), 2);
+			var tip = Fill(new GameObject("WgInvnetoryTip").AddComponent<WgInventoryTip>());
+			TipRows(tip, 8);
+			for (int i = 0; i < 3; i++)
+				new GameObject("Effect").transform.SetParent(((GameObject)Field(tip, "effectBlock")).transform);
+			Assets["WgInventoryTip:UI/Widget/Team/WgInvnetoryTip.prefab"] = tip;
+			var final = Fill(new GameObject("WgFinalProperty").AddComponent<WgForgeFinal>());
+			TipRows(final, 8);
+			final.gameObject.AddComponent<UIBlock>();
+			new GameObject("Close").AddComponent<WgButton>().transform.SetParent(final.transform);
+			Assets["WgForgeFinal:UI/Widget/Forge/WgFinalProperty.prefab"] = final;
 
-			Assert.True(confirm.Last());
+			Game.UI.Open<UIBlacksmith>().OpenUIForm(0);
+			var forge = Game.UI.Get<UIForge>();
+			PlayerLoop.Frame();
+			var tree = (Transform)Field(Field(Field(forge, "blueprintTree"), "blueprintTree"), "content");
+			tree.GetComponentsInChildren<WgTreeCell>().Single(type => type.Childrens.Any(blueprint => blueprint.ID == "fg001")).Confrim.DownEvent.Invoke();
+			tree.GetComponentsInChildren<WgTreeCell>().Single(blueprint => blueprint.ID == "fg001").Confrim.DownEvent.Invoke();
+			var confirm = (WgButton)Field(forge, "confirm");
+			foreach (var slot in ((GameObject)Field(Field(forge, "blueprint"), "materialsParent")).GetComponentsInChildren<WgMaterial>())
+			{
+				confirm.Confrim.DownEvent.Invoke();
+				Assert.DoesNotContain(player.Inventory, i => i.ItemId == "e0001");
+				// the forge inventory lists what fits the slot; its first cell is picked
+				slot.Confrim.DownEvent.Invoke();
+				var list = (Component)Field(Game.UI.Get<UIOverlay>().GetComponentInChildren<WgInventory>(), "inventory");
+				list.GetComponentsInChildren<UIScrollCellBase>().Single(cell => cell.name == "0").Confrim.DownEvent.Invoke();
+			}
+			Assert.True(confirm.Interactable);
+			confirm.Confrim.DownEvent.Invoke();
+			Until(() => Game.UI.Get<UIOverlay>() != null);
+			Game.UI.Get<UIOverlay>().GetComponentInChildren<WgButton>().Confrim.DownEvent.Invoke();
+
 			Assert.Equal(1, Count("n3002"));
 			Assert.Equal(0, Count("n3003"));
 			Assert.Equal(100 - 70, Money);

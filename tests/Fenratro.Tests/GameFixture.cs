@@ -147,6 +147,38 @@ namespace Fenratro.Tests
 		// Unity's part: the assets that the resource provider hands out, by "Type:path"
 		protected static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);
 
+		protected const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
+
+		protected static object Field(object target, string name) => Find(target.GetType(), name).GetValue(target);
+
+		protected static void Field(object target, string name, object value) => Find(target.GetType(), name).SetValue(target, value);
+
+		static FieldInfo Find(Type type, string name) => type.GetField(name, Any) ?? Find(type.BaseType, name);
+
+		// Unity's part: a widget's serialized fields as placeholders, as a form opened without its prefab gets them
+		protected static T Fill<T>(T component, int depth = 1) where T : UnityEngine.Component
+		{
+			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
+			return component;
+		}
+
+		// Unity's part: the form's prefab "UI/Form/<T>.prefab" with its widgets, which Game.UI instantiates
+		protected static T FormPrefab<T>() where T : UIForm
+		{
+			var go = new GameObject(typeof(T).Name);
+			go.SetActive(false);
+			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, typeof(T).Name)] = go;
+			return Fill(go.AddComponent<T>(), 2);
+		}
+
+		// Unity's part: the rows that a tip's prefab holds
+		protected static void TipRows(UnityEngine.Component tip, int count)
+		{
+			var rows = Enumerable.Range(0, count).Select(i => Fill(new GameObject("WgTipCell").AddComponent<WgTipCell>())).ToList();
+			rows.ForEach(row => row.transform.SetParent(tip.transform));
+			Field(tip, "cells", rows);
+		}
+
 		// Unity's part: the hint form's prefab holds its icon and its message rows (an icon and a text each)
 		protected static List<Transform> HintPrefab(int count = 1)
 		{

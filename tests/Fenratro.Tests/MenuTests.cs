@@ -86,9 +86,10 @@ namespace Fenratro.Tests
 		{
 			MainScene();
 			Set("CameraController", UnityEngine.Object.FindObjectOfType<com.ootii.Cameras.CameraController>());
-			Game.Setting.FullScreen = false;
+			Game.Setting.FullScreen = true;
 			Game.Setting.Graphics.ShadowDistance = 10f;
 			var form = Open("UISetting");
+			Click(form, "wgScreen/toggleFullScreen");
 			Click(form, "wgButtons/btn_Save");
 			Confirm();
 			Assert.Equal(10f, QualitySettings.shadowDistance);

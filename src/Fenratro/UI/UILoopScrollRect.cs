@@ -92,10 +92,7 @@ namespace Fenratro.UI
 
 		public void RefreshCells()
 		{
-			for (int i = 0; i < cells.Count; i++)
-			{
-				OnUpdateCell?.Invoke(cells[i], int.Parse(cells[i].name));
-			}
+			RefillCells(cells.Count > 0 ? int.Parse(cells[0].name) : 0);
 		}
 
 		/// <summary>

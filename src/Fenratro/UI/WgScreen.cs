@@ -35,6 +35,7 @@ namespace Fenratro.UI
 			}
 			if (toggleFullScreen != null)
 			{
+				toggleFullScreen.IsOn = isFullScreen;
 				toggleFullScreen.onValueChanged += on => isFullScreen = on;
 			}
 		}

@@ -8,6 +8,7 @@ namespace Fenratro.UI
 	/// </summary>
 	public class WgTip : UIWidget
 	{
+		[SerializeField]
 		protected List<WgTipCell> cells = new List<WgTipCell>();
 
 		protected RectTransform target;

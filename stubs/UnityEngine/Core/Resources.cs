@@ -1,4 +1,4 @@
-// Stand-in for Unity (UnityEngine): Resources (blank placeholders for art, no prefabs), textures with real pixels and PNG, sprites, asset bundles (none can be opened).
+// Stand-in for Unity (UnityEngine): Resources (blank placeholders for art, no prefabs), textures with real pixels and PNG, sprites, asset bundles (an existing file opens as one that holds nothing).
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -237,13 +237,15 @@ namespace UnityEngine
 		public AssetBundle assetBundle { get { return null; } }
 	}
 
-	// Unity's bundle format cannot be read here: no bundle ever opens.
+	// Unity's bundle format cannot be read here: a bundle file that exists opens (LoadFromFile) as a bundle that holds nothing.
 	public class AssetBundle : Object
 	{
 		AssetBundle() { }
 
 		public static AssetBundle LoadFromFile(string path)
 		{
+			if (File.Exists(path))
+				return new AssetBundle();
 			Debug.LogError("Unable to open archive file: " + path);
 			return null;
 		}
