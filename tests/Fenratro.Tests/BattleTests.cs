@@ -88,12 +88,6 @@ namespace Fenratro.Tests
 
 		static void Field(object target, string name, object value) => target.GetType().GetField(name, Any).SetValue(target, value);
 
-		static T Fill<T>(T component, int depth = 1) where T : Component
-		{
-			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
-			return component;
-		}
-
 		BattleController Controller => (BattleController)typeof(BattleStateMachine).GetProperty("Controller", Any).GetValue(fsm);
 
 		// Unity's part: the BattleStateMachine prefab (states, transitions, camera rig) instantiated and injected as FSM.Main.Battle does

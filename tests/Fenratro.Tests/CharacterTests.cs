@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using Fenratro.Data;
 using Fenratro.UI;
 using Fenratro.UI.Skill;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Fenratro.Tests
@@ -32,14 +34,46 @@ namespace Fenratro.Tests
 			(yes ? dialog.buttonConfirm : dialog.buttonCancel).Confrim.DownEvent.Invoke();
 		}
 
-		// UITeam's joining: the teammate tabs choose the character of the inventory controller; the inventory's view gives its page size
-		static PlayerInventoryController TeamInventory()
+		static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
+
+		// Unity's part: the form's prefab, each teammate tab with its character tag, each inventory type tab with its "new" badge
+		static T TeamPrefab<T>() where T : UIForm
 		{
-			var inventory = new PlayerInventoryController(Game.PlayData.PlayerInventory) { OnePageCount = () => 20, OneLineCount = () => 5 };
-			var teammates = new TeammatesController(Game.Teammates);
-			teammates.OnCharacterChange += inventory.OnCharacterChange;
-			teammates.TeammateTagIndex = 0;
-			return inventory;
+			var form = FormPrefab<T>();
+			foreach (var tabs in form.GetComponentsInChildren<WgTeammateTabs>(true))
+				for (int i = 0; i < 6; i++)
+				{
+					var tab = new GameObject("Tag");
+					tab.AddComponent<WgButton>();
+					Fill((Component)tab.AddComponent(typeof(UIForm).Assembly.GetType("Fenratro.UI.WgCharacterTag")));
+					tab.transform.SetParent(tabs.transform);
+				}
+			foreach (var tabs in form.GetComponentsInChildren<WgInventoryTabs>(true))
+				for (int i = 0; i < 6; i++)
+				{
+					var tab = new GameObject("Tab").AddComponent<WgButton>();
+					tab.transform.SetParent(tabs.transform);
+					new GameObject("New").AddComponent<Text>().transform.SetParent(tab.transform);
+				}
+			return form;
+		}
+
+		// Unity's part: a tree's node and edge prefabs
+		static void TreePrefabs<TNode, TEdge>(WgTree tree, params string[] nodes) where TNode : Component where TEdge : Component
+		{
+			foreach (var node in nodes.Append("wgNodePrefab"))
+				Fill(Field<GameObject>(tree, node).AddComponent<TNode>());
+			Fill(Field<GameObject>(tree, "wgEdgePrefab").AddComponent<TEdge>());
+		}
+
+		static void ClickNode(UIForm form, string id) => form.GetComponentsInChildren<WgTreeNode>().First(n => n.name == id).Confrim.DownEvent.Invoke();
+
+		// as the main menu's tab opens its form
+		static T Open<T>() where T : UIForm
+		{
+			var form = Game.UI.Open<T>();
+			PlayerLoop.Frame();
+			return form;
 		}
 
 		[Fact]
@@ -48,7 +82,8 @@ namespace Fenratro.Tests
 			var player = NewPlayer();
 			player.Inventory.Add(new InventoryEx { ItemId = "e0002" }, 1);
 			int physique = player.Data[CharacterProperty.Physique].Value;
-			var inventory = TeamInventory();
+			TeamPrefab<UITeam>();
+			var inventory = Field<PlayerInventoryController>(Open<UITeam>(), "inventoryController");
 
 			inventory.OnTabChanged(1);
 			inventory.ClickCell(0);
@@ -85,7 +120,10 @@ namespace Fenratro.Tests
 			Game.PlayData.AvailableNicknames.AddRange(new[] { "nk_brave", "nk_other" });
 			Game.PlayData.AvailableNicknames.ForEach(id => Game.Data.Get<NicknameItem>(id).isAvailable = true);
 			int physique = player.Data[CharacterProperty.Physique].Value;
-			var form = Game.UI.Open<UINickname>();
+			TeamPrefab<UITeam>();
+			// the team's overview opens the nicknames of its character
+			Field<WgButton>(Field<Component>(Open<UITeam>(), "overview"), "NicknameButton").Confrim.DownEvent.Invoke();
+			var form = Game.UI.Get<UINickname>();
 			PlayerLoop.Frame();
 			var list = (UILoopVerticalScrollRect)typeof(UINickname).GetField("scrollRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
 
@@ -122,7 +160,7 @@ namespace Fenratro.Tests
 			Assert.Equal(money + 100, player.Data[CharacterProperty.Money].Value);
 		}
 
-		// UITalent.OpenTree: the tree of a type for the chosen character; a node click asks, the answer learns it
+		// UITalent: a copper person opens the tree of its type in an overlay; a node click asks, the answer learns it
 		[Theory]
 		[InlineData("t1001", 2, true, 1)]
 		[InlineData("t1001", 0, false, 0)]
@@ -132,11 +170,23 @@ namespace Fenratro.Tests
 			var player = NewPlayer();
 			player.TalentData.NewPoint = points;
 			int physique = player.Data[CharacterProperty.Physique].Value;
-			var tree = new WgTalentTreeController(player);
-			tree.LoadTalentTree(TalentType.Fast);
+			// Unity's part: the form's hidden tree, the template of the one the overlay shows, with its widgets, images and scroll content
+			var prefab = Field<WgTalentTree>(TeamPrefab<UITalent>(), "talentTree");
+			TreePrefabs<WgTalentNode, WgTalentEdge>(prefab, "subPointPrefab");
+			Field<List<Sprite>>(prefab, "personImageList").AddRange(Enumerable.Range(0, 6).Select(i => Sprite.Create(null, default, default)));
+			var scroll = Field<TreeScrollRect>(prefab, "scrollRect");
+			scroll.content = new GameObject("Content").AddComponent<RectTransform>();
+			scroll.content.SetParent(scroll.transform);
+			prefab.gameObject.SetActive(false);
+			var form = Open<UITalent>();
+			// a copper person's click opens the tree of its type
+			Field<WgTalentTreeSelectController>(form, "selectController").OpenTreeView(TalentType.Fast, player);
+			PlayerLoop.Frame();
+			var overlay = Game.UI.Get<UIOverlay>();
+			Assert.Equal("確定", Field<Text>(overlay.GetComponentInChildren<WgTalentTree>(), "confirmButtonText").text);
 			foreach (var id in node == "t1002" ? new[] { "t1001", node } : new[] { node })
 			{
-				tree.NodeClick(tree.Graph.Vertices.First(n => n.Id == id));
+				ClickNode(overlay, id);
 				if (Game.UI.Get<UICommonDialog>() != null)
 					Confirm();
 			}
@@ -147,32 +197,36 @@ namespace Fenratro.Tests
 			PlayerLoop.Run(30);
 		}
 
-		// UISkill: the skill tree of the character's book (UISkillTree.SetData); a node click asks, the answer learns it
+		// UISkill: the tree of the character's book; a node click asks, the answer learns it
 		[Fact]
 		public void SkillNodeLearnedExpTransferredAndNeigongSet()
 		{
 			var player = NewPlayer();
 			player.SkillTree.LearnedSkill.Add("sb001", new LearnSkill { BookId = "sb001", CurrentExp = 10 });
 			player.Inventory.Add(new InventoryEx { ItemId = "n3001" }, 1);
-			var tree = new WgSkillTreeController(null);
-			tree.SetData(player, Game.Data.Get<SkillTreeItem>("sb001"));
+			player.Equip.Add(EquipType.Book, new InventoryEx { ItemId = "sb001" });
+			var prefab = Field<UISkillTree>(TeamPrefab<UISkill>(), "wgSkillTree");
+			TreePrefabs<WgSkillNode, WgSkillEdge>(prefab, "passiveNodePrefab", "propertyAddNodePrefab");
+			Field<WgButton>(prefab, "useNeigong").gameObject.AddComponent<GameInput.InputNavigation>();
+			var form = Open<UISkill>();
+			var tree = Field<UISkillTree>(form, "wgSkillTree");
 			var book = player.SkillTree["sb001"];
 
-			tree.NodeClick(tree.Graph.Vertices.First(n => n.Id == "sn002"));
+			ClickNode(form, "sn002");
 			Assert.Null(Game.UI.Get<UICommonDialog>());
-			tree.NodeClick(tree.Graph.Vertices.First(n => n.Id == "sn001"));
+			ClickNode(form, "sn001");
 			Confirm();
 			Assert.Equal(new[] { "sn001" }, book.ClickedNodes);
 			Assert.Equal(5, book.CurrentExp);
 			Assert.DoesNotContain(player.Inventory, i => i.ItemId == "n3001");
 
-			tree.UseNeigongClick();
+			Field<WgButton>(tree, "useNeigong").Confrim.UpEvent.Invoke();
 			Assert.Equal("sb001", player.CurrentNeiGongID);
 			new WglearnedTypeController(player, WgLearnedSkillController.CellType.Martial).ApplyCounterSkill("sn001");
 			Assert.Equal("sn001", Game.PlayData.SkillCounter[player.Id]);
 
 			int exp = player.Exp, level = player.Level;
-			tree.TransferExp();
+			Field<WgButton>(tree, "transferSkillExp").Confrim.DownEvent.Invoke();
 			Confirm();
 			Assert.Equal(0, book.CurrentExp);
 			Assert.True(player.Level > level || player.Exp > exp);

@@ -94,6 +94,8 @@ namespace Fenratro.Tests
 				File.Delete(Path.Combine(DataFolder, SystemSetting.FileName));
 			else
 				File.WriteAllText(Path.Combine(DataFolder, SystemSetting.FileName), setting);
+			if (assets != null)
+				UnityEngine.Object.DestroyImmediate(assets.gameObject);
 			PlayerLoop.Reset();
 		}
 
@@ -146,6 +148,34 @@ namespace Fenratro.Tests
 
 		// Unity's part: the assets that the resource provider hands out, by "Type:path"
 		protected static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);
+
+		// prefabs are assets, not live objects: kept under an inactive holder, their copies come alive
+		static Transform assets;
+
+		protected static GameObject Prefab(string path, GameObject go)
+		{
+			if (assets == null)
+			{
+				assets = new GameObject("Prefabs").transform;
+				assets.gameObject.SetActive(false);
+			}
+			go.transform.SetParent(assets);
+			Assets["GameObject:" + path] = go;
+			return go;
+		}
+
+		// Unity's part: the prefab "UI/Form/<T>.prefab", the form with its widgets; the test adds what its widgets hold
+		protected static T FormPrefab<T>() where T : UIForm
+		{
+			return Fill(Prefab(string.Format(UIManager.FormPathFormat, typeof(T).Name), new GameObject(typeof(T).Name)).AddComponent<T>(), 2);
+		}
+
+		// Unity's part: a widget's fields hold their widgets, as UIManager fills a form without prefab
+		protected static T Fill<T>(T component, int depth = 1) where T : UnityEngine.Component
+		{
+			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
+			return component;
+		}
 
 		// Unity's part: the hint form's prefab holds its icon and its message rows (an icon and a text each)
 		protected static List<Transform> HintPrefab(int count = 1)

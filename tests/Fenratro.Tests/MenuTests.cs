@@ -149,6 +149,22 @@ namespace Fenratro.Tests
 			Assert.True(PlayerLoop.QuitRequested);
 		}
 
+		// no teleporter open yet: the stuck-escape button takes the player to the first teleporter, t01
+		[Fact]
+		public void StuckEscapeTakesThePlayerToTheFirstTeleporter()
+		{
+			var fsm = MainFsm<MainState>(MainStateMachine.TELEPORTER);
+			var menu = Game.UI.Open<UISystem>();
+			PlayerLoop.Frame();
+			// Unity's part: the prefab wires the button to the menu
+			Child<WgButton>(menu, "btn_Escape").Confrim.DownEvent.AddListener(menu.EscapeFromStuck);
+
+			Click(menu, "btn_Escape");
+			Assert.NotSame(fsm.startState, fsm.enabledState);
+			Assert.Equal(new Vector3(100, 1, 100), ((TelporterEventArgs)typeof(FSM.GameStateMachine).GetProperty("eventArgs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fsm)).Position);
+			Assert.Null(Game.UI.Get<UISystem>());
+		}
+
 		static HotkeysController Hotkeys()
 		{
 			var hotkeys = new HotkeysController(new StringTableController());

@@ -81,11 +81,11 @@ namespace Fenratro.Tests
 		{
 			var rows = HintPrefab(2);
 			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "金創藥", Value = "2" }, false);
-			Game.Event.Send(new HintEventArgs { Type = HintType.GetInventory, StringName = "鐵劍", Value = "1" }, false);
+			Game.Event.Send(new HintEventArgs { Type = HintType.TeammmateJoin, StringName = "阿牛" }, false);
 			Assert.Equal("獲得 金創藥 x2", rows[0].GetChild(1).GetComponent<Text>().text);
 			Assert.Empty(rows[1].GetChild(1).GetComponent<Text>().text);
 			UnityEngine.PlayerLoop.Run(100);
-			Assert.Equal("獲得 鐵劍 x1", rows[1].GetChild(1).GetComponent<Text>().text);
+			Assert.Equal("阿牛 加入隊伍", rows[1].GetChild(1).GetComponent<Text>().text);
 		}
 
 		[Theory]
@@ -128,9 +128,19 @@ namespace Fenratro.Tests
 		{
 			var quest = Game.PlayData.Quest;
 			MainQuest();
+			// Unity's part: the quest tracker's prefab, its side quest cell holding an item need cell
+			Fill(Field<WgTrackedQuestNeedCell>(Field<WgTrackedQuestCell>(Field<WgTrackedQuestList>(FormPrefab<UITrackedQuest>(), "wgList"), "cellPrefab"), "cellPrefab"));
+			// in the game, InGame has opened the quest tracker before any quest
+			var fsm = MainFsm<InGame>("INGAME");
+			typeof(MainStateMachine).GetMethod("ReSetEvent", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(fsm, null);
+			Game.Setting.UseMinimap = Game.Setting.UseCompass = false;
+			fsm.SendEvent("INGAME");
+			UnityEngine.PlayerLoop.Frame();
+			var tracked = Field<Text>(Field<WgTrackedQuestTab>(Game.UI.Get<UITrackedQuest>(), "wgTab"), "titleText");
 			Quest("q1", QuestEventType.Accept);
 			Assert.Equal(new[] { "q1", "q1_1" }, quest.InProgressQuest.ToArray());
 			Assert.Equal("q1", quest.TrackedQuestID);
+			Assert.Equal("尋藥", tracked.text);
 			var tip = Game.UI.Get<UIQuestTipMessage>().GetComponentsInChildren<Text>(true);
 			Assert.Contains(tip, t => t.text == "尋藥");
 			Assert.Contains(tip, t => t.text == "任務開始");
@@ -149,6 +159,7 @@ namespace Fenratro.Tests
 			Quest("q1", QuestEventType.Finish);
 			Assert.Equal(2, quest.CompletedQuest.Count);
 			Assert.Equal(1, Game.Blackboard.GetEntry<int>("q1_done"));
+			UnityEngine.PlayerLoop.Run(30);
 		}
 
 		[Fact]

@@ -108,6 +108,24 @@ namespace Fenratro.Tests
 			Assert.Equal(100 - 33, Money);
 		}
 
+		// "repair all" asks with the fee; with too little money its dialog only tells the fee
+		[Theory]
+		[InlineData(100, true)]
+		[InlineData(5, false)]
+		public void RepairAllTellsTheFeeAndRepairsWithEnoughMoney(int money, bool done)
+		{
+			NewPlayer();
+			Game.PlayData.Player.Data[CharacterProperty.Money].Base = money;
+			var sword = Give("e0001");
+			sword.Durability = 10;
+			var controller = Joined(new RepairInventoryController(Game.PlayData.PlayerInventory) { UpdateTotalCost = _ => { }, UpdateHaveMoney = _ => { } });
+			controller.IniMoney();
+			controller.RepairAllItems();
+			Confirm();
+			Assert.Equal(done ? 30 : 10, sword.Durability);
+			Assert.Equal(done ? money - 33 : money, Money);
+		}
+
 		// too little money: the confirm dialog only tells the fee, nothing is taken
 		[Theory]
 		[InlineData(100, true)]

@@ -28,13 +28,6 @@ namespace Fenratro.Tests
 			typeof(ObjectPoolManager).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 
-		public override void Dispose()
-		{
-			if (assets != null)
-				UnityEngine.Object.DestroyImmediate(assets.gameObject);
-			base.Dispose();
-		}
-
 		static int Flag(string name) => Game.Blackboard.GetEntry<int>(name);
 
 		static int Money => Game.PlayData.Player.Data[CharacterProperty.Money].Value;
@@ -88,21 +81,6 @@ namespace Fenratro.Tests
 		}
 
 		const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
-
-		// prefabs are assets, not live objects: kept under an inactive holder, their copies come alive
-		static Transform assets;
-
-		static GameObject Prefab(string path, GameObject go)
-		{
-			if (assets == null)
-			{
-				assets = new GameObject("Prefabs").transform;
-				assets.gameObject.SetActive(false);
-			}
-			go.transform.SetParent(assets);
-			Assets["GameObject:" + path] = go;
-			return go;
-		}
 
 		// Unity's part: the main state machine in the game, the NPC model and the prefab "FSM/NPCStateMachine.prefab" with its states and transitions
 		static NpcObjectComponent Npc(NpcItem item)
