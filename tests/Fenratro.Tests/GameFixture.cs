@@ -94,6 +94,8 @@ namespace Fenratro.Tests
 				File.Delete(Path.Combine(DataFolder, SystemSetting.FileName));
 			else
 				File.WriteAllText(Path.Combine(DataFolder, SystemSetting.FileName), setting);
+			if (assets != null)
+				UnityEngine.Object.DestroyImmediate(assets.gameObject);
 			PlayerLoop.Reset();
 		}
 
@@ -155,20 +157,32 @@ namespace Fenratro.Tests
 
 		static FieldInfo Find(Type type, string name) => type.GetField(name, Any) ?? Find(type.BaseType, name);
 
-		// Unity's part: a widget's serialized fields as placeholders, as a form opened without its prefab gets them
+		// prefabs are assets, not live objects: kept under an inactive holder, their copies come alive
+		static Transform assets;
+
+		protected static GameObject Prefab(string path, GameObject go)
+		{
+			if (assets == null)
+			{
+				assets = new GameObject("Prefabs").transform;
+				assets.gameObject.SetActive(false);
+			}
+			go.transform.SetParent(assets);
+			Assets["GameObject:" + path] = go;
+			return go;
+		}
+
+		// Unity's part: the prefab "UI/Form/<T>.prefab", the form with its widgets; the test adds what its widgets hold
+		protected static T FormPrefab<T>() where T : UIForm
+		{
+			return Fill(Prefab(string.Format(UIManager.FormPathFormat, typeof(T).Name), new GameObject(typeof(T).Name)).AddComponent<T>(), 2);
+		}
+
+		// Unity's part: a widget's fields hold their widgets, as UIManager fills a form without prefab
 		protected static T Fill<T>(T component, int depth = 1) where T : UnityEngine.Component
 		{
 			typeof(UIManager).GetMethod("FillPlaceholders", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { component, depth });
 			return component;
-		}
-
-		// Unity's part: the form's prefab "UI/Form/<T>.prefab" with its widgets, which Game.UI instantiates
-		protected static T FormPrefab<T>() where T : UIForm
-		{
-			var go = new GameObject(typeof(T).Name);
-			go.SetActive(false);
-			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, typeof(T).Name)] = go;
-			return Fill(go.AddComponent<T>(), 2);
 		}
 
 		// Unity's part: the rows that a tip's prefab holds
