@@ -34,8 +34,6 @@ namespace Fenratro.Tests
 			(yes ? dialog.buttonConfirm : dialog.buttonCancel).Confrim.DownEvent.Invoke();
 		}
 
-		static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(owner);
-
 		// Unity's part: the form's prefab, each teammate tab with its character tag, each inventory type tab with its "new" badge
 		static T TeamPrefab<T>() where T : UIForm
 		{

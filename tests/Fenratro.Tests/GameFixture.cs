@@ -146,12 +146,17 @@ namespace Fenratro.Tests
 			return player;
 		}
 
+		// Unity's part: the prefab "FSM/PlayerStateMachine" that Loading's CreatePlayer instantiates
+		protected static void PlayerPrefab() => Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine")).AddComponent<PlayerStateMachine>();
+
 		// Unity's part: the assets that the resource provider hands out, by "Type:path"
 		protected static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);
 
 		protected const BindingFlags Any = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance;
 
 		protected static object Field(object target, string name) => Find(target.GetType(), name).GetValue(target);
+
+		protected static T Field<T>(object target, string name) => (T)Field(target, name);
 
 		protected static void Field(object target, string name, object value) => Find(target.GetType(), name).SetValue(target, value);
 

@@ -154,16 +154,21 @@ namespace Fenratro.Tests
 		[Fact]
 		public void StuckEscapeTakesThePlayerToTheFirstTeleporter()
 		{
-			var fsm = MainFsm<MainState>(MainStateMachine.TELEPORTER);
+			PlayerPrefab();
+			CreatePlayer();
+			// Unity's part: the main machine's transitions on TELEPORTER and back on TELEPORTER_END
+			var fsm = MainFsm<Teleporter>(MainStateMachine.TELEPORTER);
+			fsm.AddTransition(fsm.GetComponent<Teleporter>(), MainStateMachine.TELEPORTER_END, fsm.startState);
 			var menu = Game.UI.Open<UISystem>();
 			PlayerLoop.Frame();
 			// Unity's part: the prefab wires the button to the menu
 			Child<WgButton>(menu, "btn_Escape").Confrim.DownEvent.AddListener(menu.EscapeFromStuck);
 
 			Click(menu, "btn_Escape");
-			Assert.NotSame(fsm.startState, fsm.enabledState);
-			Assert.Equal(new Vector3(100, 1, 100), ((TelporterEventArgs)typeof(FSM.GameStateMachine).GetProperty("eventArgs", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(fsm)).Position);
+			Assert.IsType<Teleporter>(fsm.enabledState);
 			Assert.Null(Game.UI.Get<UISystem>());
+			Until(() => fsm.enabledState == fsm.startState);
+			Assert.Equal(new Vector3(100, 1, 100), Game.PlayerFSM.Player.transform.position);
 		}
 
 		static HotkeysController Hotkeys()

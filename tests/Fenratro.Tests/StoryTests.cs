@@ -18,16 +18,9 @@ namespace Fenratro.Tests
 		public StoryTests()
 		{
 			MainFsm();
-			// Unity's part: the prefab "FSM/PlayerStateMachine" that Loading's CreatePlayer instantiates
-			var prefab = new GameObject("PlayerStateMachine");
-			prefab.SetActive(false);
-			Assets["GameObject:FSM/PlayerStateMachine"] = prefab.AddComponent<FSM.Player.PlayerStateMachine>().gameObject;
+			PlayerPrefab();
 			CreatePlayer();
 		}
-
-		static T Field<T>(object o, string name) => (T)o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(o);
-
-		static void Field(object o, string name, object value) => o.GetType().GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(o, value);
 
 		static BaseFlowGraph Flag(string name, int value) => new BaseFlowGraph { Output = new SetBlackboardAction { flagName = name, value = value, method = SetFlagAction.Method.Assign } };
 

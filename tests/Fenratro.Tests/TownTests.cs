@@ -16,17 +16,6 @@ namespace Fenratro.Tests
 	// Jobs 22-28: repair, decompose, reforge, smelt, store, steal, rest
 	public class TownTests : GameTest
 	{
-		static T Field<T>(object owner, string name)
-		{
-			for (var type = owner.GetType(); type != null; type = type.BaseType)
-			{
-				var field = type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (field != null)
-					return (T)field.GetValue(owner);
-			}
-			throw new System.MissingFieldException(name);
-		}
-
 		public TownTests()
 		{
 			MainFsm();
