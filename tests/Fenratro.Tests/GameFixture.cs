@@ -147,7 +147,7 @@ namespace Fenratro.Tests
 		}
 
 		// Unity's part: the prefab "FSM/PlayerStateMachine" that Loading's CreatePlayer instantiates
-		protected static void PlayerPrefab() => Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine")).AddComponent<PlayerStateMachine>();
+		protected static PlayerStateMachine PlayerPrefab() => Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine")).AddComponent<PlayerStateMachine>();
 
 		// Unity's part: the assets that the resource provider hands out, by "Type:path"
 		protected static Dictionary<string, UnityEngine.Object> Assets => (Dictionary<string, UnityEngine.Object>)typeof(ResourceManager).GetField("cache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Game.Resource);

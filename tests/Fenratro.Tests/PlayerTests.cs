@@ -73,17 +73,13 @@ namespace Fenratro.Tests
 			body.AddComponent<CapsuleCollider>();
 			body.transform.Find("ma00000").gameObject.AddComponent<Animator>().gameObject.AddComponent<RootMotion.FinalIK.FullBodyBipedIK>();
 			Assets["AnimatorOverrideController:Characters/Animator/J2PlayerOverride2.overrideController"] = new AnimatorOverrideController();
-			var assets = new GameObject("Assets");
-			assets.SetActive(false);
-			var prefab = new GameObject("PlayerStateMachine");
-			prefab.transform.SetParent(assets.transform);
-			var player = prefab.AddComponent<PlayerStateMachine>();
+			var player = PlayerPrefab();
+			var prefab = player.gameObject;
 			prefab.AddComponent<Thrust>();
 			player.startState = prefab.AddComponent<EmptyState>();
 			player.AddTransition(player.startState, PlayerStateMachine.FINISHED, prefab.AddComponent<Idle>());
 			foreach (var state in prefab.GetComponents<PlayerState>())
 				state.enabled = false;
-			Assets["GameObject:FSM/PlayerStateMachine"] = prefab;
 			// and the main state machine's Loading with its way on
 			var fsm = MainFsm<Loading>(MainStateMachine.LOADING);
 			var loading = fsm.GetComponent<Loading>();

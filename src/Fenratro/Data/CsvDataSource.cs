@@ -77,7 +77,7 @@ namespace Fenratro.Data
 
 			var cells = line.Split('\t').Concat(Enumerable.Repeat(string.Empty, columns.Length)).ToArray();
 			var item = (T)Activator.CreateInstance(typeof(T), true);
-			for (int c = 0; c < columns.Length && c < cells.Length; c++)
+			for (int c = 0; c < columns.Length; c++)
 			{
 				var column = columns[c];
 				if (column == null || cells[c].Length == 0 && column.type != typeof(string))
