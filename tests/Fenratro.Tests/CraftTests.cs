@@ -64,6 +64,17 @@ namespace Fenratro.Tests
 			return blueprint;
 		}
 
+		// Unity's part: the forge inventory widget "UI/Widget/Forge/<name>.prefab" and the inventory tip with its rows and effect lines
+		static void InventoryPrefabs(string name)
+		{
+			Assets["WgInventory:UI/Widget/Forge/" + name + ".prefab"] = Fill(new GameObject(name).AddComponent<WgInventory>(), 2);
+			var tip = Fill(new GameObject("WgInvnetoryTip").AddComponent<WgInventoryTip>());
+			TipRows(tip, 8);
+			for (int i = 0; i < 3; i++)
+				new GameObject("Effect").transform.SetParent(((GameObject)Field(tip, "effectBlock")).transform);
+			Assets["WgInventoryTip:UI/Widget/Team/WgInvnetoryTip.prefab"] = tip;
+		}
+
 		// UIBlacksmith's first tab: the blueprint chosen on its tree, each slot filled from the forge inventory, the confirm button gated until all are
 		[Fact]
 		public void ForgeMakesTheEquipment()
@@ -83,12 +94,7 @@ namespace Fenratro.Tests
 				button.gameObject.AddComponent<Text>();
 			((Component)Field(prefab, "confirm")).gameObject.AddComponent<Fenratro.GameInput.InputNavigation>();
 			Field(prefab, "curve", new AnimationCurve());
-			Assets["WgInventory:UI/Widget/Forge/WgForgeInventory.prefab"] = Fill(new GameObject("WgForgeInventory").AddComponent<WgInventory>(), 2);
-			var tip = Fill(new GameObject("WgInvnetoryTip").AddComponent<WgInventoryTip>());
-			TipRows(tip, 8);
-			for (int i = 0; i < 3; i++)
-				new GameObject("Effect").transform.SetParent(((GameObject)Field(tip, "effectBlock")).transform);
-			Assets["WgInventoryTip:UI/Widget/Team/WgInvnetoryTip.prefab"] = tip;
+			InventoryPrefabs("WgForgeInventory");
 			var final = Fill(new GameObject("WgFinalProperty").AddComponent<WgForgeFinal>());
 			TipRows(final, 8);
 			final.gameObject.AddComponent<UIBlock>();
@@ -167,6 +173,31 @@ namespace Fenratro.Tests
 			Assert.Equal(done ? money - 50 : money, Money);
 			Assert.Equal(done ? 0 : 1, Count("n3004"));
 			Assert.Equal(2, Count("n0001"));
+			PlayerLoop.Run(30);
+		}
+
+		// UIBlacksmith's second tab: a weapon without holes put in the quench slot shows the "cannot quench" tip with its label
+		[Fact]
+		public void QuenchTipShownForWeaponWithoutHoles()
+		{
+			player.Inventory.Add(new InventoryEx { ItemId = "e0001" }, 1);
+			// Unity's part: UIQuench's prefab (the tip's label a child of the tip's image, the property tips' rows), the inventory widget
+			var prefab = FormPrefab<UIQuench>();
+			var tip = (Image)Field(prefab, "wgErrorTip");
+			new GameObject("Text").AddComponent<Text>().transform.SetParent(tip.transform);
+			TipRows((Component)Field(Field(prefab, "wgQuench"), "beforeProperty"), 8);
+			InventoryPrefabs("WgQuenchItemInventory");
+
+			Game.UI.Open<UIBlacksmith>().OpenUIForm(1);
+			var quench = Game.UI.Get<UIQuench>();
+			PlayerLoop.Frame();
+			((WgButton)Field(Field(quench, "wgQuench"), "item")).Confrim.DownEvent.Invoke();
+			var list = (Component)Field(Game.UI.Get<UIOverlay>().GetComponentInChildren<WgInventory>(), "inventory");
+			list.GetComponentsInChildren<UIScrollCellBase>().Single(cell => cell.name == "0").Confrim.DownEvent.Invoke();
+
+			tip = (Image)Field(quench, "wgErrorTip");
+			Assert.True(tip.gameObject.activeSelf);
+			Assert.Equal(new StringTableController()["UIQuenchError"], tip.GetComponentInChildren<Text>().text);
 			PlayerLoop.Run(30);
 		}
 	}

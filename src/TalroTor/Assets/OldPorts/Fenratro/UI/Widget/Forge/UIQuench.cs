@@ -245,7 +245,7 @@ namespace Fenratro.UI
             if (isShow)
             {
                 var content = StringTable["UIQuenchError"];
-                wgErrorTip.GetComponentInChildren<Text>().text = content;
+                wgErrorTip.GetComponentInChildren<Text>(true).text = content;
             }
 
             wgErrorTip.gameObject.SetActive(isShow);
