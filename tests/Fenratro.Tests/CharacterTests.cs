@@ -158,31 +158,45 @@ namespace Fenratro.Tests
 			Assert.Equal(money + 100, player.Data[CharacterProperty.Money].Value);
 		}
 
-		// UITalent: a copper person opens the tree of its type in an overlay; a node click asks, the answer learns it
+		// UITalent: Start loads the tree of each copper person's type; the Hard person's click opens its tree in an overlay; a node click asks, the answer learns it
 		[Theory]
-		[InlineData("t1001", 2, true, 1)]
-		[InlineData("t1001", 0, false, 0)]
-		[InlineData("t1002", 3, false, 2)]
+		[InlineData("t3001", 2, true, 1)]
+		[InlineData("t3001", 0, false, 0)]
+		[InlineData("t3002", 3, false, 2)]
 		public void TalentLearnedOnlyWhenConditionHolds(string node, int points, bool learned, int left)
 		{
 			var player = NewPlayer();
 			player.TalentData.NewPoint = points;
 			int physique = player.Data[CharacterProperty.Physique].Value;
+			var form = TeamPrefab<UITalent>();
+			// Unity's part: the select view's node and edge prefabs and a copper person of each talent type
+			var view = Field<WgTalentSelectView>(form, "wgTreeSelectView");
+			TreePrefabs<WgTalentNode, WgTalentEdge>(view, "wgSubPointPrefab");
+			foreach (TalentType type in System.Enum.GetValues(typeof(TalentType)))
+			{
+				var person = Fill(new GameObject(type.ToString()).AddComponent<WgTalentPerson>());
+				person.type = type;
+				person.gameObject.AddComponent<GameInput.InputNavigation>();
+				person.transform.SetParent(Field<Transform>(view, "CopperPersonParent"));
+			}
 			// Unity's part: the form's hidden tree, the template of the one the overlay shows, with its widgets, images and scroll content
-			var prefab = Field<WgTalentTree>(TeamPrefab<UITalent>(), "talentTree");
+			var prefab = Field<WgTalentTree>(form, "talentTree");
 			TreePrefabs<WgTalentNode, WgTalentEdge>(prefab, "subPointPrefab");
 			Field<List<Sprite>>(prefab, "personImageList").AddRange(Enumerable.Range(0, 6).Select(i => Sprite.Create(null, default, default)));
 			var scroll = Field<TreeScrollRect>(prefab, "scrollRect");
 			scroll.content = new GameObject("Content").AddComponent<RectTransform>();
 			scroll.content.SetParent(scroll.transform);
 			prefab.gameObject.SetActive(false);
-			var form = Open<UITalent>();
-			// a copper person's click opens the tree of its type
-			Field<WgTalentTreeSelectController>(form, "selectController").OpenTreeView(TalentType.Fast, player);
+			var log = new System.IO.StringWriter();
+			var console = System.Console.Out;
+			System.Console.SetOut(log);
+			Open<UITalent>().GetComponentsInChildren<WgTalentPerson>().Single(p => p.type == TalentType.Hard).Confrim.DownEvent.Invoke();
 			PlayerLoop.Frame();
+			System.Console.SetOut(console);
+			Assert.DoesNotContain("Exception:", log.ToString());
 			var overlay = Game.UI.Get<UIOverlay>();
 			Assert.Equal("確定", Field<Text>(overlay.GetComponentInChildren<WgTalentTree>(), "confirmButtonText").text);
-			foreach (var id in node == "t1002" ? new[] { "t1001", node } : new[] { node })
+			foreach (var id in node == "t3002" ? new[] { "t3001", node } : new[] { node })
 			{
 				ClickNode(overlay, id);
 				if (Game.UI.Get<UICommonDialog>() != null)
