@@ -101,6 +101,8 @@ namespace Fenratro.Tests
 			var tree = (Transform)Field(Field(Field(forge, "blueprintTree"), "blueprintTree"), "content");
 			tree.GetComponentsInChildren<WgTreeCell>().Single(type => type.Childrens.Any(blueprint => blueprint.ID == "fg001")).Confrim.DownEvent.Invoke();
 			tree.GetComponentsInChildren<WgTreeCell>().Single(blueprint => blueprint.ID == "fg001").Confrim.DownEvent.Invoke();
+			// the property tip's damage row shows with its name (a row without a name hides itself with its value)
+			Assert.Contains(((Component)Field(Field(forge, "blueprint"), "forgeProperty")).GetComponentsInChildren<WgTipCell>(), row => row.Text_1 == "劍法傷害");
 			var confirm = (WgButton)Field(forge, "confirm");
 			foreach (var slot in ((GameObject)Field(Field(forge, "blueprint"), "materialsParent")).GetComponentsInChildren<WgMaterial>())
 			{

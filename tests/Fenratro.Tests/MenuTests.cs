@@ -189,9 +189,10 @@ namespace Fenratro.Tests
 		{
 			var hotkeys = Hotkeys();
 			hotkeys.OnKeyClick("Jump");
-			Assert.Equal("Delete", hotkeys.ChangeKey(KeyCode.Delete)); // the key's own name and no text where the table has no row
+			Assert.Equal("Delete設定成功", hotkeys.ChangeKey(KeyCode.Delete)); // the key's own name where the table has no KeyName_ row
 			hotkeys.OnKeyClick("Steal");
 			hotkeys.ChangeKey(KeyCode.Delete);
+			Assert.Equal("Delete已用於「Jump」，是否交換？", Field<Text>(Game.UI.Get<UICommonDialog>(), "content").text);
 			Confirm();
 			hotkeys.SaveHotkeysToData();
 
@@ -208,8 +209,8 @@ namespace Fenratro.Tests
 		}
 
 		[Theory]
-		[InlineData(KeyCode.Mouse0, "")]
-		[InlineData(KeyCode.UpArrow, "UpArrow")]
+		[InlineData(KeyCode.Mouse0, "此按鍵為保留鍵，無法設定")]
+		[InlineData(KeyCode.UpArrow, "UpArrow已被系統使用，無法設定")]
 		public void ReservedKeysAreRefused(KeyCode code, string hint)
 		{
 			var hotkeys = Hotkeys();

@@ -47,7 +47,10 @@ namespace Fenratro.Tests
 			info = Field(form, "wgPlayerInfo");
 			Until(() => ((Component)info).gameObject.activeSelf);
 			PlayerLoop.Frame();
+			// a row whose name has no text hides itself with its value: the skill rows show with their names
+			Assert.Contains(((Component)Field(info, "wgProperty")).GetComponentsInChildren<WgTipCell>(), row => row.Text_1 == "劍法");
 			((WgButton)Field(info, "btnStart")).Confrim.DownEvent.Invoke();
+			Assert.Equal("確定以張三開始遊戲？", Field<Text>(Game.UI.Get<UICommonDialog>(), "content").text);
 			Game.UI.Get<UICommonDialog>().buttonConfirm.Confrim.DownEvent.Invoke();
 			PlayerLoop.Frame();
 			Game.Achievement.ApplyGameFlag();
