@@ -199,7 +199,7 @@ namespace Fenratro.Tests
 
 			tip = (Image)Field(quench, "wgErrorTip");
 			Assert.True(tip.gameObject.activeSelf);
-			Assert.Equal(new StringTableController()["UIQuenchError"], tip.GetComponentInChildren<Text>().text);
+			Assert.Equal("此裝備沒有淬鍊孔，無法淬鍊", tip.GetComponentInChildren<Text>().text);
 			PlayerLoop.Run(30);
 		}
 	}
