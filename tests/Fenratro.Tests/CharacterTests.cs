@@ -187,13 +187,12 @@ namespace Fenratro.Tests
 			scroll.content = new GameObject("Content").AddComponent<RectTransform>();
 			scroll.content.SetParent(scroll.transform);
 			prefab.gameObject.SetActive(false);
-			var log = new System.IO.StringWriter();
-			var console = System.Console.Out;
-			System.Console.SetOut(log);
-			Open<UITalent>().GetComponentsInChildren<WgTalentPerson>().Single(p => p.type == TalentType.Hard).Confrim.DownEvent.Invoke();
-			PlayerLoop.Frame();
-			System.Console.SetOut(console);
-			Assert.DoesNotContain("Exception:", log.ToString());
+			var log = Logged(() =>
+			{
+				Open<UITalent>().GetComponentsInChildren<WgTalentPerson>().Single(p => p.type == TalentType.Hard).Confrim.DownEvent.Invoke();
+				PlayerLoop.Frame();
+			});
+			Assert.DoesNotContain("Exception:", log);
 			var overlay = Game.UI.Get<UIOverlay>();
 			Assert.Equal("確定", Field<Text>(overlay.GetComponentInChildren<WgTalentTree>(), "confirmButtonText").text);
 			foreach (var id in node == "t3002" ? new[] { "t3001", node } : new[] { node })

@@ -315,6 +315,23 @@ namespace Fenratro.Tests
 			return task.GetAwaiter().GetResult();
 		}
 
+		// What the game logs (Debug writes to the console) while it runs.
+		protected static string Logged(Action run)
+		{
+			var log = new StringWriter();
+			var console = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				run();
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return log.ToString();
+		}
+
 		protected static void Until(Func<bool> done)
 		{
 			for (int i = 0; i < 500 && !done(); i++)

@@ -21,14 +21,13 @@ namespace Fenratro.Tests
 			Game.AutoSave(SaveType.Auto, false);
 			Until(() => Game.Platform.GetFileInfo(GameConfig.GetSaveFilePath(SaveType.Auto, 1)) != null);
 
-			var log = new StringWriter();
-			var console = Console.Out;
-			Console.SetOut(log);
 			var data = Game.PlayData;
-			Game.Load(2, SaveType.Manual);
-			PlayerLoop.Frame();
-			Console.SetOut(console);
-			Assert.Contains("File does not exist : " + GameConfig.GetSaveFilePath(SaveType.Manual, 2), log.ToString());
+			var log = Logged(() =>
+			{
+				Game.Load(2, SaveType.Manual);
+				PlayerLoop.Frame();
+			});
+			Assert.Contains("File does not exist : " + GameConfig.GetSaveFilePath(SaveType.Manual, 2), log);
 			Assert.Same(data, Game.PlayData);
 		}
 
