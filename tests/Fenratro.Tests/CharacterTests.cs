@@ -160,19 +160,21 @@ namespace Fenratro.Tests
 
 		// UITalent: Start loads the tree of each copper person's type; the Hard person's click opens its tree in an overlay; a node click asks, the answer learns it
 		[Theory]
-		[InlineData("t3001", 2, true, 1)]
-		[InlineData("t3001", 0, false, 0)]
-		[InlineData("t3002", 3, false, 2)]
+		[InlineData("2001", 2, true, 1)]
+		[InlineData("2001", 0, false, 0)]
+		[InlineData("2002", 3, false, 2)]
 		public void TalentLearnedOnlyWhenConditionHolds(string node, int points, bool learned, int left)
 		{
 			var player = NewPlayer();
 			player.TalentData.NewPoint = points;
 			int physique = player.Data[CharacterProperty.Physique].Value;
 			var form = TeamPrefab<UITalent>();
-			// Unity's part: the select view's node and edge prefabs and a copper person of each talent type
+			// Unity's part: the select view's node and edge prefabs, its six places and a copper person of each talent type, Hard in front
 			var view = Field<WgTalentSelectView>(form, "wgTreeSelectView");
 			TreePrefabs<WgTalentNode, WgTalentEdge>(view, "wgSubPointPrefab");
-			foreach (TalentType type in System.Enum.GetValues(typeof(TalentType)))
+			Field<List<Transform>>(view, "TreeParents").AddRange(Enumerable.Range(0, 6).Select(i => new GameObject("Place" + i).transform));
+			Field<List<Transform>>(view, "TreeParents").ForEach(place => place.SetParent(view.transform));
+			foreach (var type in new[] { TalentType.Hard, TalentType.Fast, TalentType.Clever, TalentType.Soft, TalentType.Slow, TalentType.Simple })
 			{
 				var person = Fill(new GameObject(type.ToString()).AddComponent<WgTalentPerson>());
 				person.type = type;
@@ -187,15 +189,16 @@ namespace Fenratro.Tests
 			scroll.content = new GameObject("Content").AddComponent<RectTransform>();
 			scroll.content.SetParent(scroll.transform);
 			prefab.gameObject.SetActive(false);
+			UITalent opened = null;
 			var log = Logged(() =>
 			{
-				Open<UITalent>().GetComponentsInChildren<WgTalentPerson>().Single(p => p.type == TalentType.Hard).Confrim.DownEvent.Invoke();
+				(opened = Open<UITalent>()).GetComponentsInChildren<WgTalentPerson>().Single(p => p.type == TalentType.Hard).Confrim.DownEvent.Invoke();
 				PlayerLoop.Frame();
 			});
 			Assert.DoesNotContain("Exception:", log);
 			var overlay = Game.UI.Get<UIOverlay>();
 			Assert.Equal("確定", Field<Text>(overlay.GetComponentInChildren<WgTalentTree>(), "confirmButtonText").text);
-			foreach (var id in node == "t3002" ? new[] { "t3001", node } : new[] { node })
+			foreach (var id in node == "2002" ? new[] { "2001", node } : new[] { node })
 			{
 				ClickNode(overlay, id);
 				if (Game.UI.Get<UICommonDialog>() != null)
@@ -205,7 +208,12 @@ namespace Fenratro.Tests
 			Assert.Equal(learned, player.TalentData.ClickedNodes.Contains(node));
 			Assert.Equal(left, player.TalentData.NewPoint);
 			Assert.Equal(physique + 2 * player.TalentData.ClickedNodes.Count, player.Data[CharacterProperty.Physique].Value);
+
+			// closed, the character chosen again on the teammate tab: the copper persons turn to the tree most learned, Fast when none is
+			overlay.OnKeyDown(new Fenratro.Controller.InputEventArgs { Key = Fenratro.Controller.Key.Cancel });
+			Field<WgTeammateTabs>(opened, "teammareTabs").Tabs[0].Confrim.DownEvent.Invoke();
 			PlayerLoop.Run(30);
+			Assert.Equal(player.TalentData.ClickedNodes.Count > 0 ? TalentType.Hard : TalentType.Fast, Field<TalentType>(Field(opened, "wgTreeSelectView"), "currentTreeType"));
 		}
 
 		// UISkill: the tree of the character's book; a node click asks, the answer learns it
