@@ -35,11 +35,11 @@ namespace Fenratro.Data
 		{
 			using (var reader = new BinaryReader(new MemoryStream(data)))
 			{
-				if (!ReadHeader(reader, out _))
+				if (!ReadHeader(reader, out string header))
 					throw new InvalidDataException("不是存檔");
 				var json = Encoding.UTF8.GetString(reader.ReadBytes((int)(data.Length - reader.BaseStream.Position)));
 				var gameData = JsonConvert.DeserializeObject<GameData>(json, new GameSaveLoadSerializerSettings(kernel));
-				var title = GetTitleSave(data);
+				var title = JsonConvert.DeserializeObject<TitleSave>(header, titleSettings);
 				gameData.ModName = title.ModName;
 				gameData.ModId = title.ModId;
 				return gameData;
