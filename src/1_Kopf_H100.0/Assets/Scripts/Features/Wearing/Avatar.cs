@@ -89,7 +89,10 @@ namespace Fenratro.Features.Wearing
                 }
                 
                 if (renderer.sharedMesh == null)
+                {
+                    extraBone.Add(part, new List<string>());
                     continue;
+                }
 
                 for (int j = 0; j < renderer.sharedMesh.blendShapeCount; j++)
                 {
@@ -472,6 +475,10 @@ namespace Fenratro.Features.Wearing
 
                             ObjectPoolManager.Instance.ReturnObjectToPool(child.gameObject);
                             gameObjectReferences.Remove(child.gameObject);
+                            if (child.gameObject == quiver)
+                            {
+                                quiver = null;
+                            }
                             Logger.Log($"<移除> {part} , {child.name}");
                         }
                     }
@@ -488,6 +495,13 @@ namespace Fenratro.Features.Wearing
 
             gameObjectReferences.Add(_acc);
             var localScale = _acc.transform.localScale;
+            if (this[part] == null)
+            {
+                Logger.LogError("Part of " + part + " not found !!");
+                gameObjectReferences.Remove(_acc);
+                ObjectPoolManager.Instance.ReturnObjectToPool(_acc);
+                return null;
+            }
             _acc.transform.parent = this[part].transform;
             _acc.transform.localPosition = Vector3.zero;
             _acc.transform.localRotation = Quaternion.identity;
@@ -772,7 +786,8 @@ namespace Fenratro.Features.Wearing
                 if (transforms.ContainsKey(collider.name))
                 {
                     GameObject go = transforms[collider.name].gameObject;
-                    var newCollider = go.GetComponent<DynamicBoneCollider>() ?? go.AddComponent<DynamicBoneCollider>();
+                    var newCollider = go.GetComponent<DynamicBoneCollider>();
+                    if (newCollider == null) newCollider = go.AddComponent<DynamicBoneCollider>();
                     collider.CopyMemberTo(newCollider);
                     if (dynamicBoneColliders.ContainsKey(go.name))
                     {
@@ -1755,7 +1770,12 @@ namespace Fenratro.Features.Wearing
                 var child = this[part].transform.GetChild(index);
                 if (child != null)
                 {
-                    UnityEngine.Object.Destroy(child.gameObject);
+                    ObjectPoolManager.Instance.ReturnObjectToPool(child.gameObject);
+                    gameObjectReferences.Remove(child.gameObject);
+                    if (child.gameObject == quiver)
+                    {
+                        quiver = null;
+                    }
                 }
 
                 return null;
@@ -1769,6 +1789,13 @@ namespace Fenratro.Features.Wearing
 
             gameObjectReferences.Add(_acc);
             var localScale = _acc.transform.localScale;
+            if (this[part] == null)
+            {
+                Logger.LogError("Part of " + part + " not found !!");
+                gameObjectReferences.Remove(_acc);
+                ObjectPoolManager.Instance.ReturnObjectToPool(_acc);
+                return null;
+            }
             _acc.transform.parent = this[part].transform;
             _acc.transform.localPosition = Vector3.zero;
             _acc.transform.localRotation = Quaternion.identity;
