@@ -335,6 +335,7 @@ namespace Fenratro.Data
 
                 if (savedData == null)
                 {
+                    InitTrigger(AchievementMode.Total);
                     return;
                 }
 
