@@ -111,6 +111,7 @@ namespace Fenratro.UI
                 return;
             }
 
+            effectCell[effectIdx].gameObject.SetActive(true);
             effectCell[effectIdx].Image = null;
             effectCell[effectIdx].Text_1 = item.Name;
             effectCell[effectIdx].Text_2 = item.Desc;
