@@ -119,11 +119,10 @@ public class ZoneController : MonoBehaviour
                 if (this.ZoneConfig.ZoneStatus == 1)
                 {
                     this.ZoneConfig.ZoneStatus = 0;
+                    this.ZoneConfig.Time_Limit_Live= 0.0f; //Restarts the time limit
                     foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods) //Loops through every method in the method register
                     {
 
-                        this.ZoneConfig.ZoneStatus = 0;
-                        this.ZoneConfig.Time_Limit_Live= 0.0f; //Restarts the time limit
 
                         if (colliderMethod.OnExit)
                         {
@@ -214,6 +213,16 @@ public class ZoneController : MonoBehaviour
         }
     }
 
+    private bool IsZoneCollider(GameObject Other, bool IsTarget) //Checks the collider is the camera or target this zone is watching
+    {
+        if (TriggerMode == 1) return IsTarget;
+        foreach (var go in Other.GetComponentsInChildren<Camera>())
+        {
+            if (go.tag == "MainCamera") return true;
+        }
+        return false;
+    }
+
     void Start() //This is executed straight after awake
     {
         try
@@ -235,6 +244,7 @@ public class ZoneController : MonoBehaviour
         {
             if (this.ZoneConfig.Triggers_Allowed_Live >= 1) //We have a trigger left in collider mode, 1 gets dedcremented per trigger. If it's set to 1 we can only use it once, when it reaches 0 it can no longer be used.
             {
+                if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
                 this.ZoneConfig.ZoneStatus = 1;
                 foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods) //Loops through every method in the method register
                 {
@@ -354,6 +364,7 @@ public class ZoneController : MonoBehaviour
                 if (this.ZoneConfig.Triggers_Allowed_Live >=
                     1) //We have a trigger left in collider mode, 1 gets dedcremented per trigger. If it's set to 1 we can only use it once, when it reaches 0 it can no longer be used.
                 {
+                    if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
                     this.ZoneConfig.ZoneStatus = 1;
                     foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods) //Loops through every method in the method register
                     {
@@ -475,11 +486,12 @@ public class ZoneController : MonoBehaviour
     {
         if (TriggerMode == 0 || TriggerMode == 1) //Both 0 & 1 are collider based
         {
+            if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
+            this.ZoneConfig.ZoneStatus = 0;
+            this.ZoneConfig.Time_Limit_Live= 0.0f; //Restarts the time limit
             foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods) //Loops through every method in the method register
             {
 
-                this.ZoneConfig.ZoneStatus = 0;
-                this.ZoneConfig.Time_Limit_Live= 0.0f; //Restarts the time limit
 
                 if (colliderMethod.OnExit)
                 {
@@ -603,13 +615,14 @@ public class ZoneController : MonoBehaviour
         {
             if (TriggerMode == 0 || TriggerMode == 1) //Both 0 & 1 are collider based
             {
+                if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
+                this.ZoneConfig.ZoneStatus = 0;
+                this.ZoneConfig.Time_Limit_Live =
+                    0.0f; //Restarts the time limit
                 foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods
                 ) //Loops through every method in the method register
                 {
 
-                    this.ZoneConfig.ZoneStatus = 0;
-                    this.ZoneConfig.Time_Limit_Live =
-                        0.0f; //Restarts the time limit
 
                     if (colliderMethod.OnExit)
                     {
