@@ -149,7 +149,7 @@ namespace Fenratro.Battle
 
         protected override float GetHealScore(IBattleComponent target)
         {
-            return Mathf.Clamp01((1 - target.PercentageAP) * 2);
+            return Mathf.Clamp01((1 - target.PercentageHP) * 2);
         }
 
         protected Decision GetUseSkillDecision(IBattleComponent target, Func<ISkillNode, float> func)
