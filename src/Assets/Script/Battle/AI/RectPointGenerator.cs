@@ -25,7 +25,7 @@ namespace Fenratro.Battle
             {               
                 for (float j = -halfHeight; j <= halfHeight; j += TexelSize)
                 {
-                    yield return new Vector3(i, 0f, j);
+                    yield return center + new Vector3(i, 0f, j);
                 }
             }
         }
