@@ -91,14 +91,14 @@ namespace Fenratro.Data {
                     }
                 }
 
-                if (takeWeaponMode == TakeWeaponMode.OneHand) {
+                if (takeWeaponMode == TakeWeaponMode.BothHands) {
                     if (type == EquipType.MajorWeapon) {
                         return GetAttachPoint(majorWeaponType);
                     } else if (type == EquipType.MinorWeapon) {
                         if (IsTwoHanded(majorWeaponType) || IsTwoHanded(minorWeaponType)) {
                             return GetAttachPoint(type, modelID);
                         } else {
-                            return GetAttachPoint(minorWeaponType);
+                            return GetAttachPoint(type, minorWeaponType);
                         }
                     }
                 }
