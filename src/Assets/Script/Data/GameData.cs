@@ -413,7 +413,7 @@ namespace Fenratro.Data
             player.TalentData.TalentLearned += TalentData_TalentLearned;
 
             playerEntity.AddComponent<CharacterData>(player);
-            playerEntity.GetComponent<AvatarComponent>().SetCharacterData(player.Character);
+            playerEntity.GetComponent<AvatarComponent>()?.SetCharacterData(player.Character);
             player.SurName = PlayerSurname ?? GameConfig.PlayerSurname;
             player.Name = PlayerName ?? GameConfig.PlayerName;
             player.AppearanceID = GameConfig.PlayerAppearanceId;
