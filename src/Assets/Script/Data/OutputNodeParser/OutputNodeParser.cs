@@ -189,7 +189,7 @@ namespace Fenratro.Data.Converter.NodeParser
                     s.LastIndexOf(',', end)
                     );
                 start = Math.Max(start,
-                    s.LastIndexOf('{', end)
+                    Math.Max(s.LastIndexOf('{', end), s.LastIndexOf('[', end))
                     );
                 start += 1;
                 end += 1;
@@ -209,8 +209,8 @@ namespace Fenratro.Data.Converter.NodeParser
             {
                 int end = index - 1;
                 int start = Math.Max(
-                    s.LastIndexOf(':', end),
-                    s.LastIndexOf(',', end)) + 1;
+                    Math.Max(s.LastIndexOf(':', end), s.LastIndexOf('[', end)),
+                    Math.Max(s.LastIndexOf(',', end), s.LastIndexOf('{', end))) + 1;
 
                 string result = s.Substring(start, index - start);
                 ExitBoolean?.Invoke(result);
