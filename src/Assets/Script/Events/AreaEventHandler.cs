@@ -151,6 +151,7 @@ namespace Fenratro.Events
             if (lastEnteredArea.Count > 0)
             {
                 var area = lastEnteredArea[0];
+                playData.PlayerAreaId = area.Item1;
 
                 if (area.Item2.Equals(item.Name))
                 {
