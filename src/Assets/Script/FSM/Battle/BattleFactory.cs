@@ -62,6 +62,7 @@ namespace Fenratro.Battle
                     if (character == null)
                     {
                         Logger.LogError($"{createUnitInfo[i].NpcId} 身上找不到 CharacterData");
+                        npcIdList.Add(createUnitInfo[i].NpcId);
                         continue;
                     }
 
