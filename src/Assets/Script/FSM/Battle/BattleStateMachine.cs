@@ -206,6 +206,7 @@ namespace Fenratro.FSM.Battle
                 var area = areaObjects[areaName];
                 area.transform.position = Vector3.zero;
                 area.DestoryImmediate();
+                areaObjects.Remove(areaName);
             }
         }
 
