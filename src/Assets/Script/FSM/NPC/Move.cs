@@ -99,6 +99,10 @@ namespace Fenratro.FSM.NPC
                 }
                 isIni = false;
             }
+            if (comp != null && comp.Strategy != null)
+            {
+                comp.Strategy.MoveComplete -= Strategy_MoveComplete;
+            }
         }
 
         protected virtual void Strategy_MoveComplete()
