@@ -67,11 +67,11 @@ namespace Fenratro.FSM.NPC
         protected override void OnDisable()
         {
             // NPC消失，fsm.Object == null
-            if (fsm.Object != null)
+            if (fsm.Object != null && rigidbody != null)
             {
                 rigidbody.constraints = RigidbodyConstraints.FreezeAll;
             }
-            onComplete.Invoke();
+            onComplete?.Invoke();
         }
 
         private void Walk()
