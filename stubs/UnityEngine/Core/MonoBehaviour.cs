@@ -29,7 +29,7 @@ namespace UnityEngine
 				routine.Stop();
 		}
 
-		internal void StopAllCoroutines()
+		public void StopAllCoroutines()
 		{
 			foreach (var c in PlayerLoop.coroutines.Where(c => c.owner == this).ToArray())
 				c.Stop();
