@@ -1011,7 +1011,7 @@ namespace Fenratro.FSM.Player
 
         internal bool Check()
         {
-            return Physics.CheckSphere(Vector3.up * (collider.radius), collider.radius, groundMask.value, QueryTriggerInteraction.Ignore);
+            return Physics.CheckSphere(target.position + Vector3.up * (collider.radius), collider.radius, groundMask.value, QueryTriggerInteraction.Ignore);
         }
 
         /// <summary>
