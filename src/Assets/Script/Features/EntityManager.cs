@@ -350,8 +350,6 @@ namespace Fenratro.Features
 
         public IEnumerable<Entity> GetActiveEntities<T>() where T : EntitySystem
         {
-            _world.Update();
-
             return _world.SystemManager.GetSystem<T>().ActiveEntities;
         }
 
