@@ -294,12 +294,7 @@ namespace Fenratro.Features
                 //創出來的偏移
                 Object.transform.localScale = EventCube.ObjectScale;
                 int lastIndex = Owner.GetComponent<CullingComponent>().CurrentLevelIndex;
-                if (lastIndex == int.MaxValue)
-                {
-                    return;
-                }
-
-                int prevDistance = (int)CullingManager.GetValueByIndex(lastIndex);
+                int prevDistance = lastIndex == int.MaxValue ? 0 : (int)CullingManager.GetValueByIndex(lastIndex);
                 if (prevDistance > 0)
                 {
                     int closestDistance = (int)CullingManager.GetValueByLevel(CullingLevel.Closest);
