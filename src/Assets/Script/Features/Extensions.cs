@@ -82,7 +82,7 @@ namespace Fenratro.Features
                     npc_comp.Npc.CurrentStatus = (NpcStatus)(int.Parse(data.npcdata["CurrentStatus"]));
                 }
             }
-            if (data.components.Contains(typeof(SchedulerComponent).FullName))
+            if (data.components.Contains(typeof(SchedulerComponent).FullName) && entity.HasComponent<SchedulerComponent>())
             {
                 SchedulerComponent schedule_comp = entity.GetComponent<SchedulerComponent>();
                 string key = "SchedulerId";
