@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace Bnoerj.AI.Steering
 {
-	public interface ITokenForProximityDatabase<T>
+	public interface ITokenForProximityDatabase<T> : System.IDisposable
 	{
 		void UpdateForNewPosition(Vector3 position);
 		void FindNeighbors(Vector3 center, float radius, ref List<T> results);
@@ -98,6 +98,14 @@ namespace Bnoerj.AI.Steering
 			}
 
 			public void FindNeighbors(Vector3 center, float radius, ref List<T> results) { db.Find(center, radius, results); }
+
+			// leaves the database: others no longer find this vehicle
+			public void Dispose()
+			{
+				if (placed)
+					db.bins[bin].Remove(this);
+				placed = false;
+			}
 		}
 	}
 }

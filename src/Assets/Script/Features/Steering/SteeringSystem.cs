@@ -38,6 +38,13 @@ namespace Fenratro.Features.Steering
         {
             base.OnRemoved(entity);
             Logger.Log(entity.UniqueId + " removed !!", Logger.LogLevel.MESSAGE, "white");
+
+            var c = entity.GetComponent<SteererComponent>();
+            if (c != null && c.token != null)
+            {
+                c.token.Dispose();
+                c.token = null;
+            }
         }
 
         public override void Process(Entity entity,
