@@ -95,7 +95,7 @@ namespace Fenratro.Flow
             catch (Exception)
             {
                 Logger.LogError($"NPC {npcId}根本沒學{skillId}，所以算是沒精通");
-                return false;
+                return !learned;
             }
         }
     }
@@ -1012,7 +1012,7 @@ namespace Fenratro.Flow
             {
                 return int.MinValue;
             }
-            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) == false)
+            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) != true)
             {
                 return 0;
             }
@@ -1041,7 +1041,7 @@ namespace Fenratro.Flow
             {
                 return false;
             }
-            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) == false)
+            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) != true)
             {
                 return false;
             }
@@ -1079,7 +1079,7 @@ namespace Fenratro.Flow
                 return int.MinValue;
             }
 
-            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) == false)
+            if (Game.Blackboard?.EntryList()?.ContainsKey(flagName) != true)
             {
                 return 0;
             }
