@@ -179,6 +179,8 @@ namespace Fenratro.Flow
             return true;
         }
 
+        private Vector3? localPosition;
+
         /// <summary>
         /// 相對座標轉換
         /// </summary>
@@ -187,7 +189,8 @@ namespace Fenratro.Flow
             var trans = (Transform) Graph?.GetVariable("Transform");
             if (trans != null)
             {
-                var vector = trans.rotation * position;
+                if (localPosition == null) localPosition = position;
+                var vector = trans.rotation * localPosition.Value;
                 position = trans.position + vector;
             }
         }
