@@ -39,7 +39,9 @@ namespace Fenratro.Resource
             {
                 return Loaded[path] as T;
             }
-            ResourceRequest request = Resources.LoadAsync<T>(path);
+            int index = path.LastIndexOf('.');
+            string fileName = index != -1 ? path.Substring(0, index) : path;
+            ResourceRequest request = Resources.LoadAsync<T>(fileName);
             if (request == null)
             {
                 Loaded.Add(path, null);
