@@ -57,7 +57,11 @@ namespace Fenratro.Resource
         /// <summary> 預載 AssetBundle </summary>
         public async static Task PreLoad()
         {
-            await Instance().PreloadBundles();
+            BundleManagerBySheet manager = Instance();
+            if (manager != null)
+            {
+                await manager.PreloadBundles();
+            }
         }
 
         /// <summary> 預先加載AssetBundle </summary>
@@ -138,8 +142,9 @@ namespace Fenratro.Resource
                         loaded.Add(bundleName, new LoadedBundleReference(bundle));
                     }
                 }
+                LoadedBundleReference loadedReference;
+                return loaded.TryGetValue(bundleName, out loadedReference) ? loadedReference.Bundle : null;
             }
-            return loaded[bundleName].Bundle;
         }
 
         public async Task<AssetBundle> LoadBundleAsync(string bundleName)
