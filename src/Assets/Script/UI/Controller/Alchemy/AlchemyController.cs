@@ -726,12 +726,11 @@ namespace Fenratro.UI
                 }
             }
             bool isMaterialEnough = true;
-            foreach (var material in materialList)
+            foreach (var equipPart in EquipParts)
             {
-                InventoryType materialType = material.Key;
-                int materialNeedCount = material.Value;
+                int materialNeedCount = equipPart.GridCount;
                 // 道具持有數目
-                if (this.GetTotalCountOfInventoryType(materialType) < materialNeedCount)
+                if (equipPart.Materials.Sum(x => this.GetTotalCountOfInventoryType(x)) < materialNeedCount)
                 {
                     // 材料數不夠
                     isMaterialEnough = false;
