@@ -207,13 +207,13 @@ namespace Fenratro.UI
                 {
                     if (item != null && item.IsTheSame(itemEx))
                     {
-                        Game.PlayData.PlayerInventory.Where(x => x.IsTheSame(itemEx))
+                        Game.PlayData.PlayerInventory.Where(x => x != null && x.IsTheSame(itemEx))
                                                      .First().Durability = maxDurability;
                         break;
                     }
                 }
             }
-            Model.Find(x => x.IsTheSame(itemEx)).Durability = maxDurability;
+            Model.Find(x => x != null && x.IsTheSame(itemEx)).Durability = maxDurability;
         }
 
         /// <summary>
@@ -326,6 +326,7 @@ namespace Fenratro.UI
         }
         private void GetWearingInventories()
         {
+            RemoveEquipItems();
             IEnumerable<CharacterData> characterDatas = Game.Teammates.GetAllData<CharacterData>();
             if (characterDatas == null) return;
             foreach (var character in characterDatas)
@@ -353,6 +354,7 @@ namespace Fenratro.UI
                        Model.Remove(invEx, 1);
                 }
             }
+            wearingItems.Clear();
         }
         private float GetFormulaValue(int price,int maxDurability,int durability)
         {
