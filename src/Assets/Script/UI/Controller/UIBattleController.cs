@@ -35,6 +35,20 @@ namespace Fenratro.UI.Battle
 
         private int inventType;
 
+        private readonly Dictionary<EquipType, PropertyChangedEventHandler> equipHandlers = new Dictionary<EquipType, PropertyChangedEventHandler>();
+
+        private readonly Dictionary<EquipType, InventoryEx> subscribedEquips = new Dictionary<EquipType, InventoryEx>();
+
+        private PropertyChangedEventHandler GetEquipHandler(EquipType type)
+        {
+            if (!equipHandlers.TryGetValue(type, out var handler))
+            {
+                handler = (obj, e) => WeaponPropertyChange(type, obj, e);
+                equipHandlers[type] = handler;
+            }
+            return handler;
+        }
+
         public UIBattleController(BattleController controller)
         {
             StringTable = new StringTableController();
@@ -391,16 +405,17 @@ namespace Fenratro.UI.Battle
 
         private void Equip_ValueChanged(EquipType type, InventoryEx equip)
         {
-            var oldEquip = _unit.Character.Equip[type];
+            var oldEquip = subscribedEquips.TryGetValue(type, out var subscribed) ? subscribed : _unit.Character.Equip[type];
             if (oldEquip != null)
             {
-                oldEquip.PropertyChanged -= (obj, e) => WeaponPropertyChange(type, obj, e);
+                oldEquip.PropertyChanged -= GetEquipHandler(type);
             }
 
             if (equip != null)
             {
-                equip.PropertyChanged += (obj, e) => WeaponPropertyChange(type, obj, e);
+                equip.PropertyChanged += GetEquipHandler(type);
             }
+            subscribedEquips[type] = equip;
 
             UpdateEquip?.Invoke(type, equip);
 
