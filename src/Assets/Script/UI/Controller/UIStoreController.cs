@@ -192,6 +192,14 @@ namespace Fenratro.UI
         }
         public void Close()
         {
+            for (int i = 2; i < Inventorys.Count; i++)
+            {
+                for (int j = 0; j < Inventorys[i].Count; j++)
+                {
+                    Inventorys[i - 2].Add(Inventorys[i][j], Inventorys[i][j].Count);
+                }
+                Inventorys[i].RemoveAll(item => { return true; });
+            }
             foreach (var item in playerRemoveInventory)
             {
                 PlayerInventory.Add(item, item.Count);
@@ -279,7 +287,7 @@ namespace Fenratro.UI
             bool isMoneyActive = false;
             if (Inventorys[2].Count != 0 && Inventorys[3].Count != 0 && selectPrices[0] >= selectPrices[1])
                 isItemActive = true;
-            if (favorites[InventoryType.Money] != 0 || moneys[0] >= selectPrices[1] || moneys[1] >= selectPrices[0])
+            if (favorites[InventoryType.Money] != 0 || (moneys[0] >= selectPrices[1] && moneys[1] >= selectPrices[0]))
             {
                 if (Inventorys[2].Count == 0 || Inventorys[3].Count == 0)
                     isMoneyActive = true;
@@ -343,6 +351,8 @@ namespace Fenratro.UI
         {
             moneys[0] += -selectPrices[1] + selectPrices[0];
             moneys[1] += -selectPrices[0] + selectPrices[1];
+            Game.PlayData.Player.Data[CharacterProperty.Money].Base += -selectPrices[1] + selectPrices[0];
+            entity.GetComponent<CharacterData>().Data[CharacterProperty.Money].Base += -selectPrices[0] + selectPrices[1];
 
             for (int i = 0; i < moneys.Count; i++)
             {
