@@ -240,6 +240,10 @@ namespace Fenratro.UI
             var datas = new List<AchievementNodeInfo>();
             datas.Add(new AchievementNodeInfo() { Id = "NewNode", iconName = "it80176", PositionX = 0, PositionY = 0 });
             var path = Application.dataPath + "/Config/Achievement/" + fileName + ".json";
+            if (File.Exists(path))
+            {
+                return;
+            }
             var json = JsonConvert.SerializeObject(datas);
             File.WriteAllText(path, json);
 
@@ -331,6 +335,7 @@ namespace Fenratro.UI
             btn.BeginDragEvent.AddListener(() =>
             {
                 btn.GetComponent<RectTransform>().pivot.Set(0, 0);
+                id = nodeList.FirstOrDefault(p => p.Value == node).Key ?? id;
                 CurrentNode = Current.Item2.Find(x => x.Id == id);
                 fd_nodeId.text = id;
                 fd_nodeImage.text = icon?.name ?? string.Empty;
@@ -381,7 +386,9 @@ namespace Fenratro.UI
                 return;
             }
             var currentNode = nodeList[CurrentNode.Id];
+            nodeList.Remove(CurrentNode.Id);
             CurrentNode.Id = fd_nodeId.text.IsNullOrEmpty() ? "newNode" : fd_nodeId.text;
+            nodeList[CurrentNode.Id] = currentNode;
             CurrentNode.iconName = fd_nodeImage.text;
             CurrentNode.PositionX = currentNode.transform.localPosition.x;
             CurrentNode.PositionY = currentNode.transform.localPosition.y;
