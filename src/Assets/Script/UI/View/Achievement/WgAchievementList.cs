@@ -30,6 +30,8 @@ namespace Fenratro.UI
                         return;
                 }
                 controller = value;
+                if (controller == null)
+                    return;
                 controller.OnUpdateView += UpdateView;
                 controller.ResetScroll += ResetScroll;
                 scrollRect.OnUpdateCell += controller.UpdateCell;
