@@ -442,6 +442,12 @@ namespace Fenratro.UI.Battle
 			if (wgButtonTip)
 			{
 				uiController.ShowButtonTip -= wgButtonTip.ShowTip;
+				foreach (var button in new[] { wgWaitingButton, wgChangeSkillButton, wgOpenInventoryButton, wgRestButton, wgFinishButton })
+				{
+					button.Confrim.DownEvent.RemoveAllListeners();
+					button.SelectEvent.RemoveAllListeners();
+					button.DeselectEvent.RemoveAllListeners();
+				}
 			}
 
 			#endregion
@@ -732,7 +738,7 @@ namespace Fenratro.UI.Battle
 				};
 				if (currentCounterAttack)
 				{
-					currentCounterAttack.Confrim.DownEvent.RemoveAllListeners();
+					currentCounterAttack.Confrim.UpEvent.RemoveAllListeners();
 					currentCounterAttack.DeselectEvent.RemoveAllListeners();
 
 				}
