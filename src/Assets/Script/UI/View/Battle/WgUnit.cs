@@ -187,8 +187,6 @@ namespace Fenratro.UI.Battle
                 _unit.PropertyChanged -= OnYichangChanged;
                 _unit.Buffer.ItemAdded -= wgBuffers.CreateWgBuffer;
                 _unit.Buffer.ItemRemove -= wgBuffers.RemoveListItemById;
-                SelectEvent.RemoveListener(OnfocusAsyc);
-                DeselectEvent.RemoveListener(_unit.OnSelecterLeave);
                 wgBuffers.Hide();
             }
 
