@@ -145,7 +145,7 @@ namespace Fenratro.UI
                 NameText.gameObject.SetActive(true);
             }
             
-            if (typeof(T).IsAssignableFrom(typeof(IQuestInfo)))
+            if (data is IQuestInfo)
             {
                 var questInfo = data as IQuestInfo;
 
@@ -174,15 +174,15 @@ namespace Fenratro.UI
                 }
 
             }
-            else if (typeof(T).IsAssignableFrom(typeof(IAreaInfo)))
+            else if (data is IAreaInfo)
             {
 
             }
-            else if (typeof(T).IsAssignableFrom(typeof(IPlayerInfo)))
+            else if (data is IPlayerInfo)
             {
                 
             }
-            else if (typeof(T).IsAssignableFrom(typeof(ITeleporterInfo)))
+            else if (data is ITeleporterInfo)
             {
                 var info = data as ITeleporterInfo;
 
