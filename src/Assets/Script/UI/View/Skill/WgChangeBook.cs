@@ -165,6 +165,11 @@ namespace Fenratro.UI.Skill
 		public void UpdateView()
 		{
 			EquipType type = EquipType.Book;
+			if (Model == null)
+			{
+				BookIni ();
+				return;
+			}
 			Equip_ValueChanged (type, Model.Equip[type]);
 
 			float v = (Game.PlayData.SkillExpDistributionRate / 0.25f) - 1;
