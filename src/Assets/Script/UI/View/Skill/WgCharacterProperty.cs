@@ -83,7 +83,7 @@ namespace Fenratro.UI.Skill
             List<CharacterProperty> propertiesWithBuffs = GetPropertiesWithBuffs ();
 
             int lastIndex = objectCount + startIndex;
-            if (((int)type) >= 301 && ((int)type) <= lastIndex)
+            if (((int)type) >= 301 && ((int)type) < lastIndex)
             {
                 int index = ((int)type) - startIndex;
                 cells[index].Text_2 = model[type].Value.ToString();
