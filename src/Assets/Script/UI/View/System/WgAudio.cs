@@ -117,7 +117,8 @@ namespace Fenratro.UI
                 SetVolume(GameAudioType.Voice, vol);
             };
 
-            toggleTalk.onValueChanged -= (on) =>
+            if (toggleTalk)
+                toggleTalk.onValueChanged -= (on) =>
             {
                 toggleTalk.IsOn = on;
                 tempTalk = on;
@@ -157,7 +158,8 @@ namespace Fenratro.UI
             BGM.Value = tempBGM;
             SoundEffect.Value = tempSoundEffect;
             Voice.Value = tempVoice;
-            toggleTalk.IsOn = tempTalk;
+            if (toggleTalk)
+                toggleTalk.IsOn = tempTalk;
 
             Game.Audio.SetVolume(GameAudioType.Ambient, tempAmbient);
             Game.Audio.SetVolume(GameAudioType.Bgm, tempBGM);
