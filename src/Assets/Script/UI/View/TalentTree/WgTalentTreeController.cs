@@ -75,6 +75,7 @@ namespace Fenratro.UI
             startNodes.Clear();
             talentPoint = Model.TalentData.NewPoint;
             //CreateNode
+            if (Graph == null) return;
             foreach (var node in Graph.Vertices)
             {
                 Sprite icon = node.Item.Icon;
@@ -127,8 +128,8 @@ namespace Fenratro.UI
             {
                 Model = characterData;
                 if (Graph == null) return;
-                Graph.Vertices.ForEach(vertex => { IniNode(vertex); });
                 talentPoint = Model.TalentData.NewPoint;
+                Graph.Vertices.ForEach(vertex => { IniNode(vertex); });
                 Model.TalentData.ClickedNodes.ForEach(id =>
                 {
                     TalentNode node = GetNode(id);
@@ -153,6 +154,7 @@ namespace Fenratro.UI
 
         public override void NodeClick(TalentNode talentNode)
         {
+            if (talentNode.CurrentState == eSkillNodeType.Clicked) return;
             bool case1 = CheckCondition(talentNode);
             int spend = case1 ? 1 : 5;
             if (case1 || talentPoint >= talentNode.NeedPoints * spend)
