@@ -119,6 +119,7 @@ namespace Fenratro.UI
         /// </summary>
         public override void Initialize()
         {
+            if (Graph == null) { return; }
             foreach (var vertex in Graph.Vertices)
             {
                 Sprite icon = null;
@@ -129,6 +130,11 @@ namespace Fenratro.UI
                 catch
                 {
                     Logger.Log(vertex.Id + vertex?.Item + "  " + vertex?.Item?.IconName);
+                    icon = Game.Resource.Load<Sprite>("UI/Sprite/TalentTree/Node/TalenIcon_7001.png");
+                }
+
+                if (icon == null)
+                {
                     icon = Game.Resource.Load<Sprite>("UI/Sprite/TalentTree/Node/TalenIcon_7001.png");
                 }
 
@@ -181,8 +187,9 @@ namespace Fenratro.UI
 
                 foreach (var type in GraphDictionary)
                 {
-                    if (type.Value != null) UpdateCurrentTree(Model, type.Key);
+                    if (type.Value != null && type.Key != currentType) UpdateCurrentTree(Model, type.Key);
                 }
+                if (GraphDictionary[currentType] != null) UpdateCurrentTree(Model, currentType);
 
                 ShowConfirmButton?.Invoke(false);
                 tempClickNodes.Clear();
@@ -203,6 +210,7 @@ namespace Fenratro.UI
 
             GameBidirectionalTree<TalentNode> tree = GraphDictionary[treeType];
             Graph = tree;
+            talentPoint = Model.TalentData.NewPoint;
             Graph.Vertices.ForEach(vertex => IniNode(vertex));
             startNodes.Clear();
             foreach (var node in Graph.Vertices)//更新節點狀態
@@ -221,7 +229,6 @@ namespace Fenratro.UI
 
 
             Graph.Edges.ForEach(edge => { UpdateEdge(edge); });
-            talentPoint = Model.TalentData.NewPoint;
             UpdateCurrentExp?.Invoke(Model.TalentData.NewPoint);
 
 
@@ -240,8 +247,9 @@ namespace Fenratro.UI
         {
             foreach (var type in GraphDictionary)
             {
-                if (type.Value != null) UpdateCurrentTree(Model, type.Key);
+                if (type.Value != null && type.Key != currentType) UpdateCurrentTree(Model, type.Key);
             }
+            if (GraphDictionary[currentType] != null) UpdateCurrentTree(Model, currentType);
         }
 
         public void UpdateInfomation()
@@ -537,7 +545,7 @@ namespace Fenratro.UI
             //判斷talentNodeConditions有冇為NULL
             if (Model.TalentData.ClickedNodes.Count > 0 && talentNode.Item.LearningCondition != null && talentNode.Item.LearningCondition.Count > 0)
             {
-                open = talentNode.Item.LearningCondition.All(cond => cond.CheckCondition(Model));
+                open = open && talentNode.Item.LearningCondition.All(cond => cond.CheckCondition(Model));
             }
 
 
