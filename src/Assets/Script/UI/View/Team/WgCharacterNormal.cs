@@ -10,6 +10,7 @@ namespace Fenratro.UI {
 		[SerializeField] Text nameText;
 		[SerializeField] Text descText;
 		[SerializeField] Text timeText;
+		string characterId;
 
 		protected override void Awake() {
 			var normalBuffers = Game.PlayData.NormalBuffers;
@@ -19,7 +20,7 @@ namespace Fenratro.UI {
 		}
 
 		private void NormalBuffers_ValueChanged(string Id, (string Id, int remainingTimes, bool isNegative) arg2, (string Id, int remainingTimes, bool isNegative) arg3) {
-			SetCharacterId(Id);
+			if (Id == characterId) SetCharacterId(Id);
 		}
 
 		protected override void OnDestroy() {
@@ -29,10 +30,11 @@ namespace Fenratro.UI {
 		}
 
 		private void NormalBuffers_ItemAdded(string id, (string Id, int remainingTimes, bool isNegative) arg2) {
-			SetCharacterId(id);
+			if (id == characterId) SetCharacterId(id);
 		}
 
 		public void SetCharacterId(string id) {
+			characterId = id;
 			var playData = Game.PlayData;
 			if (playData.NormalBuffers.ContainsKey(id) == false) {
 				Hide();
