@@ -296,7 +296,7 @@ namespace Fenratro.UI
             if (isDown && Time.time - downTime > delay)
             {
                 downTime = Time.time;
-                OnClickEvent?.Invoke();
+                Press();
             }
         }
 
