@@ -41,7 +41,7 @@ namespace Fenratro.UI
 
         private void AddCount()
         {
-            if (current == totalCount)
+            if (current >= totalCount)
             {
                 return;
             }
