@@ -33,6 +33,8 @@ namespace Fenratro.VisualScripting
 
             for (int i = 0; i < materials.Length; i++)
             {
+                if (materials[i] == null)
+                    continue;
                 materials[i].SetColor("_EmissionColor", color);
             }
         }
