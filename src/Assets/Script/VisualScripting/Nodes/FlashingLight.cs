@@ -36,6 +36,9 @@ namespace Fenratro.VisualScripting
         {
             for (int i = 0; i < lights.Length; i++)
             {
+                if (lights[i] == null)
+                    continue;
+
                 if (lights[i].gameObject.activeSelf)
                 {
                     lights[i].intensity = value;
