@@ -22,7 +22,8 @@ namespace Fenratro.VisualScripting
             {
                 for (int i = 0; i < targets.Length; i++)
                 {
-                    targets[i].SetActive(true);
+                    if (targets[i] != null)
+                        targets[i].SetActive(true);
                 }
             }
         }
