@@ -44,7 +44,8 @@ namespace Fenratro.VisualScripting
                 Vector3 forward = Collider.transform.forward;
                 Vector3 pos = Collider.transform.position;
 
-                if (Vector3.Dot(forward, (Trigger.attachedRigidbody.transform.position - pos).normalized) < 0)
+                Transform triggerTransform = Trigger.attachedRigidbody != null ? Trigger.attachedRigidbody.transform : Trigger.transform;
+                if (Vector3.Dot(forward, (triggerTransform.position - pos).normalized) < 0)
                 {
                     angle = revOpenAngle;
                 }
