@@ -271,6 +271,7 @@ public class CompassController
                 destroyIconByIdEvent?.Invoke(quest.Id);
         }
 
+        taggedPosition = Game.PlayData.TaggedPosition;
         var visible = taggedPosition.x < 5000 && taggedPosition.y < 5000;
         var taggedIcon = IconList.Find(x => x.targetType == TargetType.Tagged);
         if (visible && taggedIcon == null)
