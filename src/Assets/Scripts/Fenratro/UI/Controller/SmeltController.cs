@@ -196,13 +196,16 @@ namespace Fenratro.UI
                     var inventoryExs = playerInventory.FindAll(i => i != null && i.ItemId == normalItem.Id);
                     if (inventoryExs.HasData())
                     {
-                        int haveCount = playerInventory.CheckCount(inventoryExs);
-                        if (haveCount > 0)
+                        foreach (var stack in inventoryExs)
                         {
-                            FillWithItem(ref current, max, inventoryExs.First(), haveCount);
-                            if (current >= max)
+                            int haveCount = playerInventory.CheckCount(new List<InventoryEx>() { stack });
+                            if (haveCount > 0)
                             {
-                                return;
+                                FillWithItem(ref current, max, stack, haveCount);
+                                if (current >= max)
+                                {
+                                    return;
+                                }
                             }
                         }
                     }
