@@ -38,6 +38,10 @@ namespace Fenratro.UI
         {
             Model.OnTeammateAddedByEntityId -= Model_ItemAdded;
             Model.OnTeammateRemovedByEntityId -= Model_ItemRemoved;
+            if (character != null)
+            {
+                character.Data.ValueChanged -= Data_ValueChanged;
+            }
         }
 
         void Model_ItemAdded(string entityId)
