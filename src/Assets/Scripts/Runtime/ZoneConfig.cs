@@ -244,7 +244,7 @@ public class ZoneConfig : MonoBehaviour
             // Look for our injected restricted variables now
             switch (ComponentNameHere)
             {
-                case "UnityEngine.RigidBody":
+                case "UnityEngine.Rigidbody":
                     {
                         ComponentDescription Component = new ComponentDescription();
                         Component.Blessed = true;
@@ -266,7 +266,7 @@ public class ZoneConfig : MonoBehaviour
                     }
                     break;
 
-                case "UnityEngine.RigidBody2D":
+                case "UnityEngine.Rigidbody2D":
                     {
                         ComponentDescription Component = new ComponentDescription();
                         Component.Blessed = true;
@@ -458,7 +458,7 @@ public class ZoneConfig : MonoBehaviour
                         // Add all the properties now
                         int i = 1;
                         Component.ComponentProperties.Add(BuildZP(" Active", C.GetType().ToString(), "System.Boolean", 0, 8, "Enable/Disable the whole component", TheGameObject));
-                        foreach (Material m in TheGameObject.GetComponent<MeshRenderer>().materials)
+                        foreach (Material m in TheGameObject.GetComponent<MeshRenderer>().sharedMaterials)
                         {
                             m.name = m.name;
                             Component.ComponentProperties.Add(BuildZP("material " + i.ToString(), C.GetType().ToString(), "UnityEngine.Material", i - 1, 8, "The collection of materials on thie object.", TheGameObject));
@@ -689,7 +689,7 @@ public class ZoneConfig : MonoBehaviour
 
                     // $1 Now contains all the parameters
                     // $2 Now contains new FullScreenMode ( FullScreenMode value, int width, int height) Each paramater is split by a comma
-                    string[] Paramters = MMM[1].Replace(")", "").Split(',');
+                    string[] Paramters = MMM[1].Replace(")", "").Trim().Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
                     // Build a method based upon the parameters sent
                     ZoneMethod ZM = new ZoneMethod();
@@ -703,7 +703,7 @@ public class ZoneConfig : MonoBehaviour
                     {
                         // $1 contains the paramater type
                         // $2 contains the param name
-                        string[] Param = Paramters[i].Split(' ');
+                        string[] Param = Paramters[i].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         ZoneMethodParamater ZMP = new ZoneMethodParamater();
                         ZMP.ParamName = Param[1];
                         ZMP.ParamType = Param[0];
@@ -770,7 +770,7 @@ public class ZoneConfig : MonoBehaviour
                     case "UnityEngine.Vector4":
                         IsValidType = true;
                         break;
-                    case "string":
+                    case "System.String":
                         IsValidType = true;
                         break;
                 }
