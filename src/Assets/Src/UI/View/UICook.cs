@@ -27,13 +27,14 @@ namespace Fenratro.UI {
         float scrollValue;
         float maxHeight;
         float minHeight;
-        float screenRatio = UnityEngine.Screen.height / 1080f;
+        float screenRatio;
 
         CookController cookController;
 
         protected override void Awake() {
             base.Awake();
             cookController = new CookController(nullImage);
+            screenRatio = UnityEngine.Screen.height / 1080f;
             maxHeight = 900f * screenRatio;
             minHeight = 120f * screenRatio;
         }
