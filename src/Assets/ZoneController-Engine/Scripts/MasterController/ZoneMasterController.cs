@@ -94,6 +94,7 @@ public partial class ZoneMasterController : MonoBehaviour
                             case "UnityEngine.AudioClip":
                                 FI.SetValue(ZC.OwnerGameObject.GetComponent(ZC.Parent_Component), ZC.Property_Value_AudioClip);
                                 break;
+                            case "System.String":
                             case "string":
                                 FI.SetValue(ZC.OwnerGameObject.GetComponent(ZC.Parent_Component), ZC.Property_Value_String);
                                 break;
@@ -209,6 +210,7 @@ public partial class ZoneMasterController : MonoBehaviour
                                 AS9 = null;
                                 break;
 
+                            case "System.String":
                             case "string":
                                 object AS10 = ZC.OwnerGameObject.GetComponent(ZC.Parent_Component.Replace("UnityEngine.", ""));
                             
@@ -385,6 +387,7 @@ public partial class ZoneMasterController : MonoBehaviour
                                 CCC.Property_Value_AudioClip = (UnityEngine.AudioClip)FI.GetValue(ZC.OwnerGameObject.GetComponent(ZC.Parent_Component));
                                 break;
 
+                            case "System.String":
                             case "string":
                                 CCC.Property_Value_String = (string)FI.GetValue(ZC.OwnerGameObject.GetComponent(ZC.Parent_Component));
                                 break;
@@ -465,6 +468,7 @@ public partial class ZoneMasterController : MonoBehaviour
                                 AS9 = null;
                                 break;
 
+                            case "System.String":
                             case "string":
                                 object AS10 = ZC.OwnerGameObject.GetComponent(ZC.Parent_Component.Replace("UnityEngine.", ""));
                                 CCC.Property_Value_String = (string)PI.GetValue(AS10, null);
@@ -573,7 +577,7 @@ public partial class ZoneMasterController : MonoBehaviour
 
                     foreach (MethodInfo CC in TE.GetMethods())
                     {
-                        if (CC.Name == "ZonePluginZoneEnter")
+                        if (CC.Name == "ZonePluginZoneExit")
                         {
                             EventEnabled = true;
                         }
@@ -679,7 +683,9 @@ private void OnDisable()
                             if ((int)ZC.Min_Value == (i))
                             {
                                 //apply the original properties back to original material.
-                                Mesh.materials[i] = ZC.Property_Value_Material;
+                                var Mats = Mesh.materials;
+                                Mats[i] = ZC.Property_Value_Material;
+                                Mesh.materials = Mats;
                             }
                           
                         }
