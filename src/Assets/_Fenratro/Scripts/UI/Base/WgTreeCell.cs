@@ -57,7 +57,7 @@ namespace Fenratro.UI
             {
                 Childrens[i].gameObject.SetActive(value);
                 if (Childrens[i].isExpanded)
-                    ChangeChildrensState(value);
+                    Childrens[i].ChangeChildrensState(value);
             }
             //Rotate Arrow obj
             RotateArrow(value);
