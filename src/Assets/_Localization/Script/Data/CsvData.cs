@@ -181,6 +181,8 @@ namespace Fenratro.Data
             while (stack.Count > 0)
             {
                 NpcTalkItem current = stack.Pop();
+                if (result.Contains(current))
+                    continue;
                 result.Add(current);
 
                 if (current.NextDialog != null && !result.Contains(current.NextDialog))
