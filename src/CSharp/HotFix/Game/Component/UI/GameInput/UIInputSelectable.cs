@@ -22,7 +22,13 @@ namespace Fenratro.GameInput
             private set { current = value; }
         }
 
-        private static EventSystem eventSystem;
+        private static EventSystem cachedEventSystem;
+
+        private static EventSystem eventSystem
+        {
+            get { return EventSystem.current != null ? EventSystem.current : cachedEventSystem; }
+            set { cachedEventSystem = value; }
+        }
 
         private KeyEventData keyEventData;
         private MoveEventData moveEventData;
