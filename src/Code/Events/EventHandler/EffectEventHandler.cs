@@ -256,7 +256,7 @@ namespace Fenratro.Events
 
                 if (isEmitForward)
                 {
-                    transform.forward = (transform.position - to.position).normalized;
+                    transform.forward = (to.position - transform.position).normalized;
                 }
 
                 //根据当前时间比例进行插值计算，并更新物体的位置
