@@ -29,6 +29,7 @@ namespace Fenratro.Events
         public virtual void Remove()
         {
             this.router.RemoveListener(this);
+            GC.SuppressFinalize(this);
         }
     }
 }
