@@ -14,6 +14,7 @@ namespace Fenratro.Data.Converter
 
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null) return null;
             var obj = reader.Value.ToString();
             return FastOutputNodeConvert.Deserialize(obj);
         }
