@@ -59,9 +59,9 @@ namespace Fenratro.Data.Converter
 
             writer.WriteStartArray();
 
-            string x = string.Format("{0:0.00000}", v.x);
-            string y = string.Format("{0:0.00000}", v.y);
-            string z = string.Format("{0:0.00000}", v.z);
+            string x = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00000}", v.x);
+            string y = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00000}", v.y);
+            string z = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:0.00000}", v.z);
             writer.WriteValue(x);
             writer.WriteValue(y);
             writer.WriteValue(z);
