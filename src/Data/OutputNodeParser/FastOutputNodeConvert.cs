@@ -101,6 +101,7 @@ namespace Fenratro.Data.Converter.NodeParser
                 {
                     Logger.LogError(str);
                     Logger.LogError(e);
+                    accessorStack.Clear();
                     result = null;
                 }
                 return result;
@@ -224,7 +225,7 @@ namespace Fenratro.Data.Converter.NodeParser
                 }
                 else if (type == typeof(float))
                 {
-                    if (float.TryParse(str, out float result))
+                    if (float.TryParse(str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float result))
                     {
                         accessor.Push(result);
                     }
