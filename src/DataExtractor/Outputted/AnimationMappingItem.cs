@@ -93,6 +93,7 @@ namespace Fenratro.Data
             yield return ("Dodge", Dodge);
             yield return ("Hurt", Hurt);
             yield return ("Die", Die);
+            yield return ("UseItem", UseItem);
             yield return ("Skill", Skill);
             yield return ("SkillContinue", SkillContinue);
             yield return ("SkillFinal", SkillFinal);
