@@ -81,7 +81,7 @@ namespace Fenratro.UI
                 this.avatar.SetCharacterData(data, LayerId);
                 this.avatar.SetDynaminBone(true);
 
-				string modelName = appearanceItem.ModelName;
+				string modelName = appearanceItem?.ModelName ?? string.Empty;
 
 				//1:动画控制器
 				Animator animator = avatarObject.GetComponent<Animator>();
