@@ -64,6 +64,10 @@ namespace UnityEngine.AI
 
 	public enum NavMeshBuildSourceShape { Mesh = 0, Capsule = 4 }
 
+	public enum NavMeshCollectGeometry { RenderMeshes = 0, PhysicsColliders = 1 }
+
+	public struct NavMeshBuildMarkup { }
+
 	public struct NavMeshBuildSource
 	{
 		public Matrix4x4 transform { get; set; }
@@ -75,6 +79,8 @@ namespace UnityEngine.AI
 
 	public static class NavMeshBuilder
 	{
+		// no scene geometry to collect: the results are cleared and stay empty
+		public static void CollectSources(Bounds includedWorldBounds, int includedLayerMask, NavMeshCollectGeometry geometry, int defaultArea, List<NavMeshBuildMarkup> markups, List<NavMeshBuildSource> results) => results.Clear();
 		// nothing to bake: the operation completes on the next frame
 		public static AsyncOperation UpdateNavMeshDataAsync(NavMeshData data, NavMeshBuildSettings buildSettings, List<NavMeshBuildSource> sources, Bounds localBounds) => new AsyncOperation();
 	}

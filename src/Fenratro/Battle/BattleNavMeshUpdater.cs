@@ -19,6 +19,8 @@ namespace Fenratro.Battle
 		private NavMeshData meshData;
 		private NavMeshDataInstance instance;
 		private readonly List<NavMeshBuildSource> sources = new List<NavMeshBuildSource>();
+		private readonly List<NavMeshBuildSource> groundSources = new List<NavMeshBuildSource>();
+		private readonly List<NavMeshBuildMarkup> markups = new List<NavMeshBuildMarkup>();
 
 		private void OnEnable()
 		{
@@ -66,7 +68,10 @@ namespace Fenratro.Battle
 		{
 			var setting = NavMesh.GetSettingsByID(0);
 			setting.agentRadius = agentRadius;
-			NavMeshBuilder.UpdateNavMeshDataAsync(meshData, setting, sources, new Bounds(center, boundSize));
+			var bounds = new Bounds(center, boundSize);
+			NavMeshBuilder.CollectSources(bounds, ~0, NavMeshCollectGeometry.PhysicsColliders, 0, markups, groundSources);
+			sources.InsertRange(0, groundSources);
+			NavMeshBuilder.UpdateNavMeshDataAsync(meshData, setting, sources, bounds);
 		}
 	}
 }
