@@ -26,6 +26,7 @@ namespace Fenratro.Platform
 		private bool initialized;
 		private rail.IRailPlayerAchievement playerAchievement;
 		private bool AchievementSuccess = false;
+		private bool modUpdateFailed = false;
 
         [Ninject.Inject]
         public Ninject.IKernel Kernel { get; set; }
@@ -415,7 +416,7 @@ namespace Fenratro.Platform
 
 			file.Close();
 			file.Release();
-			return result != rail.RailResult.kFailure;
+			return result == rail.RailResult.kSuccess;
 		}
 
 		public async Task<bool> SaveFileAsync(GameData data, string filename)
@@ -438,7 +439,7 @@ namespace Fenratro.Platform
 			file.Write(outdata, (uint)outdata.Length, out result);
 			file.Close();
 			file.Release();
-			return result != rail.RailResult.kFailure;
+			return result == rail.RailResult.kSuccess;
 		}
 		public DateTime GetFileTimeStamp(string path)
 		{
@@ -474,7 +475,7 @@ namespace Fenratro.Platform
 		public Task<bool> UpdateModAsync(ModInfo info, bool create = false)
 		{
 			TaskCompletionSource<bool> t = new TaskCompletionSource<bool>();
-			UpdateMod(info, create, () => t.SetResult(true));
+			UpdateMod(info, create, () => { t.SetResult(!modUpdateFailed); modUpdateFailed = false; });
 			return t.Task;
 		}
 
@@ -535,6 +536,13 @@ namespace Fenratro.Platform
 					{
 						Logger.Log("SpaceWork ID = " + result.id);
 						work.Close();
+						if (result.result != rail.RailResult.kSuccess)
+						{
+							Logger.LogError("Sync error !!");
+							modUpdateFailed = true;
+							callback?.Invoke();
+							return;
+						}
 						info.UID = result.id.id_;
                         if (create)
                         {
@@ -552,6 +560,10 @@ namespace Fenratro.Platform
 			if (work.StartSync(string.Empty) != rail.RailResult.kSuccess)
 			{
 				Logger.LogError("StartSync error !!");
+				rail.RailCallBackHelper.Instance.UnregisterCallback(rail.RAILEventID.kRailEventUserSpaceSyncResult);
+				work.Close();
+				modUpdateFailed = true;
+				callback?.Invoke();
 				return;
 			}
 		}
@@ -713,11 +725,21 @@ namespace Fenratro.Platform
 				string config_path = folder_path + "Mod.config";
 				if (File.Exists(config_path))
 				{
-					ModInfo info = Newtonsoft.Json.JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(config_path));
-                    info.UID = work.GetSpaceWorkID().id_;
-					info.FolderPath = folder_path;
-					info.State = ModState.Remote;
-					list.Add(info);
+					ModInfo info = null;
+					try
+					{
+						info = Newtonsoft.Json.JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(config_path));
+					}
+					catch (Newtonsoft.Json.JsonException)
+					{
+					}
+					if (info != null)
+					{
+						info.UID = work.GetSpaceWorkID().id_;
+						info.FolderPath = folder_path;
+						info.State = ModState.Remote;
+						list.Add(info);
+					}
 				}
 				work.Close();
 			}
