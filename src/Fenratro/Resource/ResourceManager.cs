@@ -133,7 +133,7 @@ namespace Fenratro.Resource
 
 		public bool CheckHasResource(string path)
 		{
-			return File.Exists(path) || providers.Any(p => p.CheckHasResource(path));
+			return (!string.IsNullOrEmpty(modPath) && File.Exists(Path.Combine(modPath, path))) || File.Exists(path) || providers.Any(p => p.CheckHasResource(path));
 		}
 	}
 }
