@@ -16,7 +16,9 @@ namespace Fenratro.UI
 
 		public static EventTriggerListener Get(GameObject go)
 		{
-			return go.GetComponent<EventTriggerListener>() ?? go.AddComponent<EventTriggerListener>();
+			EventTriggerListener listener = go.GetComponent<EventTriggerListener>();
+			if (listener == null) listener = go.AddComponent<EventTriggerListener>();
+			return listener;
 		}
 
 		public void OnPointerClick(PointerEventData eventData)
