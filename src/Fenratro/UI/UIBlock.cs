@@ -19,7 +19,8 @@ namespace Fenratro.UI
 			{
 				if (navigation == null)
 				{
-					navigation = GetComponent<InputNavigation>() ?? gameObject.AddComponent<InputNavigation>();
+					navigation = GetComponent<InputNavigation>();
+					if (navigation == null) navigation = gameObject.AddComponent<InputNavigation>();
 				}
 				return navigation;
 			}
