@@ -45,7 +45,8 @@ namespace Fenratro.UI
 			{
 				if (inputSelectable == null)
 				{
-					inputSelectable = GetComponent<UIInputSelectable>() ?? gameObject.AddComponent<UIInputSelectable>();
+					inputSelectable = GetComponent<UIInputSelectable>();
+					if (inputSelectable == null) inputSelectable = gameObject.AddComponent<UIInputSelectable>();
 				}
 				return inputSelectable;
 			}
@@ -57,9 +58,10 @@ namespace Fenratro.UI
 			set
 			{
 				currentIndex = value;
-				if (value >= 0 && value < cells.Count)
+				int slot = cells.Count > 0 ? value - IndexOf(cells[0]) : value;
+				if (slot >= 0 && slot < cells.Count)
 				{
-					InputSelectable.SetCurrent(cells[value].gameObject);
+					InputSelectable.SetCurrent(cells[slot].gameObject);
 				}
 			}
 		}
