@@ -21,6 +21,7 @@ namespace Fenratro.UI
 		private readonly IResourceProvider resource;
 		private readonly Dictionary<Type, UIForm> forms = new Dictionary<Type, UIForm>();
 		private Canvas canvas;
+		private TaskCompletionSource<bool> dialogResult;
 
 		public Canvas Canvas
 		{
@@ -127,6 +128,7 @@ namespace Fenratro.UI
 
 		public UICommonDialog ShowDialog(string title, string content, Action<bool> callback = null, bool useCancel = true)
 		{
+			dialogResult?.TrySetResult(false);
 			var dialog = Open<UICommonDialog>();
 			dialog.SetContent(title, content, callback, useCancel);
 			return dialog;
@@ -136,6 +138,7 @@ namespace Fenratro.UI
 		{
 			var result = new TaskCompletionSource<bool>();
 			ShowDialog(title, content, confirm => result.TrySetResult(confirm), useCancel);
+			dialogResult = result;
 			return result.Task;
 		}
 
