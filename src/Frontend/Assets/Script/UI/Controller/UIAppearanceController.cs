@@ -938,7 +938,7 @@ namespace Fenratro.UI
             {
                 if (datas.Count == 1)
                 {
-                    datas[0] = null;
+                    datas[0] = string.Empty;
                 }
                 else
                 {
@@ -1818,8 +1818,8 @@ namespace Fenratro.UI
             {
                 return;
             }
-            AppearanceItem same = CheckSame(a_Item, a_Items);
             AppearanceItem save = a_Item.Clone();
+            AppearanceItem same = CheckSame(save, a_Items);
 
             if (same == null)
             {
@@ -1843,8 +1843,8 @@ namespace Fenratro.UI
                 return;
             }
 
-            WearItem same = CheckSame(w_Item, w_Items);
             WearItem save = w_Item.Clone();
+            WearItem same = CheckSame(save, w_Items);
 
             if (same == null)
             {
@@ -2064,6 +2064,16 @@ namespace Fenratro.UI
                 a_Morph.Add(string.Empty);
             }
 
+            a_Color.Clear();
+            if (!string.IsNullOrEmpty(a_Item.ColorsId))
+            {
+                a_Color = new List<string>(a_Item.ColorsId.Split(',').Select((x) => x.Trim()));
+            }
+            else
+            {
+                a_Color.Add(string.Empty);
+            }
+
             for (int i = 0; i < a_Datas.Count; i++)
             {
                 if (a_Datas[i] is OptionsData)
@@ -2132,7 +2142,7 @@ namespace Fenratro.UI
                     }
                 }
             }
-            for (int i = 0; i < w_Item.Beard.Count; i++)
+            for (int i = 0; i < w_Item.Beard.Count && avatar[AttachPointType.ha_Head_F].childCount > 0; i++)
             {
                 Transform beard = avatar[AttachPointType.ha_Head_F].GetChild(0).transform;
                 var beardCount = beard.childCount;
@@ -2175,7 +2185,8 @@ namespace Fenratro.UI
                     for (int j = 0; j < skins[i].sharedMesh.blendShapeCount; j++)
                     {
                         string shapeName = skins[i].sharedMesh.GetBlendShapeName(j);
-                        string key = morphData[shapeName];
+                        if (!morphData.TryGetValue(shapeName, out string key))
+                            continue;
                         if (controls.ContainsKey(key))
                         {
                             var bindControl = controls[key] as BindMorphControl;
@@ -2491,8 +2502,8 @@ namespace Fenratro.UI
                 return;
             }
 
-            MorphItem same = CheckSame(m_Item, m_Items);
             MorphItem result = m_Item.Clone();
+            MorphItem same = CheckSame(result, m_Items);
 
             if (same == null)
             {
