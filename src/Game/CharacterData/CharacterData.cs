@@ -74,7 +74,7 @@ namespace Fenratro.Data
         public string CurrentQingGongID
         {
             get => Character.CurrentQingGongID;
-            set => Character.CurrentNeiGongID = value;
+            set => Character.CurrentQingGongID = value;
         }
 
         public CharacterPropertyArray Data => Character.Data;
