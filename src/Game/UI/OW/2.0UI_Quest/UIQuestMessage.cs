@@ -133,6 +133,7 @@ namespace Fenratro.UI
             {
                 wgSides[i].UpdateTip(sideMsgEvent[i].Quest);
             }
+            indexWg = sideMsgEvent.Count;
             foreach (var item in sideMsgEvent)
             {
                 sidesQuest.Remove(item);
@@ -304,7 +305,7 @@ namespace Fenratro.UI
                         AddMsg(questItemAdd);
                     }
                     //當是支線完成且parent相同時
-                    else if (questParent == questItemAdd.Parent)
+                    else if (isDoing && questParent == questItemAdd.Parent)
                     {
                         bool isInit = false;
                         foreach (var item in wgSides)
@@ -427,6 +428,7 @@ namespace Fenratro.UI
             {
                 wgSides[i].UpdateTip(sideMsgEvent[i]);
             }
+            indexWg = sideMsgEvent.Count;
             foreach (var item in sideMsgEvent)
             {
                 sidesQuest.Remove(item);
