@@ -158,7 +158,8 @@ namespace Fenratro.UI
             {
                 if (e.Key == Key.Left || e.Key == Key.Right)
                 {
-                    WgInputSlider slider = CurrentPanel.CurrentSlider;
+                    WgSettingPanel panel = CurrentPanel;
+                    WgInputSlider slider = panel != null ? panel.CurrentSlider : null;
                     if (slider != null)
                     {
                         sliderKey = e.Key;
@@ -284,7 +285,7 @@ namespace Fenratro.UI
                 }
                 foreach (var p in panels)
                 {
-                    if (p.Value.gameObject.activeSelf)
+                    if (p.Value != null && p.Value.gameObject.activeSelf)
                     {
                         return p.Value;
                     }
