@@ -206,10 +206,6 @@ namespace Fenratro.Platform
         {
             string file = Path.GetFileName(filename);
             byte[] saveData = GameDataHepler.SaveFile(data, Kernel);
-            if (SteamRemoteStorage.FileExists(file))
-            {
-                SteamRemoteStorage.FileDelete(file);
-            }
             return SteamRemoteStorage.FileWrite(file, saveData, saveData.Length);
         }
 
@@ -217,10 +213,6 @@ namespace Fenratro.Platform
         {
             string file = Path.GetFileName(filename);
             byte[] saveData = await GameDataHepler.SaveFileAsync(data, Kernel);
-            if (SteamRemoteStorage.FileExists(file))
-            {
-                SteamRemoteStorage.FileDelete(file);
-            }
             return SteamRemoteStorage.FileWrite(file, saveData, saveData.Length);
         }
 
