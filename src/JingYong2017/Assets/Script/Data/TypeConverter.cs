@@ -289,7 +289,7 @@ namespace Fenratro.Data
                 s += "(" + converter.FieldToString(item) + "),";
             }
 
-            s = s.Substring(0, s.Length - 1);
+            s = s.TrimEnd(',');
             return s;
         }
     }
