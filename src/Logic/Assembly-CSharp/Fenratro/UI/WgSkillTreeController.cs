@@ -196,8 +196,9 @@ namespace Fenratro.UI
                     if (isConfirm)
                     {
                         //技能点消耗减少
+                        int cost = node.Item.CanAdjustLevel() ? node.Item.NeedExpRepeat(Model) : node.Item.NeedExp;
                         node.CurrentState = eSkillNodeType.Clicked;
-                        skillPoint -= node.Item.NeedExp;
+                        skillPoint -= cost;
                         //如果有條件要求道具則減少
                         List<Condition> conditions = node?.Item?.LearningCondition?.FindAll(c => c.Type == ConditionType.InventoryItem);
                         if (conditions != null && conditions.Count > 0)
@@ -215,7 +216,7 @@ namespace Fenratro.UI
                         }
                         UpdateCurrentExp?.Invoke(skillPoint);
                         //技能学习开启
-                        Model.SkillTree[bookId].CurrentExp -= node.Item.NeedExp;
+                        Model.SkillTree[bookId].CurrentExp -= cost;
                         AdjacentUpdata(node);
                         NodeClicked?.Invoke(node.Id, node.CurrentState);
                         Model.SkillTree.LearnSkill(bookId, node.Item.Id);
