@@ -30,17 +30,19 @@ namespace Fenratro.Data {
 			Inital();
 		}
 
-		public async void ResetAsync<T>(IResourceProvider resource, string path = "Config/TextFiles/") where T : Item {
+		public async Task ResetAsync<T>(IResourceProvider resource, string path = "Config/TextFiles/") where T : Item {
 			var type = typeof(T);
 
 			if (type.HasAttribute<JsonConfig>())
 				throw new NotSupportedException("Json is not support !!");
 
 			var bytes = resource.LoadBytes(path + type.Name + ".txt");
-			await Task.Factory.StartNew(() =>
-			{
-				dict[type] = new ParallelizedCsvDataSource<T>(bytes);
-			});
+			try {
+				var source = await Task.Factory.StartNew(() => new ParallelizedCsvDataSource<T>(bytes));
+				dict[type] = source;
+			} catch (Exception e) {
+				Logger.LogError($"解析 {type.Name} 時發生錯誤 !!\r\n{e}");
+			}
 		}
 
 		private async Task ReadDataAsync(string path) {
