@@ -57,7 +57,7 @@ namespace Fenratro.UI
             DisableCells();
 
             StartCoroutine(CountScrollValue());
-            scrollRect.normalizedPosition = Vector2.zero;
+            scrollRect.normalizedPosition = Vector2.up;
         }
 
         private System.Collections.IEnumerator CountScrollValue()
