@@ -131,9 +131,10 @@ namespace Fenratro.Battle
                 return Decision.Move;
             }
             var horDist = _current.Position.HorizontalDistance(target.Position);
+            var rangeSkill = skills.FirstOrDefault(s => s.Selector != null) ?? skills[0];
             for (int i = 0; i < skills.Count; i++)
             {
-                if (skills[i].Selector.RangeCast(_current, target) && controller.CanSeen(_current, target))
+                if (skills[i].Selector != null && skills[i].Selector.RangeCast(_current, target) && controller.CanSeen(_current, target))
                 {
                     DecisionSkill = skills[i];
                     attackCount++;
@@ -141,7 +142,7 @@ namespace Fenratro.Battle
                     return Decision.Attack;
                 }
             }
-            var infos = GetPositionInfo((borderSkill.Selector.MinRange, skills[0].Selector.Range), target);
+            var infos = GetPositionInfo((borderSkill.Selector.MinRange, rangeSkill.Selector.Range), target);
             if (infos.Count == 0) // move
             {
                 Logger.Log("無可行走的點 !!");
@@ -153,7 +154,7 @@ namespace Fenratro.Battle
                 var skill = GetFirstAvaliableSkill(skills, info.remainAP, info.distanceToEnemy, _current.SkillRangeAdd);
                 return (info, skill);
             })
-            .Where(a => a.info.distanceToEnemy < skills[0].Selector.Range + _current.SkillRangeAdd)
+            .Where(a => a.info.distanceToEnemy < rangeSkill.Selector.Range + _current.SkillRangeAdd)
             .Select(a =>
             {
                 var ai = new PointInfo();
