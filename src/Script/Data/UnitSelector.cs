@@ -268,13 +268,18 @@ namespace Fenratro.Data
                 int i = 0;
                 while (i < 20 & flag)
                 {
+                    i++;
                     flag = NavMesh.Raycast(p, destination, out navMeshHit, 1);
                     if (navMeshHit.position.HorizontalDistance(attacker.Position) > Range)
                     {
                         break;
                     }
-                    position = navMeshHit.position;
-                    return true;
+                    if (visibilityChecker(attacker, navMeshHit.position))
+                    {
+                        position = navMeshHit.position;
+                        return true;
+                    }
+                    p = navMeshHit.position;
                 }
             }
             else
