@@ -39,7 +39,7 @@ namespace Fenratro.Events
             lock (queue)
             {
                 queue.Enqueue(e, (int)e.Priority);
-                if (queue.Count > 0)
+                if (queue.Count > 0 && !IsLoading)
                 {
                     LoadAsync();
                 }
