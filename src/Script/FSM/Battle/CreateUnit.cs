@@ -16,6 +16,8 @@ namespace Fenratro.FSM.Battle
 			var list = new List<Fenratro.Battle.BattleCreateInfo>(fsm.preCreateInfos);
 			if(!list.HasData())
 			{
+				var lastEvent = fsm.lastEnabledState as BattleStateMachine.INextEvent;
+				nextState = lastEvent != null ? lastEvent.GetNextState() : "FINISHED";
 				SendEvent(nextState);
 				return;
 			}
