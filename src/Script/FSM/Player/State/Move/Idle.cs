@@ -38,7 +38,10 @@ namespace Fenratro.FSM.Player
         protected override void OnDisable()
         {
             base.OnDisable();
-            StopCoroutine(coroutine);
+            if (coroutine != null)
+            {
+                StopCoroutine(coroutine);
+            }
             coroutine = null;
         }
 
