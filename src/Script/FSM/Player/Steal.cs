@@ -205,6 +205,15 @@ namespace Fenratro.FSM.Player
 
         protected override void OnDisable()
         {
+            if (timer != null && timer.IsRunning)
+            {
+                timer.Stop();
+                slider.gameObject.SetActive(false);
+            }
+            if (!isFinish)
+            {
+                ExitSteal();
+            }
             fsm.isSteal = false;
             fsm.animation.Steal = false;
             base.OnDisable();
@@ -212,7 +221,7 @@ namespace Fenratro.FSM.Player
 
         void LateUpdate()
         {
-            if (slider != null && !isTimerOver)
+            if (slider != null && timer != null && !isTimerOver)
             {
                 float value = number + timer.PassTime;
                 slider.SetValue(value, NoticeNumber);
