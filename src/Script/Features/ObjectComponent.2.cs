@@ -592,7 +592,7 @@ namespace Fenratro.Features
 				needFSM = true;
 			}
 
-			if (Npc.Appearance.ModelName.StartsWith(nameof(ModelTag.al))) {
+			if (Npc.Appearance != null && Npc.Appearance.ModelName.StartsWith(nameof(ModelTag.al))) {
 				height = go.transform.GetComponentsInChildren<Transform>().OrderBy(t => t.position.y).Last().position.y;
 			}
 
@@ -636,7 +636,7 @@ namespace Fenratro.Features
                 }
                 var Data = Game.Data;
                 //1. 試了解N
-                var mapping = Data.Get<AnimationMappingItem>(Npc.Appearance.ModelName);
+                var mapping = Npc.Appearance != null ? Data.Get<AnimationMappingItem>(Npc.Appearance.ModelName) : null;
                 if (mapping != null) {
                     OverrideAnimation(mapping, list);
                 } else {
@@ -664,7 +664,7 @@ namespace Fenratro.Features
             }
             go.AddComponentIfNotExist<AnimatorEventPlayer>();
 			
-            if (!Npc.Appearance.ModelName.StartsWith(nameof(ModelTag.al))) {
+            if (Npc.Appearance == null || !Npc.Appearance.ModelName.StartsWith(nameof(ModelTag.al))) {
 				var avatar = Owner.GetComponent<AvatarComponent>();
 				if (avatar == null) {
 					try {
@@ -777,7 +777,7 @@ namespace Fenratro.Features
 		}
 
 		private async void OnLoadDefault(string name) {
-			if (objLoading)
+			if (Object != null)
 				return;
 			Logger.LogWarning(name + " load failed, Try to load default character !!");
 			Task<GameObject> objTask = Game.Resource.LoadAsync<GameObject>(GameConfig.DefaultBaseModelPath);
@@ -786,8 +786,8 @@ namespace Fenratro.Features
                 OnLoadSucceed(GameConfig.DefaultBaseModelPath, objTask.Result);
 			} else {
                 OnLoadFailed(GameConfig.DefaultBaseModelPath);
+				objLoading = false;
 			}
-			objLoading = false;
 		}
 
 		private void OnLoadFailed(string name) {
