@@ -31,26 +31,28 @@ namespace Fenratro.Flow
                 return;
             }
 
+            Vector3 setPos = this.position;
+            Vector3 eu = this.eular;
             Transform moviePoint;
             if ((moviePoint = GetMoviePoint()) != null)
             {
                 var newPos = moviePoint.rotation * this.position;
-                this.position = moviePoint.position + newPos;
+                setPos = moviePoint.position + newPos;
 
                 var newEu = moviePoint.rotation * this.eular;
-                eular = moviePoint.localEulerAngles + newEu;
+                eu = moviePoint.localEulerAngles + newEu;
             }
 
             Vector3 pos = item.Position;
             if (isSetPosition)
             {
-                pos = this.position;
+                pos = setPos;
             }
             else
             {
                 GameObject player = Game.PlayerFSM.Player;
                 pos = player.transform.position + player.transform.forward * 1.2f;
-                eular = player.transform.localEulerAngles;
+                eu = player.transform.localEulerAngles;
             }
 
             // 確保移過圖上沒有 Id 以免 Index 過不去
@@ -63,11 +65,11 @@ namespace Fenratro.Flow
             if (com != null)
             {
                 com.Position = pos;
-                com.Forward = Quaternion.Euler(eular) * Vector3.forward;
+                com.Forward = Quaternion.Euler(eu) * Vector3.forward;
             }
             else
             {
-                Game.EntityManager.CreateEntity(EntityType.EVENT_CUBE, item, pos, eular);
+                Game.EntityManager.CreateEntity(EntityType.EVENT_CUBE, item, pos, eu);
             }
         }
 
