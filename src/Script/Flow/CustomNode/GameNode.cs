@@ -132,19 +132,21 @@ namespace Fenratro.Flow
                 Logger.LogError("NpcItem沒有這個Id" + id);
                 return;
             }
+            Vector3 worldPosition = position;
+            Vector3 worldEular = eular;
             var moviePoint = GetMoviePoint();
             if (moviePoint != null)
             {
                 //動畫進行中取得變形後的位置方向
                 Vector3 deltaPosition = moviePoint.rotation * position;
-                position = moviePoint.position + deltaPosition;
+                worldPosition = moviePoint.position + deltaPosition;
                 Vector3 deltaEular = moviePoint.rotation * eular;
-                eular = moviePoint.localEulerAngles + deltaEular;
+                worldEular = moviePoint.localEulerAngles + deltaEular;
             }
 
             var pos = npc.GetComponent<PositionComponent>();
-            pos.Position = position;
-            pos.Forward = Quaternion.Euler(eular) * Vector3.forward;
+            pos.Position = worldPosition;
+            pos.Forward = Quaternion.Euler(worldEular) * Vector3.forward;
             var obj = GetObject() ?? npc.GetComponent<NpcObjectComponent>();
             if (obj != null)
             {
@@ -153,9 +155,9 @@ namespace Fenratro.Flow
                 if (obj.Object != null)
                 {
 
-                    obj.Object.transform.position = position;
+                    obj.Object.transform.position = worldPosition;
                     obj.Object.transform.forward = pos.Forward;
-                    obj.Object.SetOnTerrain(position);
+                    obj.Object.SetOnTerrain(worldPosition);
                     var move = npc.GetComponent<NpcMoveComponent>();
                     if (move != null)
                     {
