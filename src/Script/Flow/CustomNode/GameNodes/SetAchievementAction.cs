@@ -135,7 +135,7 @@ namespace Fenratro.Flow
             if (!Application.isPlaying) return int.MinValue;
             if (mode == AchievementMode.OneGame)
             {
-                if (Game.Blackboard?.EntryList().ContainsKey(flagName) == false)
+                if (Game.Blackboard?.EntryList().ContainsKey(flagName) != true)
                 {
                     return 0;
                 }
@@ -144,7 +144,7 @@ namespace Fenratro.Flow
                     return Game.Blackboard.GetEntry<int>(flagName);
                 }
             }
-            if (Game.Achievement?.EntryList().ContainsKey(flagName) == false)
+            if (Game.Achievement?.EntryList().ContainsKey(flagName) != true)
             {
                 return 0;
             }
