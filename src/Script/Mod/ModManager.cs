@@ -60,7 +60,17 @@ namespace Fenratro.Mod
                     string configPath = Path.Combine(dictionaryPath, "Mod.config");
                     if (!File.Exists(configPath))
                         continue;
-                    ModInfo info = JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(configPath));
+                    ModInfo info;
+                    try
+                    {
+                        info = JsonConvert.DeserializeObject<ModInfo>(File.ReadAllText(configPath));
+                    }
+                    catch (JsonException)
+                    {
+                        continue;
+                    }
+                    if (info == null)
+                        continue;
                     string id = info.Id;
                     info.FolderPath = dictionaryPath;
                     if (!localMods.ContainsKey(id))
