@@ -121,7 +121,7 @@ namespace Fenratro.UI {
             }
             else {
                 //沒選過
-                string name = nicknameList[0].Name;
+                string name = nicknameList.Count > 0 ? nicknameList[0].Name : string.Empty;
                 UpdateNameTitle?.Invoke(name);
                 UpdateDetails?.Invoke(null);
             }
