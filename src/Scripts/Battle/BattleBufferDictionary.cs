@@ -92,7 +92,10 @@ namespace Fenratro.Battle
             var buff = this[key];
             foreach (var e in this[key])
             {
-                this.eventDic[buff.Order][e.Key].Remove(buff[e.Key]);
+                if (this.eventDic[buff.Order] != null)
+                {
+                    this.eventDic[buff.Order][e.Key].Remove(buff[e.Key]);
+                }
             }
 
             this[key].Dispose();
