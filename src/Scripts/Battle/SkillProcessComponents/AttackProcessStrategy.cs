@@ -85,6 +85,7 @@ namespace Fenratro.Battle
             if (null == e.Skill.Selector || needPoint && damageInfo.damage.Count == 0)
             {
                 RemoveSkillBuffer();
+                this.EquipBuff(e, false);
                 this.controller.Print(e.Attacker, MessageType.Message, "MsgPleaseSelectAvaliableTarget");
                 return null;
             }
@@ -96,6 +97,7 @@ namespace Fenratro.Battle
                 if (!inRange || !inSight)
                 {
                     RemoveSkillBuffer();
+                    this.EquipBuff(e, false);
                     this.controller.Print(e.Attacker, "MsgTargetTooFar", damageInfo.damage[0].target);
                     return null;
                 }
@@ -108,6 +110,7 @@ namespace Fenratro.Battle
                     !blinkSelector.CheckBlinkPosition(damageInfo.source, damageInfo.damage[0].target, out point))
                 {
                     RemoveSkillBuffer();
+                    this.EquipBuff(e, false);
                     this.controller.Print(e.Attacker, "MsgUnavaliableBlinkPosition");
                     return null;
                 }
