@@ -62,6 +62,8 @@ namespace UnityEngine
 
 	public class Renderer : Component
 	{
+		// nothing is drawn here: the world bounds are the renderer's position
+		public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 		[SerializeField] Material[] shared = new Material[0];
 		public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set => shared = new[] { value }; }
 		public Material[] sharedMaterials { get => (Material[])shared.Clone(); set => shared = (Material[])value.Clone(); }

@@ -127,7 +127,10 @@ namespace Fenratro.Components
             }
             else
             {
-                float weight = 1f / target.Count;
+                int validCount = 0;
+                for (int i = 0; i < target.Count; ++i)
+                    if (null != target[i]) ++validCount;
+                float weight = validCount > 0 ? 1f / validCount : 0f;
                 for (int i = 0; i < target.Count; ++i)
                 {
                     if (null == target[i]) continue;
@@ -145,10 +148,19 @@ namespace Fenratro.Components
 
             if(!target.Contains(go))
                 target.Add(go);
+            if (go != null) boundary[go] = CalculateLocalBounds(go);
         }
         public void RemoveTarget(GameObject go)
         {
             target.Remove(go);
+            if (go != null) boundary.Remove(go);
+        }
+        private Bounds CalculateLocalBounds(GameObject go)
+        {
+            Bounds b = new Bounds(go.transform.position, Vector3.zero);
+            foreach (var r in go.GetComponentsInChildren<Renderer>()) b.Encapsulate(r.bounds);
+            b.center -= go.transform.position;
+            return b;
         }
         public void SetLookPositionImmidiate()
         {
