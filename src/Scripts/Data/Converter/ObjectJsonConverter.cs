@@ -79,7 +79,7 @@ namespace Fenratro.Data.Converter
 				if (identifier.Type == JTokenType.String)
 				{
 					var name = identifier.Value<string>();
-					type = this.assembly.GetType(assemblyType.Namespace + "." + name);
+					type = this.assembly.GetType(UseFullName ? name : assemblyType.Namespace + "." + name);
 				}
 				else if (identifier.Type == JTokenType.Integer)
 				{
