@@ -85,7 +85,7 @@ namespace Fenratro.Data.Converter
 					if (m.Type == typeof(float))
 					{
 						float value = (float)m.Value;
-						line += value.ToString("0.00000");
+						line += value.ToString("0.00000", CultureInfo.InvariantCulture);
 					}
 					else
 					{
