@@ -64,7 +64,7 @@ namespace Fenratro.UI
 
                 SetCell(null, StringTable("InventoryLevel"), StringTable("InventoryLevel" + (int)itemLevel));
                 
-                if (forge != null)
+                if (forge != null && equip != null)
                 {
                     for (int i = 0; i < forge.HurtType.Length; i++)
                     {
