@@ -362,14 +362,14 @@ namespace Fenratro.UI
         {
             CharacterData data = GetTeammateCharacterData(teammateIndex);
 
-            return data.SkillTree?.CurrentActiveCount(-1) ?? 0;
+            return data?.SkillTree?.CurrentActiveCount(-1) ?? 0;
         }
 
         private int GetNewTalentPoint(int teammateIndex)
         {
             CharacterData data = GetTeammateCharacterData(teammateIndex);
 
-            return data.TalentData?.NewPoint ?? 0;
+            return data?.TalentData?.NewPoint ?? 0;
         }
 
         /// <summary>
