@@ -96,6 +96,10 @@ namespace Fenratro.UI.Skill
 
             useNeigong.Confrim.UpEvent.AddListener(UseNeigongButtonClick);
 
+            confirm.Confrim.UpEvent.AddListener(ConfirmClick);
+            confirm.SelectEvent.AddListener(() => ConfirmButtonSelected(true));
+            confirm.DeselectEvent.AddListener(() => ConfirmButtonSelected(false));
+
             useNeigong.SelectEvent.AddListener(() => UseNeigongButtonSelected(true));
             useNeigong.DeselectEvent.AddListener(() => UseNeigongButtonSelected(false));
 
