@@ -306,7 +306,11 @@ namespace Fenratro.Data
 			{
 				return;
 			}
-			UnitValueChange(unit, out var _);
+			UnitValueChange(unit, out var dic);
+			foreach (var item in dic)
+			{
+				unit[item.Key] += item.Value;
+			}
 		}
 
 		//結束時減去
@@ -316,7 +320,11 @@ namespace Fenratro.Data
 			{
 				return;
 			}
-			UnitValueChange(unit, out var _, true);
+			UnitValueChange(unit, out var dic, true);
+			foreach (var item in dic)
+			{
+				unit[item.Key] += item.Value;
+			}
 		}
 
 		//回合重複加減
