@@ -173,7 +173,9 @@ namespace Fenratro.FSM.Battle
             }
             else
             {
-                SetLineActive(false);
+                OnRaycastLost();
+                selectUnit = null;
+                return;
             }
 
             fsm.Controller.Unit.ForEach(unit => unit.OnSelecterLeave());
