@@ -39,7 +39,7 @@ namespace Fenratro.UI
                 if (first != null)
                 {
                     SetCell(newBuffSprite, first.Name, first.Desc);
-                    if(data[3] is bool bo)
+                    if(data.Length >= 4 && data[3] is bool bo)
                     {
                         ShowNewImage(bo);
                     }
@@ -52,7 +52,7 @@ namespace Fenratro.UI
                 if (second != null)
                 {
                     SetCell(newBuffSprite, second.Name, second.Desc);
-                    if (data[4] is bool bo)
+                    if (data.Length >= 5 && data[4] is bool bo)
                     {
                         ShowNewImage(bo);
                     }
