@@ -29,7 +29,7 @@ namespace Fenratro.UI
             var size = content.sizeDelta;
             var sx = Mathf.Clamp01((pos.x + size.x * 0.5f) * denominator);
             var sy = Mathf.Abs(pos.y + size.y * 0.5f);
-            sy = Mathf.Clamp01(sy * denominator);
+            sy = Mathf.Clamp01(sy / size.y);
             horizontalScrollbar.value = sx;
             verticalScrollbar.value = sy;
         }
