@@ -155,7 +155,7 @@ namespace Fenratro.UI
                 if (a == '\\') continue;
                 yield return new WaitForSeconds(0.1f);
 
-                if (charIndex >= openingText.Length - 1)
+                if (charIndex >= openingText.Length)
                 {
                     isCompleted = true;
                 }
