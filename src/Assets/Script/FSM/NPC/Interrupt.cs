@@ -11,6 +11,7 @@ namespace Fenratro.FSM.NPC
         protected override void OnEnable()
         {
             fsm.Entity.GetComponent<SteererComponent>()?.Idle();
+            StopAllCoroutines();
             StartCoroutine(ChangeState());
         }
 
