@@ -38,6 +38,8 @@ namespace Fenratro.UI
                     }
                 }
                 controller = value;
+                if (controller == null)
+                    return;
                 controller.OnUpdateView += UpdateView;
                 controller.ResetScroll += ResetScroll;
                 scrollRect.OnUpdateCell += controller.UpdateCell;
