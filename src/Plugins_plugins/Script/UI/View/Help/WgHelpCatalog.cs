@@ -24,6 +24,8 @@ namespace Fenratro.UI
                     }
                 }
                 controller = value;
+                if (controller == null)
+                    return;
                 controller.GenerateTreeView += helpTreeList.GenerateTreeView;
             }
         }
