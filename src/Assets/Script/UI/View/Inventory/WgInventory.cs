@@ -49,6 +49,8 @@ namespace Fenratro.UI
                 }
 
                 controller = value as InventoryController;
+                if (controller == null)
+                    return;
                 controller.UpdateView += UpdateView;
                 controller.OnePageCount += () => inventory.OnePageCount;
                 controller.OneLineCount += () => inventory.OneLineCount;
