@@ -87,7 +87,7 @@ namespace Fenratro.UI
         private float maxHeight;
         private float minHeight;
 
-        private float screenRatio = Screen.height / 1080f;
+        private float screenRatio;
 
         private SoundEffect sound;
 
@@ -99,6 +99,7 @@ namespace Fenratro.UI
             alchemyController = new AlchemyController(nullImage);
             emptyController = new EmptyController();
             stringTableController = new StringTableController();
+            screenRatio = Screen.height / 1080f;
             maxHeight = 900f * screenRatio;
             minHeight = 160f * screenRatio;
         }
