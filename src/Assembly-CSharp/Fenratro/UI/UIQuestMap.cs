@@ -220,7 +220,7 @@ namespace Fenratro.UI
         private List<WgQuestCell> completedCells = new List<WgQuestCell>();
         private List<WgQuestCell> failedCells = new List<WgQuestCell>();
 
-        private float screenRatio = Screen.height / 1080f;
+        private float screenRatio;
 
         #endregion
         #region [ unity func ]
@@ -229,6 +229,7 @@ namespace Fenratro.UI
             base.Awake();
             mapController = new MapController();
             stringTableController = new StringTableController();
+            screenRatio = Screen.height / 1080f;
             maxHeight = 950 * screenRatio;
             minHeight = 120 * screenRatio;
             mapController.SetIconSprite(iconDefaultSprite, sprites, iconSprites);
