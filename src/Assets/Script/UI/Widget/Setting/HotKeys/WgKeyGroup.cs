@@ -19,7 +19,7 @@ namespace Fenratro.UI
         private ScrollRect joystickScroll = null;
         private float scrollValue2 = 1f;
 
-        private float screenRatio = Screen.height / 1080f;
+        private float screenRatio;
         private float maxHeight;
         private float minHeight;
 
@@ -28,6 +28,7 @@ namespace Fenratro.UI
         protected override void Awake()
         {
             base.Awake();
+            screenRatio = Screen.height / 1080f;
             maxHeight = 900 * screenRatio;
             minHeight = 250 * screenRatio;
         }
