@@ -15,7 +15,8 @@ namespace Fenratro.UI
 			{
 				if (inputSelectable == null)
 				{
-					inputSelectable = GetComponent<UIInputSelectable>() ?? gameObject.AddComponent<UIInputSelectable>();
+					inputSelectable = GetComponent<UIInputSelectable>();
+					if (inputSelectable == null) inputSelectable = gameObject.AddComponent<UIInputSelectable>();
 				}
 				return inputSelectable;
 			}
