@@ -80,7 +80,8 @@ namespace Fenratro.UI
         {
             Sequence s = DOTween.Sequence();
 
-            CanvasGroup canvasGroup = obj.GetComponent<CanvasGroup>() ?? obj.gameObject.AddComponent<CanvasGroup>();
+            CanvasGroup canvasGroup = obj.GetComponent<CanvasGroup>();
+            if (canvasGroup == null) canvasGroup = obj.gameObject.AddComponent<CanvasGroup>();
             s.Append(canvasGroup.DOFade(1, 1f));
             s.Append(obj.transform.DOLocalMove(Vector3.zero, 2f).OnComplete(() =>
             {
