@@ -110,27 +110,41 @@ namespace Fenratro.Tests
 			Assert.Equal(1, player.Inventory.First(i => i.ItemId == "n0001").Count);
 		}
 
-		[Fact]
-		public void NicknameListedAndEquipped()
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void NicknameListedAndEquipped(bool unlocked)
 		{
 			var player = NewPlayer();
 			// unlocked in a loaded save, as Loading marks them
-			Game.PlayData.AvailableNicknames.AddRange(new[] { "nk_brave", "nk_other" });
-			Game.PlayData.AvailableNicknames.ForEach(id => Game.Data.Get<NicknameItem>(id).isAvailable = true);
+			if (unlocked)
+			{
+				Game.PlayData.AvailableNicknames.AddRange(new[] { "nk_brave", "nk_other" });
+				Game.PlayData.AvailableNicknames.ForEach(id => Game.Data.Get<NicknameItem>(id).isAvailable = true);
+			}
 			int physique = player.Data[CharacterProperty.Physique].Value;
 			TeamPrefab<UITeam>();
 			// the team's overview opens the nicknames of its character
-			Field<WgButton>(Field<Component>(Open<UITeam>(), "overview"), "NicknameButton").Confrim.DownEvent.Invoke();
-			var form = Game.UI.Get<UINickname>();
-			PlayerLoop.Frame();
+			var overview = Field<Component>(Open<UITeam>(), "overview");
+			UINickname form = null;
+			var log = Logged(() =>
+			{
+				Field<WgButton>(overview, "NicknameButton").Confrim.DownEvent.Invoke();
+				form = Game.UI.Get<UINickname>();
+				PlayerLoop.Frame();
+			});
+			Assert.DoesNotContain("Exception:", log);
 			var list = (UILoopVerticalScrollRect)typeof(UINickname).GetField("scrollRect", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
 
-			Assert.Equal(2, list.totalCount);
-			list.OnSelectCell(null, 1);
-			list.OnClickCell(1);
+			Assert.Equal(unlocked ? 2 : 0, list.totalCount);
+			if (unlocked)
+			{
+				list.OnSelectCell(null, 1);
+				list.OnClickCell(1);
+			}
 			form.Close();
-			Assert.Equal("nk_brave", player.Nickname?.Id);
-			Assert.Equal(physique + 5, player.Data[CharacterProperty.Physique].Value);
+			Assert.Equal(unlocked ? "nk_brave" : "defaultNickname", player.Nickname?.Id);
+			Assert.Equal(physique + (unlocked ? 5 : 0), player.Data[CharacterProperty.Physique].Value);
 		}
 
 		[Fact]
@@ -158,13 +172,33 @@ namespace Fenratro.Tests
 			Assert.Equal(money + 100, player.Data[CharacterProperty.Money].Value);
 		}
 
+		// a cross-game achievement
+		[Fact]
+		public void TotalAchievementCompletesWithoutSaveFile()
+		{
+			NewPlayer();
+			Game.Data.Add(new AchievementItem { Id = "ach_total_steal", Name = "慣偷", Mode = AchievementMode.Total, DayLimited = -1, Condition = new Dictionary<string, int> { { GameConfig.TotalAchievementTitle + "StealSuccess", 2 } } });
+			// as the game starts, with no achievement save file yet
+			Game.Achievement.LoadData();
+			for (int i = 0; i < 2; i++)
+			{
+				Assert.DoesNotContain("ach_total_steal", Game.PlayData.AvailableAchievement);
+				Game.Achievement.SetFlag(AchievementMode.Total, GameConfig.TotalAchievementTitle + "StealSuccess");
+			}
+			Assert.Contains("ach_total_steal", Game.PlayData.AvailableAchievement);
+			Assert.Contains("ach_total_steal", Game.PlayData.NewAchievements);
+			Assert.Equal(1, Game.Achievement.GetEntry<int>(GameConfig.AchievementRewardTitle + "ach_total_steal"));
+		}
+
 		// UITalent: Start loads the tree of each copper person's type; the Hard person's click opens its tree in an overlay; a node click asks, the answer learns it
 		[Theory]
 		[InlineData("2001", 2, true, 1)]
 		[InlineData("2001", 0, false, 0)]
-		[InlineData("2002", 3, false, 2)]
-		public void TalentLearnedOnlyWhenConditionHolds(string node, int points, bool learned, int left)
+		[InlineData("2001 2002", 3, false, 2)]
+		[InlineData("2001 2001", 7, true, 6)]
+		public void TalentLearnedOnlyWhenConditionHolds(string clicks, int points, bool learned, int left)
 		{
+			var node = clicks.Split(' ').Last();
 			var player = NewPlayer();
 			player.TalentData.NewPoint = points;
 			int physique = player.Data[CharacterProperty.Physique].Value;
@@ -198,7 +232,7 @@ namespace Fenratro.Tests
 			Assert.DoesNotContain("Exception:", log);
 			var overlay = Game.UI.Get<UIOverlay>();
 			Assert.Equal("確定", Field<Text>(overlay.GetComponentInChildren<WgTalentTree>(), "confirmButtonText").text);
-			foreach (var id in node == "2002" ? new[] { "2001", node } : new[] { node })
+			foreach (var id in clicks.Split(' '))
 			{
 				ClickNode(overlay, id);
 				if (Game.UI.Get<UICommonDialog>() != null)
