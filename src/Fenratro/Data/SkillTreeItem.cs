@@ -1,34 +1,176 @@
+using System;
+using System.Collections.Generic;
+using EnumsNET;
 using FileHelpers;
-using Fenratro.Utility;
+using Fenratro.Data.Converter;
+using Fenratro.Data.Graph;
+using Fenratro.Flow;
+using Fenratro.Resource;
 using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Fenratro.Data
 {
-	public partial class SkillTreeItem
-	{
-		/// <summary>
-		/// 陰陽的顏色: 陽 (正) 偏紅, 陰 (負) 偏藍, 0 為白
-		/// </summary>
-		[FieldHidden, JsonIgnore]
-		public Color YinYangColor => GetYinYangColor(YinAndYang);
+    public partial class SkillTreeItem : InventoryItem, ISkillTree, IBaseData
+    {
+        private int _exp;
 
-		/// <summary>
-		/// 作為目前內功時, 起始武功給予的屬性
-		/// </summary>
-		public void GetNeigongPassiveProperties(LearnedSkillTree tree, ref EnumDictionary<CharacterProperty, int> dict)
-		{
-			var first = FirstSkill;
-			if (first?.PropertyAddValue == null || tree == null || !tree.HasSkill(Id))
-				return;
-			foreach (var pair in first.PropertyAddValue)
-				dict[pair.Key] += pair.Value;
-		}
+        [FieldOrder(70)]
+        public int MaxExp
+        {
+            get => _exp;
+            set
+            {
+                if (_exp == value)
+                    return;
+                _exp = value;
+                OnPropertyChanged("MaxExp");
+            }
+        }
 
-		internal static Color GetYinYangColor(float value)
-		{
-			float t = Mathf.Clamp01(Mathf.Abs(value) / 100f);
-			return Color.Lerp(Color.white, value >= 0 ? Color.red : Color.blue, t);
-		}
-	}
+        private string _skillTreeId;
+
+        [FieldOrder(80)]
+        public string SkillTreeId
+        {
+            get => _skillTreeId;
+            set
+            {
+                if (string.Equals(_skillTreeId, value, StringComparison.OrdinalIgnoreCase))
+                    return;
+                _skillTreeId = value;
+                OnPropertyChanged(nameof(FirstSkill));
+                OnPropertyChanged(nameof(SkillTree));
+                OnPropertyChanged(nameof(SkillTreeId));
+            }
+        }
+
+        private HurtType _attackType;
+
+        [FieldOrder(90)]
+        public HurtType AttackType
+        {
+            get => _attackType;
+            set
+            {
+                if (_attackType == value)
+                    return;
+                _attackType = value;
+                OnPropertyChanged(nameof(AttackType));
+            }
+        }
+
+        private float _felSpirit;
+
+        [FieldOrder(120)]
+        public float YinAndYang
+        {
+            get => _felSpirit;
+            set
+            {
+                if (_felSpirit == value)
+                    return;
+                _felSpirit = value;
+                OnPropertyChanged(nameof(YinYangColor));
+                OnPropertyChanged(nameof(YinAndYang));
+            }
+        }
+
+        private List<string> _characterList;
+
+        [FieldOrder(150)]
+        [FieldConverter(typeof(StringListConverter))]
+        public List<string> CharacterOnlyList
+        {
+            get => _characterList;
+            set
+            {
+                if (_characterList == value)
+                    return;
+                _characterList = value;
+                OnPropertyChanged(nameof(CharacterOnlyList));
+            }
+        }
+
+        [FieldHidden]
+        private Dictionary<SkillNodeType, List<SkillNodeItem>> _skills;
+
+        [FieldHidden]
+        public List<SkillNodeItem> this[SkillNodeType index] => _skills[index];
+
+        [FieldHidden]
+        private SkillNodeItem _firstSkill;
+
+        [FieldHidden]
+        public SkillNodeItem FirstSkill
+        {
+            get
+            {
+                if (_tree == null)
+                    CreateSkillTree(Game.Data);
+                return _firstSkill;
+            }
+        }
+
+        [FieldHidden]
+        private GameBidirectionalTree<SkillNode> _tree;
+
+        [FieldHidden]
+        public GameBidirectionalTree<SkillNode> SkillTree
+        {
+            get
+            {
+                if (_tree == null)
+                    CreateSkillTree(Game.Data);
+                return _tree;
+            }
+        }
+
+        public IEnumerable<SkillNodeItem> GetNodes()
+        {
+            foreach (var skillNode in SkillTree.Vertices)
+            {
+                yield return skillNode.Item;
+            }
+        }
+
+        private void CreateSkillTree(IDataProvider data)
+        {
+            var settings = new Converter.SkillTreeSerializerSettings(data);
+            _tree = GameBidirectionalTree<SkillNode>.Load($"SkillTree/{SkillTreeId}", settings);
+            if (_tree != null)
+            {
+                foreach (var node in _tree.Vertices)
+                {
+                    if (_tree.InDegree(node) == 0)
+                        _firstSkill = node.Item;
+                    if (node.Item != null)
+                    {
+                        node.Item.Parent = this;
+                        if (_skills[node.Item.Type].FindIndex(s => s.Id.Equals(node.Item.Id)) == -1)
+                            _skills[node.Item.Type].Add(node.Item);
+                    }
+                }
+            }
+        }
+
+        public override void OnAfterItemParse(IResourceProvider res, IDataProvider data)
+        {
+            if (!Application.isPlaying)
+                return;
+            base.OnAfterItemParse(res, data);
+            CreateSkillTree(data);
+        }
+
+        public SkillTreeItem()
+        {
+            _skills = new Dictionary<SkillNodeType, List<SkillNodeItem>>
+            {
+                {SkillNodeType.Active, new List<SkillNodeItem>()},
+                {SkillNodeType.Passive, new List<SkillNodeItem>()},
+                {SkillNodeType.Operative, new List<SkillNodeItem>()},
+                {SkillNodeType.PropertyAdd, new List<SkillNodeItem>()}
+            };
+        }
+    }
 }

@@ -1,90 +1,77 @@
+using System.Collections;
+using System.Collections.Generic;
+using DG.Tweening;
 using Fenratro.Data;
 using Fenratro.Data.Graph;
+using Fenratro.Utility;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Fenratro.UI.Skill
 {
-	public partial class WgSkillTreeTip
-	{
-		/// <summary>
-		/// 顯示武功節點的提示：基本、學習條件（尚未習得時）、消耗、附加狀態、升級數值與描述
-		/// </summary>
-		public void ShowTip(RectTransform targetPos, SkillNodeItem item, eSkillNodeType eType, int currentExp = 0)
-		{
-			if (item == null)
-			{
-				return;
-			}
-			skillitem = item;
-			target = targetPos;
-			CloseAllBlock();
+    public partial class WgSkillTreeTip : WgTip
+    {
+        //顏色
+        [SerializeField] private Color colorGreen = new Color(0.015f, 0.914f, 0.341f, 1);
+        [SerializeField] private Color colorPurple = new Color(1, 0.000f, 0.965f, 1);
 
-			BaseBlock.ShowBlock(true);
-			int hurt = (int)item.HurtType;
-			BaseBlock.SetCellData(0, item.Icon, item.Name, StringTable("Hurt" + hurt));
-			if (hurtTypeIcons != null && hurt < hurtTypeIcons.Count)
-			{
-				BaseBlock.SetCellData(1, hurtTypeIcons[hurt], StringTable(SkillTip + "Attack"), item.BasicAttack.ToString());
-			}
+        [SerializeField] private WgSkillTip BaseBlock = null;
 
-			if (eType != eSkillNodeType.Clicked)
-			{
-				ConditionBlock.ShowBlock(true);
-				bool enough = currentExp >= item.NeedExp;
-				ConditionBlock.SetCellData(0, enough ? null : warning, StringTable(SkillTip + "NeedExp"), $"{currentExp}/{item.NeedExp}");
-				ConditionBlock.SetTextColor(0, enough ? colorGreen : Color.red);
-				int index = 1;
-				if (item.LearningCondition != null)
-				{
-					foreach (var condition in item.LearningCondition)
-					{
-						if (index > 3)
-						{
-							break;
-						}
-						string name = condition.Type == ConditionType.Talent
-							? condition.TalentItem?.Name ?? string.Empty
-							: StringTable($"CharacterProperty{(int)condition.Property}");
-						ConditionBlock.SetCellData(index, condition.IsOK ? null : warning, name, condition.ToString());
-						ConditionBlock.SetTextColor(index, condition.IsOK ? colorGreen : Color.red);
-						index++;
-					}
-				}
-				DisableConditionCells(index);
-			}
+        [SerializeField] private WgSkillTip ConditionBlock = null;
 
-			ActiveBlock.ShowBlock(true);
-			ActiveBlock.SetApCell(item.ActionPointCost, item.ManaCost.ToString());
+        [SerializeField] private WgSkillTip ActiveBlock = null;
 
-			if (item.Buffer != null && item.Buffer.Count > 0)
-			{
-				BufferBlock.ShowBlock(true);
-				for (int i = 0; i < item.Buffer.Count; i++)
-				{
-					BufferBlock.SetCellData(i, null, item.Buffer[i].Name, item.Buffer[i].Desc);
-				}
-			}
+        [SerializeField] private WgSkillTip BufferBlock = null;
 
-			if (item.PropertyAddValue != null && item.PropertyAddValue.Count > 0)
-			{
-				PropertyBlock.ShowBlock(true);
-				int i = 0;
-				foreach (var pair in item.PropertyAddValue)
-				{
-					PropertyBlock.SetCellData(i, null, StringTable($"CharacterProperty{(int)pair.Key}"), pair.Value.ToString());
-					PropertyBlock.SetTextColor(i, colorPurple);
-					i++;
-				}
-			}
+        [SerializeField] private WgSkillTip PropertyBlock = null;
 
-			if (!string.IsNullOrEmpty(item.Description))
-			{
-				Description.gameObject.SetActive(true);
-				Description.Text_1 = item.Description;
-			}
+        [SerializeField] private WgTipCell Description = null;
 
-			Show();
-			StartCoroutine(NoTransformShow());
-		}
-	}
+        [SerializeField] private Sprite warning = null;
+
+        [SerializeField] private List<Sprite> hurtTypeIcons;
+
+        private const string SkillTip = "SkillTip";
+        
+        private SkillNodeItem skillitem;
+
+        protected override void Awake()
+        {
+            base.Awake();
+            this.Hide();
+        }
+
+        public void ShowTip(RectTransform targetPos, SkillNode node, eSkillNodeType eType, int currentExp)
+        {
+            ShowTip(targetPos, node.Item, eType, currentExp);
+        }
+
+        IEnumerator NoTransformShow()
+        {
+            var gridLayoutGroup = GetComponent<HorizontalOrVerticalLayoutGroup>();
+            gridLayoutGroup.enabled = false;
+
+            yield return new WaitForSeconds(0.005f);
+            gridLayoutGroup.enabled = true;
+            yield return new WaitForSeconds(0.005f);
+        }
+
+        private void DisableConditionCells(int current)
+        {
+            for (var i = current; i <= 3; i++)
+            {
+                ConditionBlock.SetCellData(i, null, string.Empty, string.Empty);
+            }
+        }
+
+        private void CloseAllBlock()
+        {
+            BaseBlock.ShowBlock(false);
+            ConditionBlock.ShowBlock(false);
+            ActiveBlock.ShowBlock(false);
+            BufferBlock.ShowBlock(false);
+            PropertyBlock.ShowBlock(false);
+            Description.gameObject.SetActive(false);
+        }
+    }
 }
