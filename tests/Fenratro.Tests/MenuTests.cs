@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// System menu, settings, hotkeys, mods, help and main menu tabs (jobs 8-13).
+	// System menu, settings, hotkeys, mods, help and main menu tabs.
 	public class MenuTests : GameTest
 	{
 		readonly AudioMixer mixer = new AudioMixer();

@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// Audio, ending, world streaming, scene scripts, animation events, movie performances (jobs 41-45, 47).
+	// Audio, ending, world streaming, scene scripts, animation events, movie performances.
 	public abstract class SceneTest : GameTest
 	{
 		protected readonly AudioMixer Mixer = new AudioMixer();

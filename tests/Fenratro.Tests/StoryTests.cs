@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// Jobs 29-34: dialogue, quests, map, hints, hearsay, party
+	// Dialogue, quests, map, hints, hearsay, party
 	public class StoryTests : GameTest
 	{
 		public StoryTests()

@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// Jobs 22-28: repair, decompose, reforge, smelt, store, steal, rest
+	// Repair, decompose, reforge, smelt, store, steal, rest
 	public class TownTests : GameTest
 	{
 		public TownTests()

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace Fenratro.Tests
 {
-	// Jobs 35-38: flow scripts, time, NPC behaviour, player control
+	// Flow scripts, time, NPC behaviour, player control
 	public class WorldTests : GameTest
 	{
 		public WorldTests()
