@@ -14,7 +14,7 @@ namespace Fenratro.Battle
 		private Character character;
 		private Sprite portrait;
 		private string npcid;
-		private bool appAniething;
+		private bool appearAnimation;
 
 		public string Id { get => id; set => id = value; }
 
@@ -34,7 +34,7 @@ namespace Fenratro.Battle
 
 		public string NpcId { get => npcid; private set => npcid = value; }
 
-		public bool AppearAnimation { get => appAniething; set => appAniething = value; }
+		public bool AppearAnimation { get => appearAnimation; set => appearAnimation = value; }
 
 		public BattleCreateInfo
 			(string id, AppearanceItem appearance, Vector3 pos, Character data, BattleVoice voice)
@@ -49,7 +49,7 @@ namespace Fenratro.Battle
 			this.position = pos;
 			this.npcid = id;
 			this.Voice = voice;
-			this.appAniething = false;
+			this.appearAnimation = false;
 		}
 
 		public void SetId(string id)

@@ -55,31 +55,31 @@ namespace Fenratro.Data
 
         private CharacterPropertyArray CreateProperty(Character character, CharacterPropertyItem item)
         {
-            CharacterPropertyArray dirst = character.Data ?? new CharacterPropertyArray();
+            CharacterPropertyArray properties = character.Data ?? new CharacterPropertyArray();
             if (item.Property != null)
             {
                 foreach (var member in Utility.EnumCacheFor<CharacterProperty>.Members)
                 {
                     CharacterProperty property = member.value;
-                    dirst[property].Base = item.Property[property];
+                    properties[property].Base = item.Property[property];
                 }
             }
-            return dirst;
+            return properties;
         }
 
         private LearnedSkillTree CreateSkillTree(Character character, CharacterPropertyItem item)
         {
-            LearnedSkillTree dirst = character.SkillTree ?? new LearnedSkillTree();
+            LearnedSkillTree skillTree = character.SkillTree ?? new LearnedSkillTree();
             if (item.DefaultSkill.HasData())
             {
                 for (int i = 0; i < item.DefaultSkill.Count; i++)
                 {
                     DefaultSkillItem skill = item.DefaultSkill[i];
                     if (skill != null && !skill.BookId.IsNullOrEmpty() 
-                        && !dirst.LearnedSkill.ContainsKey(skill.BookId))
+                        && !skillTree.LearnedSkill.ContainsKey(skill.BookId))
                     {
                         var skillItem = data.Get<SkillTreeItem>(skill.BookId);
-                        dirst.LearnedSkill.Add(skill.BookId, new LearnSkill(skill, skillItem.MaxExp, false));
+                        skillTree.LearnedSkill.Add(skill.BookId, new LearnSkill(skill, skillItem.MaxExp, false));
 
                         if (skillItem.Type == InventoryType.Neigong_Book)
                         {
@@ -88,12 +88,12 @@ namespace Fenratro.Data
                     }
                 }
             }
-            return dirst;
+            return skillTree;
         }
 
         private CharacterEquipArray CreateEquip(Character character, CharacterPropertyItem item)
         {
-            CharacterEquipArray dirst = character.Equip ?? new CharacterEquipArray();
+            CharacterEquipArray equipment = character.Equip ?? new CharacterEquipArray();
             if (item.Equip != null)
             {
                 foreach (var member in Utility.EnumCacheFor<EquipType>.Members)
@@ -132,21 +132,21 @@ namespace Fenratro.Data
                                 }
                             }
 
-                            dirst[type] = inventory;
+                            equipment[type] = inventory;
                             character.OnEquipChange(type, inventory);
                         }
                     }
                 }
             }
-            return dirst;
+            return equipment;
         }
 
         private TalentData CreateTalent(Character character, CharacterPropertyItem item)
         {
-            TalentData dirst = character.TalentData ?? new TalentData();
+            TalentData talentData = character.TalentData ?? new TalentData();
             if (item.DefaultTalent != null)
             {
-                dirst.NewPoint = item.DefaultTalent.Point;
+                talentData.NewPoint = item.DefaultTalent.Point;
                 var nodes = item.DefaultTalent.TalentNodes;
                 if (nodes.HasData())
                 {
@@ -154,12 +154,12 @@ namespace Fenratro.Data
                     {
                         if (nodes[i] != null)
                         {
-                            dirst.ClickedNodes.Add(nodes[i].Id);
+                            talentData.ClickedNodes.Add(nodes[i].Id);
                         }
                     }
                 }
             }
-            return dirst;
+            return talentData;
         }
     }
 }

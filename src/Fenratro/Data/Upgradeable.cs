@@ -58,26 +58,26 @@ namespace Fenratro.Data
 
         public void AddExp(int count)
         {
-            int tem = Exp + count;
-            if (tem < MaxExp && tem >= 0) {
-                Exp = tem;
-            } else if (tem >= MaxExp) {
-                while (tem >= MaxExp) {
-                    tem -= MaxExp;
+            int exp = Exp + count;
+            if (exp < MaxExp && exp >= 0) {
+                Exp = exp;
+            } else if (exp >= MaxExp) {
+                while (exp >= MaxExp) {
+                    exp -= MaxExp;
                     Level += 1;
                 }
-                Exp = tem;
-            } else if (tem < 0) {
-                while (tem < 0) {
+                Exp = exp;
+            } else if (exp < 0) {
+                while (exp < 0) {
                     if (Level > 1) {
                         Level -= 1;
-                        tem = MaxExp + tem;
+                        exp = MaxExp + exp;
                     } else {
                         Level = 1;
-                        tem = 0;
+                        exp = 0;
                     }
                 }
-                Exp = tem;
+                Exp = exp;
             }
         }
 

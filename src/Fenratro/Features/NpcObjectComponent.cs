@@ -410,12 +410,12 @@ namespace Fenratro.Features
                                 CreateObject();
                             }
                             foreach (var item in partners) {
-                                var hehindInstance = Game.EntityManager.GetComponent<NpcObjectComponent>(item);
-                                if (hehindInstance != null && hehindInstance.Object != null) {
-                                    hehindInstance.Object.SetActive(true);
-                                    hehindInstance.ResumeScheduler();
+                                var partner = Game.EntityManager.GetComponent<NpcObjectComponent>(item);
+                                if (partner != null && partner.Object != null) {
+                                    partner.Object.SetActive(true);
+                                    partner.ResumeScheduler();
                                 } else {
-                                    hehindInstance.CreateObject();
+                                    partner.CreateObject();
                                 }
                             }
                         }

@@ -27,7 +27,7 @@ namespace Fenratro.Features
             EntitySaveData save = args[1] != null ? args[1] as EntitySaveData : null;
             UpdaterManager.Updater updater = args[2] as UpdaterManager.Updater;
             
-            NpcObjectComponent objecter = new NpcObjectComponent(item);
+            NpcObjectComponent objectComponent = new NpcObjectComponent(item);
             SteererComponent steerer = new SteererComponent(item.Position);
             PositionComponent pos = new PositionComponent();
             InteractiveComponent interactive = new InteractiveComponent(item.Behaviour);
@@ -42,10 +42,10 @@ namespace Fenratro.Features
             
             pos.Position = vPosition;
             pos.Forward = dir;
-            culling.OnCullingLevelIncrease += objecter.OnCullingLevelIncrease;
-            culling.OnCullingLevelDecrease += objecter.OnCullingLevelDecrease;
+            culling.OnCullingLevelIncrease += objectComponent.OnCullingLevelIncrease;
+            culling.OnCullingLevelDecrease += objectComponent.OnCullingLevelDecrease;
 
-            entity.AddComponent(objecter);
+            entity.AddComponent(objectComponent);
             entity.AddComponent(culling);
             entity.AddComponent(targetable);
             entity.AddComponent(pos);
@@ -60,12 +60,12 @@ namespace Fenratro.Features
             }
             if (!isRemove && item.BehaviourNodes.HasData())
             {
-                objecter.RegisterBehavior();
-                objecter.UpdateBehavior();
+                objectComponent.RegisterBehavior();
+                objectComponent.UpdateBehavior();
             }
             else if (item.TalkItem != null)
             {
-                objecter.InitialTargetComponent();
+                objectComponent.InitialTargetComponent();
             }
             
             if (save != null)

@@ -150,9 +150,9 @@ namespace Fenratro.UI
         private void GetDrugFormulas()
         {
             // 資料表資料
-            Dictionary<string, AlchemyFormulaItem> DadaSheet = Game.Data.Get<AlchemyFormulaItem>();
+            Dictionary<string, AlchemyFormulaItem> dataSheet = Game.Data.Get<AlchemyFormulaItem>();
             List<AlchemyFormulaItem> formulas = new List<AlchemyFormulaItem>();
-            foreach (var item in DadaSheet)
+            foreach (var item in dataSheet)
             {
                 // 檢查類型是否正確
                 if (item.Value.Type == AlchemyType.Drug)
@@ -178,9 +178,9 @@ namespace Fenratro.UI
         private void GetPoisinFormulas()
         {
             // 資料表資料
-            Dictionary<string, AlchemyFormulaItem> DadaSheet = Game.Data.Get<AlchemyFormulaItem>();
+            Dictionary<string, AlchemyFormulaItem> dataSheet = Game.Data.Get<AlchemyFormulaItem>();
             List<AlchemyFormulaItem> formulas = new List<AlchemyFormulaItem>();
-            foreach (var item in DadaSheet)
+            foreach (var item in dataSheet)
             {
                 // 檢查類型是否正確
                 if (item.Value.Type == AlchemyType.Poison)
@@ -201,9 +201,9 @@ namespace Fenratro.UI
         private void GetCookingFormulas()
         {
             // 資料表資料
-            Dictionary<string, AlchemyFormulaItem> DadaSheet = Game.Data.Get<AlchemyFormulaItem>();
+            Dictionary<string, AlchemyFormulaItem> dataSheet = Game.Data.Get<AlchemyFormulaItem>();
             List<AlchemyFormulaItem> formulas = new List<AlchemyFormulaItem>();
-            foreach (var item in DadaSheet)
+            foreach (var item in dataSheet)
             {
                 // 檢查類型是否正確
                 if (item.Value.Type == AlchemyType.Cook)
@@ -224,10 +224,10 @@ namespace Fenratro.UI
         private void GetForgeFormulas()
         {
             // 資料表資料
-            Dictionary<string, ForgeItem> DadaSheet = Game.Data.Get<ForgeItem>();
-            if (DadaSheet.Count > 0)
+            Dictionary<string, ForgeItem> dataSheet = Game.Data.Get<ForgeItem>();
+            if (dataSheet.Count > 0)
             {
-                foreach (var item in DadaSheet)
+                foreach (var item in dataSheet)
                 {
                     // 檢查類型是否正確
                     if (forgeList.ContainsKey(item.Value.Type))

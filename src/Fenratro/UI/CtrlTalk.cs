@@ -243,14 +243,14 @@ namespace Fenratro.UI
                 {
                     foreach (var b in nextNode.ButtonList)
                     {
-                        NpcTalkItem butt = null;
+                        NpcTalkItem buttonNode = null;
 
-                        butt = GetNextNode(b);
+                        buttonNode = GetNextNode(b);
 
-                        if (butt != null)
+                        if (buttonNode != null)
                         {
-                            butt.Message = ReplaceMsg(butt.Message);
-                            buttons.Add(butt);
+                            buttonNode.Message = ReplaceMsg(buttonNode.Message);
+                            buttons.Add(buttonNode);
                         }
                     }
 

@@ -23,15 +23,15 @@ namespace Fenratro.UI
 		protected override void Awake()
 		{
 			base.Awake();
-			Tabini();
+			InitTabs();
 		}
 
-		protected virtual void Tabini()
+		protected virtual void InitTabs()
 		{
-			_Tabini<WgButton>();
+			InitTabs<WgButton>();
 		}
 
-		protected void _Tabini<T>() where T : WgButton
+		protected void InitTabs<T>() where T : WgButton
 		{
 			Tabs = GetComponentsInChildren<T>(true).Cast<WgButton>().ToList();
 			for (int i = 0; i < Tabs.Count; i++)

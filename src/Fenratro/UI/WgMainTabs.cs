@@ -5,9 +5,9 @@ namespace Fenratro.UI
 
     public class WgMainTabs : UITabs
     {
-        protected override void Tabini()
+        protected override void InitTabs()
         {
-            base._Tabini<WgMainTabButtons>();
+            base.InitTabs<WgMainTabButtons>();
         }
 
         #region Method

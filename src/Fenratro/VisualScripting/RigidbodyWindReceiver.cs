@@ -45,9 +45,9 @@ namespace Fenratro.VisualScripting
 
         private Vector3 GetWindForce(float x, float z)
         {
-            float prlin = Time.time * wind.windPulseFrequency;
-            float xSample = x + prlin;
-            float zSample = z + prlin;
+            float pulseOffset = Time.time * wind.windPulseFrequency;
+            float xSample = x + pulseOffset;
+            float zSample = z + pulseOffset;
             float noise = Mathf.PerlinNoise(xSample, zSample);
 
             float speed = Mathf.Lerp(wind.windMain, wind.windTurbulence, noise);

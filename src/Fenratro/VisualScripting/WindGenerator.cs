@@ -30,12 +30,12 @@ namespace Fenratro.VisualScripting
             if (wind == null)
                 return;
 
-            float prlin = Time.time * wind.windPulseFrequency;
+            float pulseOffset = Time.time * wind.windPulseFrequency;
             Vector3 windDir = wind.transform.rotation * Vector3.forward;
             Vector3 worldDir = Vector3.ProjectOnPlane(windDir, Vector3.up).normalized;
 
-            float sampleX = transform.position.x + worldDir.x * prlin;
-            float sampleZ = transform.position.z + worldDir.z * prlin;
+            float sampleX = transform.position.x + worldDir.x * pulseOffset;
+            float sampleZ = transform.position.z + worldDir.z * pulseOffset;
 
             float noise = Mathf.PerlinNoise(sampleX, sampleZ);
 

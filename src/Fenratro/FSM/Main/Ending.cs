@@ -35,7 +35,7 @@ namespace Fenratro.FSM.Main
         [SerializeField]
         private bool IsQuit;
 
-        private bool opeing;//在开关
+        private bool isPlaying;//在开关
 
 		#endregion
 
@@ -72,7 +72,7 @@ namespace Fenratro.FSM.Main
 
             Game.PlayerFSM.Pause();
 
-            opeing = false;
+            isPlaying = false;
             
             if (endingId.Equals(GameConfig.DefaultEndingMovieId))
             {
@@ -137,7 +137,7 @@ namespace Fenratro.FSM.Main
 
         private async void Next()
         {
-            if (opeing == true)
+            if (isPlaying == true)
             {
                 return;
             }
@@ -152,7 +152,7 @@ namespace Fenratro.FSM.Main
                     (int)Game.PlayData.Difficulty//游戏难度
                 });
 
-                opeing = true;
+                isPlaying = true;
                 float time = ui.StartEnding(item);
                 if (IsQuit || dontPlayEndingMovie)
                 {
@@ -165,7 +165,7 @@ namespace Fenratro.FSM.Main
                     await time;
                     Input.Pop(emptyController);
                     Input.Push(this);
-                    opeing = false;
+                    isPlaying = false;
                     if (IsQuit)
                     {
                         Next();
@@ -173,7 +173,7 @@ namespace Fenratro.FSM.Main
                 }
                 else
                 {
-                    opeing = false;
+                    isPlaying = false;
                     Next();
                 }
             }
@@ -245,7 +245,7 @@ namespace Fenratro.FSM.Main
 
         public void OnKeyUp(InputEventArgs e)
         {
-            if (opeing)
+            if (isPlaying)
             {
                 return;
             }

@@ -189,9 +189,9 @@ namespace Fenratro.FSM.Main
 			}
 			else if (PlayData.AvailableTeleporters.Count > 0)
 			{
-				foreach (var kay in PlayData.AvailableTeleporters)
+				foreach (var teleporterId in PlayData.AvailableTeleporters)
 				{
-					var item = Data.Get<TeleporterItem>(kay);
+					var item = Data.Get<TeleporterItem>(teleporterId);
 					if (item != null)
 					{
 						item.isAvailable = true;
@@ -200,9 +200,9 @@ namespace Fenratro.FSM.Main
 			}
 			if (PlayData.AvailableNicknames.Count > 0)
 			{
-				foreach (var kay in PlayData.AvailableNicknames)
+				foreach (var nicknameId in PlayData.AvailableNicknames)
 				{
-					var item = Data.Get<NicknameItem>(kay);
+					var item = Data.Get<NicknameItem>(nicknameId);
 					if (item != null)
 					{
 						item.isAvailable = true;

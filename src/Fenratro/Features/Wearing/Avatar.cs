@@ -487,28 +487,28 @@ namespace Fenratro.Features.Wearing
                 return null;
             }
 
-            var _acc = ObjectPoolManager.Instance.GetObjectFromPool(accessoryName);
-            if (_acc == null)
+            var accessory = ObjectPoolManager.Instance.GetObjectFromPool(accessoryName);
+            if (accessory == null)
             {
                 return null;
             }
 
-            gameObjectReferences.Add(_acc);
-            var localScale = _acc.transform.localScale;
+            gameObjectReferences.Add(accessory);
+            var localScale = accessory.transform.localScale;
             if (this[part] == null)
             {
                 Logger.LogError("Part of " + part + " not found !!");
-                gameObjectReferences.Remove(_acc);
-                ObjectPoolManager.Instance.ReturnObjectToPool(_acc);
+                gameObjectReferences.Remove(accessory);
+                ObjectPoolManager.Instance.ReturnObjectToPool(accessory);
                 return null;
             }
-            _acc.transform.parent = this[part].transform;
-            _acc.transform.localPosition = Vector3.zero;
-            _acc.transform.localRotation = Quaternion.identity;
-            _acc.transform.localScale = localScale;
+            accessory.transform.parent = this[part].transform;
+            accessory.transform.localPosition = Vector3.zero;
+            accessory.transform.localRotation = Quaternion.identity;
+            accessory.transform.localScale = localScale;
             if (this[part])
             {
-                _acc.transform.Traversal(child => { child.gameObject.layer = this[part].gameObject.layer; });
+                accessory.transform.Traversal(child => { child.gameObject.layer = this[part].gameObject.layer; });
             }
             else
             {
@@ -578,14 +578,14 @@ namespace Fenratro.Features.Wearing
 
             if (colliders.Count > 0)
             {
-                DynamicBone[] DBs = _acc.GetComponentsInChildren<DynamicBone>();
+                DynamicBone[] DBs = accessory.GetComponentsInChildren<DynamicBone>();
                 for (int i = 0; i < DBs.Length; i++)
                 {
                     DBs[i].m_Colliders = colliders;
                 }
             }
 
-            return _acc;
+            return accessory;
         }
 
         public void ChangePart(RendererType part, string modelName)
@@ -1781,27 +1781,27 @@ namespace Fenratro.Features.Wearing
                 return null;
             }
 
-            var _acc = ObjectPoolManager.Instance.GetObjectFromPool(accessoryName);
-            if (_acc == null)
+            var accessory = ObjectPoolManager.Instance.GetObjectFromPool(accessoryName);
+            if (accessory == null)
             {
                 return null;
             }
 
-            gameObjectReferences.Add(_acc);
-            var localScale = _acc.transform.localScale;
+            gameObjectReferences.Add(accessory);
+            var localScale = accessory.transform.localScale;
             if (this[part] == null)
             {
                 Logger.LogError("Part of " + part + " not found !!");
-                gameObjectReferences.Remove(_acc);
-                ObjectPoolManager.Instance.ReturnObjectToPool(_acc);
+                gameObjectReferences.Remove(accessory);
+                ObjectPoolManager.Instance.ReturnObjectToPool(accessory);
                 return null;
             }
-            _acc.transform.parent = this[part].transform;
-            _acc.transform.localPosition = Vector3.zero;
-            _acc.transform.localRotation = Quaternion.identity;
-            _acc.transform.localScale = localScale;
+            accessory.transform.parent = this[part].transform;
+            accessory.transform.localPosition = Vector3.zero;
+            accessory.transform.localRotation = Quaternion.identity;
+            accessory.transform.localScale = localScale;
 
-            return _acc;
+            return accessory;
         }
 
         public async Task ChangePartAsync(RendererType part, string partPath, string bodyPath = "")

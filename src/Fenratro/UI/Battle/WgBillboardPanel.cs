@@ -60,7 +60,7 @@ namespace Fenratro.UI.Battle
         private float time = 0.8f;
 
         private Dictionary<Transform,Queue<(string,MessageType)>> dic = new Dictionary<Transform, Queue<(string, MessageType)>>();
-        private Dictionary<Transform, bool> booldic = new Dictionary<Transform, bool>();
+        private Dictionary<Transform, bool> isShowing = new Dictionary<Transform, bool>();
 
         [Header("測試用")]
         [SerializeField]
@@ -80,9 +80,9 @@ namespace Fenratro.UI.Battle
             {
                 dic.Add(target,new Queue<(string, MessageType)>());
             }
-            if (!booldic.ContainsKey(target))
+            if (!isShowing.ContainsKey(target))
             {
-                booldic.Add(target, false);
+                isShowing.Add(target, false);
             }
             dic[target].Enqueue(data);
             CreatePrefab(target);
@@ -93,14 +93,14 @@ namespace Fenratro.UI.Battle
             if (dic[target].Count == 0)
             {
                 dic.Remove(target);
-                booldic.Remove(target);
+                isShowing.Remove(target);
                 return;
             }
-            if (booldic[target])
+            if (isShowing[target])
             {
                 return;
             }
-            booldic[target] = true;
+            isShowing[target] = true;
             (string value, MessageType type) = dic[target].Dequeue();
             var m = Instantiate(GetPrefabByType(type));
             m.gameObject.SetActive(true);
@@ -153,7 +153,7 @@ namespace Fenratro.UI.Battle
             var wfs = new WaitForSeconds(time);
             yield return wfs;
 
-            booldic[target] = false;
+            isShowing[target] = false;
             CreatePrefab(target);
         }
 
