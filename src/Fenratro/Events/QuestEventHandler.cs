@@ -106,7 +106,7 @@ namespace Fenratro.Events
 
         private void DataIni()
         {
-            QuestItem QouestQ60009 = null;
+            QuestItem questQ60009 = null;
             List<string> rmList = new List<string>();
 
             Action<QuestItem> mainProcess = (quest) =>
@@ -117,7 +117,7 @@ namespace Fenratro.Events
                     {
                         if(!data.CheckAllList(quest.Parent.Id) && quest.Parent.Id == "Q60009")
                         {
-                            QouestQ60009 = quest.Parent;
+                            questQ60009 = quest.Parent;
                         }
                     }
                 }
@@ -194,35 +194,35 @@ namespace Fenratro.Events
             rmList.ForEach((id) => data.FailQuest.Remove(id));
             rmList.Clear();
                 
-            if (QouestQ60009 != null)
+            if (questQ60009 != null)
             {
-                if(QouestQ60009.SideQuests.HasData())
+                if(questQ60009.SideQuests.HasData())
                 {
-                    QuestItem quest = QouestQ60009.SideQuests[QouestQ60009.SideQuests.Count - 1];
+                    QuestItem quest = questQ60009.SideQuests[questQ60009.SideQuests.Count - 1];
                     if (quest.CurrentType == QuestState.Completed)
                     {
-                        QouestQ60009.CurrentType = QuestState.Completed;
-                        data[QuestState.Completed].Add(QouestQ60009.Id);
+                        questQ60009.CurrentType = QuestState.Completed;
+                        data[QuestState.Completed].Add(questQ60009.Id);
                     }
                     else if (quest.CurrentType == 0 || quest.CurrentType == QuestState.None)
                     {
-                        QouestQ60009.CurrentType = QuestState.InProgress;
-                        data[QuestState.InProgress].Add(QouestQ60009.Id);
-                        QouestQ60009.CurrentType = QuestState.InProgress;
-                        Trigger trigger = InitTrigger(QouestQ60009);
+                        questQ60009.CurrentType = QuestState.InProgress;
+                        data[QuestState.InProgress].Add(questQ60009.Id);
+                        questQ60009.CurrentType = QuestState.InProgress;
+                        Trigger trigger = InitTrigger(questQ60009);
                         if (trigger != null)
                         {
                             blackboard.AddTrigger(trigger);
                         }
-                        if(QouestQ60009.TimeLimit > 0)
+                        if(questQ60009.TimeLimit > 0)
                         {
-                            QouestQ60009.Timer = time.GetTimeToken(QouestQ60009.Id);
+                            questQ60009.Timer = time.GetTimeToken(questQ60009.Id);
                         }
                     }
                     else if(quest.CurrentType == QuestState.Failed)
                     {
-                        QouestQ60009.CurrentType = QuestState.Failed;
-                        data[QuestState.Failed].Add(QouestQ60009.Id);
+                        questQ60009.CurrentType = QuestState.Failed;
+                        data[QuestState.Failed].Add(questQ60009.Id);
                     }
                 }
             }
