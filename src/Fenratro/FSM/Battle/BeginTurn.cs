@@ -5,7 +5,7 @@ namespace Fenratro.FSM.Battle
 {
 	public class BeginTurn : BattleStateMachine.BattleState, BattleStateMachine.INextEvent
 	{
-		List<Fenratro.Battle.BattleUnit> units = new List<Fenratro.Battle.BattleUnit>(40);
+		List<Fenratro.Battle.BattleUnit> units = new List<Fenratro.Battle.BattleUnit>(Fenratro.Battle.BattleController.MaxUnitCount);
 
 		public string GetNextState()
 		{
