@@ -184,9 +184,9 @@ namespace Fenratro.Battle
 			{
 				var p = point + target.Position;
 				if (target.Position.HorizontalDistance(p) < range.min) { continue; }
-				if (!NavMesh.SamplePosition(p, out NavMeshHit hit, .25f, 1)) { continue; }
+				if (!NavMesh.SamplePosition(p, out NavMeshHit hit, .25f, BattleController.AreaMask)) { continue; }
 				if (unit.Position.HorizontalDistance(hit.position) > unit.MaxMoveRange) { continue; }
-				if (!NavMesh.CalculatePath(unit.Position, hit.position, 1, path) || path.status != NavMeshPathStatus.PathComplete) { continue; }
+				if (!NavMesh.CalculatePath(unit.Position, hit.position, BattleController.AreaMask, path) || path.status != NavMeshPathStatus.PathComplete) { continue; }
 				var distance = Utility.Extensions.HorizontalMagnitude(path.corners);
 				if (distance > unit.MaxMoveRange) { continue; }
 				var info = new PointInfo

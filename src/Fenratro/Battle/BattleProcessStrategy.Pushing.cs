@@ -22,7 +22,7 @@ namespace Fenratro.Battle
 				return;
 			}
 			var end = target.Position + direction.normalized * info.pushingDistance;
-			if (NavMesh.Raycast(target.Position, end, out NavMeshHit hit, 1))
+			if (NavMesh.Raycast(target.Position, end, out NavMeshHit hit, BattleController.AreaMask))
 			{
 				end = hit.position;
 			}

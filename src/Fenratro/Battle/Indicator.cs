@@ -454,7 +454,7 @@ namespace Fenratro.Battle
             {
                 // Mask區域內
                 // 若沒有碰撞到終點的地面Mesh，尋找離終點最近的地面
-                if (!NavMesh.SamplePosition(point, out navMeshHit, attacker.Radius * 4, 1))
+                if (!NavMesh.SamplePosition(point, out navMeshHit, attacker.Radius * 4, BattleController.AreaMask))
                 {
                     // 離終點最近的地面是 無效點
                     return false;
@@ -469,7 +469,7 @@ namespace Fenratro.Battle
                 }
 
                 // 計算起跑點到離終點最近的地面的Path
-                if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, 1, path))
+                if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, BattleController.AreaMask, path))
                 {
                     // 此Path無效
                     return false;
@@ -483,7 +483,7 @@ namespace Fenratro.Battle
             
             // 目標為牆壁
             targetPosition = raycastHit.point + Vector3.down * GameConfig.NpcCapsuleHeight;
-            if (!NavMesh.SamplePosition(targetPosition, out navMeshHit, attacker.Radius * 4, 1))
+            if (!NavMesh.SamplePosition(targetPosition, out navMeshHit, attacker.Radius * 4, BattleController.AreaMask))
             {
                 Logger.LogError("DestinationIndicator NavMesh.SamplePosition error !!");
                 
@@ -492,7 +492,7 @@ namespace Fenratro.Battle
             }
 
             // 計算起點到最近地面位置的Path
-            if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, 1, path))
+            if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, BattleController.AreaMask, path))
             {
                 Logger.LogError("DestinationIndicator NavMesh.CalculatePath error !!");
                 // 此Path無效

@@ -32,7 +32,7 @@ namespace Fenratro.Battle
             // point linecast
             bool hitWater = Physics.Linecast(point + Vector3.up * 10, point + Vector3.down, out var hit, 1 << LayerMask.NameToLayer("Water"));
 
-            if (NavMesh.SamplePosition(point, out var navHit, 1.0f, 1))
+            if (NavMesh.SamplePosition(point, out var navHit, 1.0f, BattleController.AreaMask))
             {
                 point = navHit.position;
             }

@@ -167,7 +167,7 @@ namespace Fenratro.Battle
             });
             if (avaliables.Count() == 0)
             {
-                if (NavMesh.CalculatePath(Current.Position, target.Position, 1, path))
+                if (NavMesh.CalculatePath(Current.Position, target.Position, BattleController.AreaMask, path))
                 {
                     DecisionPosition = target.Position;
                 }
@@ -259,14 +259,14 @@ namespace Fenratro.Battle
                 if (distance < range.Item1) { continue; }
                 var rayOrigin = p + Vector3.up * 2;
                 if (!Physics.Raycast(rayOrigin, Vector3.down, out raycastHit, 4, Physics.AllLayers, QueryTriggerInteraction.Ignore)) { continue; }
-                if (!NavMesh.SamplePosition(raycastHit.point, out navMeshHit, .25f, 1)) { continue; }
+                if (!NavMesh.SamplePosition(raycastHit.point, out navMeshHit, .25f, BattleController.AreaMask)) { continue; }
                 if (navMeshHit.distance > .1f) { continue; }
 
                 distance = Current.Position.HorizontalDistance(navMeshHit.position);
                 if (distance > Current.MaxMoveRange) { continue; }
                 Physics.Linecast(target.Position, p, out raycastHit);
                 if (!controller.CanSeen(Current, target)) { continue; }
-                if (!NavMesh.CalculatePath(Current.Position, navMeshHit.position, 1, path)) { continue; }
+                if (!NavMesh.CalculatePath(Current.Position, navMeshHit.position, BattleController.AreaMask, path)) { continue; }
                 if (path.status != NavMeshPathStatus.PathComplete) { continue; }
                 distance = Fenratro.Utility.Extensions.HorizontalMagnitude(path.corners);
                 if (distance > Current.MaxMoveRange) { continue; }

@@ -249,7 +249,7 @@ namespace Fenratro.Data
     {
         private NavMeshHit navMeshHit;
 
-        public bool CheckChargePosition(IBattleComponent attacker, IBattleComponent target, Func<IBattleComponent, Vector3, bool> visibilityChecker, out Vector3 position, int mask = 1)
+        public bool CheckChargePosition(IBattleComponent attacker, IBattleComponent target, Func<IBattleComponent, Vector3, bool> visibilityChecker, out Vector3 position, int mask = BattleController.AreaMask)
         {
             Vector3 direction = target.Position - attacker.Position;
             direction.y = 0;
@@ -269,7 +269,7 @@ namespace Fenratro.Data
                 while (i < 20 & flag)
                 {
                     i++;
-                    flag = NavMesh.Raycast(p, destination, out navMeshHit, 1);
+                    flag = NavMesh.Raycast(p, destination, out navMeshHit, BattleController.AreaMask);
                     if (navMeshHit.position.HorizontalDistance(attacker.Position) > Range)
                     {
                         break;
@@ -331,10 +331,10 @@ namespace Fenratro.Data
     {
         private NavMeshHit hit;
 
-        public bool CheckBlinkPosition(IBattleComponent attacker, IBattleComponent target, out Vector3 position, int mask = 1)
+        public bool CheckBlinkPosition(IBattleComponent attacker, IBattleComponent target, out Vector3 position, int mask = BattleController.AreaMask)
         {
             float radium = target.Radius + attacker.Radius + 0.1f;
-            if (NavMesh.SamplePosition(target.Position + -target.Forward * radium, out hit, radium, 1))
+            if (NavMesh.SamplePosition(target.Position + -target.Forward * radium, out hit, radium, BattleController.AreaMask))
             {
                 position = hit.position;
                 return true;

@@ -433,7 +433,7 @@ namespace Fenratro.FSM.Battle
             if (Config.PlayerUnitSettingType == Fenratro.Battle.PlayerUnitSettingType.Teammate && Config.IncludeAroundUnit)
             {
                 var p = new NavMeshPath();
-                if (NavMesh.CalculatePath(Config.Position, pos, 1, p))
+                if (NavMesh.CalculatePath(Config.Position, pos, BattleController.AreaMask, p))
                 {
                     pos = p.corners.Last();
                 }
@@ -443,13 +443,13 @@ namespace Fenratro.FSM.Battle
             {
                 distance = hit.distance - 1;
             }
-            if (NavMesh.SamplePosition(pos, out var navHit, distance, 1))
+            if (NavMesh.SamplePosition(pos, out var navHit, distance, BattleController.AreaMask))
             {
                 pos = navHit.position;
                 if (Config.PlayerUnitSettingType != PlayerUnitSettingType.Teammate)
                 {
                     var p = new NavMeshPath();
-                    if (NavMesh.CalculatePath(Config.Position, pos, 1, p))
+                    if (NavMesh.CalculatePath(Config.Position, pos, BattleController.AreaMask, p))
                     {
                         pos = p.corners.Last();
                     }
@@ -459,11 +459,11 @@ namespace Fenratro.FSM.Battle
                     }
                 }
             }
-            else if (NavMesh.FindClosestEdge(pos, out navHit, 1))
+            else if (NavMesh.FindClosestEdge(pos, out navHit, BattleController.AreaMask))
             {
                 pos = navHit.position;
                 var p = new NavMeshPath();
-                if (NavMesh.CalculatePath(Config.Position, pos, 1, p))
+                if (NavMesh.CalculatePath(Config.Position, pos, BattleController.AreaMask, p))
                 {
                     pos = p.corners.Last();
                 }

@@ -156,8 +156,8 @@ namespace Fenratro.FSM.Battle
             }
 
             SetLineActive(true);
-            if (NavMesh.SamplePosition(point, out var hit, fsm.Controller.Current.Radius * highlightDistanceFactor * 2, 1)
-                && NavMesh.CalculatePath(unit.Position, hit.position, 1, path))
+            if (NavMesh.SamplePosition(point, out var hit, fsm.Controller.Current.Radius * highlightDistanceFactor * 2, BattleController.AreaMask)
+                && NavMesh.CalculatePath(unit.Position, hit.position, BattleController.AreaMask, path))
             {
                 clampedPath.Clear();
                 clampedPath.AddRange(path.corners);
@@ -233,9 +233,9 @@ namespace Fenratro.FSM.Battle
                 return;
             }
             Debug.DrawLine(position, position + Vector3.up * 2, Color.red, 5);
-            if (NavMesh.SamplePosition(position, out NavMeshHit hit, unit.Radius * 2 + 0.1f, 1))
+            if (NavMesh.SamplePosition(position, out NavMeshHit hit, unit.Radius * 2 + 0.1f, BattleController.AreaMask))
             {
-                if (NavMesh.CalculatePath(unit.Position, hit.position, 1, path) 
+                if (NavMesh.CalculatePath(unit.Position, hit.position, BattleController.AreaMask, path) 
                     && path.status == NavMeshPathStatus.PathComplete 
                     && path.corners.Magnitude() > 0.1f)
                 {
@@ -246,9 +246,9 @@ namespace Fenratro.FSM.Battle
                     ActionFailImpl(unit);
                 }
             }
-            else if (NavMesh.SamplePosition(position, out NavMeshHit hit3, fsm.Controller.Config.Radius, 1))
+            else if (NavMesh.SamplePosition(position, out NavMeshHit hit3, fsm.Controller.Config.Radius, BattleController.AreaMask))
             {
-                if (NavMesh.CalculatePath(unit.Position, hit3.position, 1, path))
+                if (NavMesh.CalculatePath(unit.Position, hit3.position, BattleController.AreaMask, path))
                 {
                     ActionImpl(path.corners, unit);
                 }

@@ -72,7 +72,7 @@ namespace Fenratro.FSM.Battle
                     {
                         if (creationInfo[i].UnitParty != Party.Player && creationInfo[i].UnitParty != Party.Companion)
                         {
-                            if (!(NavMesh.CalculatePath(fsm.Config.Position, creationInfo[i].Position, 1, path) && path.status == NavMeshPathStatus.PathComplete))
+                            if (!(NavMesh.CalculatePath(fsm.Config.Position, creationInfo[i].Position, BattleController.AreaMask, path) && path.status == NavMeshPathStatus.PathComplete))
                             {
                                 Logger.LogError($"{creationInfo[i].Name} 無法到達 {fsm.Config.Position} 所以不參戰 !!");
                                 creationInfo.RemoveAt(i--);

@@ -141,11 +141,11 @@ namespace Fenratro.FSM.Main
 				if (minHDistCharacterPos.data != null)
 				{
 					Logger.Log("最近的敵人為 " + minHDistCharacterPos.data.Id + ", " + minHDistCharacterPos.Position);
-					if (NavMesh.Raycast(minHDistCharacterPos.Position, Config.Position, out NavMeshHit navHit, 1))
+					if (NavMesh.Raycast(minHDistCharacterPos.Position, Config.Position, out NavMeshHit navHit, BattleController.AreaMask))
 					{
 						Config.Position = navHit.position;
 					}
-					bool isNavMesh = NavMesh.CalculatePath(minHDistCharacterPos.Position, Config.Position, 1, path);
+					bool isNavMesh = NavMesh.CalculatePath(minHDistCharacterPos.Position, Config.Position, BattleController.AreaMask, path);
 					if (isNavMesh)
 					{
 						if (path.status == NavMeshPathStatus.PathPartial)
@@ -224,15 +224,15 @@ namespace Fenratro.FSM.Main
 			for (int i = 0; i < offsets.Length; ++i) 
 			{
 				var heightenPos = pos + rotation * (offsets[i] * 7.5f);
-				if (NavMesh.SamplePosition(heightenPos, out NavMeshHit hit, 7.5f, 1)) 
+				if (NavMesh.SamplePosition(heightenPos, out NavMeshHit hit, 7.5f, BattleController.AreaMask)) 
 				{
 					heightenPos = hit.position;
 				}
-				if (NavMesh.Raycast(heightenPos, pos, out hit, 1)) 
+				if (NavMesh.Raycast(heightenPos, pos, out hit, BattleController.AreaMask)) 
 				{
 					heightenPos = hit.position;
 					var normal = -hit.normal.normalized;
-					if (NavMesh.Raycast(pos + normal * 7.5f, pos, out hit, 1))
+					if (NavMesh.Raycast(pos + normal * 7.5f, pos, out hit, BattleController.AreaMask))
 					{
 						return hit.position;
 					}
