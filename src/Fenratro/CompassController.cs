@@ -344,8 +344,7 @@ public class CompassController
         var isXAxisIncious = offestX >= AreaRadiusX && offestX <= lookAreaX && offestZ <= lookAreaZ;
         var isZAxisIncious = offestZ >= AreaRadiusZ && offestZ <= lookAreaZ && offestX <= lookAreaX;
 
-        var result = (isXAxisIncious || isZAxisIncious);
-        return result;
+        return isXAxisIncious || isZAxisIncious;
 
     }    
 

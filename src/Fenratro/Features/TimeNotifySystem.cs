@@ -281,8 +281,7 @@ namespace Fenratro.Features {
         }
 
         public TimeToken GetTimeToken(string Name) {
-            TimeToken result = table.Find(token => token.Name.Equals(Name));
-            return result;
+            return table.Find(token => token.Name.Equals(Name));
         }
 
         public void ClearTimeTable() {

@@ -208,8 +208,7 @@ namespace Fenratro.UI
             if (flags == null) { return false; }
 
             string rewardFlag = GameConfig.AchievementRewardTitle + id;
-            bool isReward = flags.GetEntry<int>(rewardFlag) == 1;
-            return isReward;
+            return flags.GetEntry<int>(rewardFlag) == 1;
         }
 
         /// <summary>

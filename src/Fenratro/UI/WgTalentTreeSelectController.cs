@@ -429,8 +429,7 @@ namespace Fenratro.UI
 
         private TalentNode GetTalent(string id)
         {
-            TalentNode talent = Graph.Vertices.Where(x => x.Id == id).First();
-            return talent;
+            return Graph.Vertices.Where(x => x.Id == id).First();
         }
 
         /// <summary>

@@ -66,16 +66,14 @@ namespace Fenratro.UI
 
         public float CalculateDis(Vector3 source, Vector3 target)
         {
-            var dis = (source - target).magnitude - nodeSize * 2f;
-            return dis;
+            return (source - target).magnitude - nodeSize * 2f;
         }
 
         protected float CalculateAngle(Vector3 form, Vector3 to)
         {
             var x = to.x - form.x;
             var y = to.y - form.y;
-            var angle = Mathf.Rad2Deg * Mathf.Atan2(y, x);
-            return angle;
+            return Mathf.Rad2Deg * Mathf.Atan2(y, x);
         }
 
         protected void SetImage(Sprite sprite)
