@@ -279,7 +279,7 @@ namespace Fenratro.Battle
             int mp = e.Attacker.MP;
             if (mp < manaCost)
             {
-                manaFactor = (float)mp / (float)manaCost;
+                manaFactor = (float)mp / manaCost;
                 manaFactor = Mathf.Max(manaFactor, 0.2f);
                 info.manaCost = mp;
             }

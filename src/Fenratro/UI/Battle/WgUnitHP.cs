@@ -33,7 +33,7 @@ namespace Fenratro.UI.Battle
 
                 if (_unit == null) return;
 
-                barHealth.value = (float)_unit.HP / (float)_unit.MaxHP;
+                barHealth.value = (float)_unit.HP / _unit.MaxHP;
 
 
                 switch (_unit.UnitParty)
@@ -61,7 +61,7 @@ namespace Fenratro.UI.Battle
             {
                 case "HP":
                 case "MaxHP":
-                    DOTween.To(() => barHealth.value, x => barHealth.value = x, (float)Unit.HP / (float)Unit.MaxHP, .2f);
+                    DOTween.To(() => barHealth.value, x => barHealth.value = x, (float)Unit.HP / Unit.MaxHP, .2f);
                     break;
                 default: break;
             }
