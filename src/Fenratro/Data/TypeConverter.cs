@@ -70,7 +70,7 @@ namespace Fenratro.Data
             }
             OutputNode n = FastOutputNodeConvert.Deserialize(from, false);
             T g = new T();
-            g.Output = n as IOutput;
+            g.Output = n;
             return g;
         }
 

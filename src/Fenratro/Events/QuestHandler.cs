@@ -18,7 +18,7 @@ namespace Fenratro.Events
         public QuestHandler()
         {
             list = new List<IEventListener<QuestEventArgs>>();
-            list.Add(new QuestEventHandler(Game.Event, Game.PlayData.Quest) as IEventListener<QuestEventArgs>);
+            list.Add(new QuestEventHandler(Game.Event, Game.PlayData.Quest));
         }
 
         public void OnEvent(QuestEventArgs e)

@@ -61,7 +61,7 @@ namespace Fenratro.Flow
 
         public BaseFlowGraph(OutputNode output) : this()
         {
-            Output = output as IOutput;
+            Output = output;
         }
 
         public BaseFlowGraph(Dictionary<string, OutputNode> variables)
@@ -71,7 +71,7 @@ namespace Fenratro.Flow
 
         public BaseFlowGraph(OutputNode output, Dictionary<string, OutputNode> variables)
         {
-            Output = output as IOutput;
+            Output = output;
             this._variables = variables;
         }
 

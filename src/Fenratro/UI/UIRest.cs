@@ -86,7 +86,7 @@ namespace Fenratro.UI
         }
         protected override void OnDestroy()
         {
-            InputManager.Pop((IControllable)this);
+            InputManager.Pop(this);
             Game.FSM.SendEvent(GlobalBlackboard.FINISHED);
             TimeManager.OnHour -= wgTimeDisplay.UpdateNow;
             base.OnDestroy();

@@ -69,7 +69,7 @@ namespace Fenratro.Data.Converter.NodeParser
 
             public OutputNode GetNode()
             {
-                return Get() as OutputNode;
+                return Get();
             }
 
             public void ReturnNode(OutputNode node)
