@@ -138,18 +138,18 @@ namespace Fenratro.Battle
             // 將石心扇圓型面板限縮在選取半徑內
             float innerRadius = skill.Selector.MinRange / range * 0.5f;
 
-            Projector pro = projector.GetComponentInChildren<Projector>();
+            Projector childProjector = projector.GetComponentInChildren<Projector>();
             Decal decal = projector.GetComponentInChildren<Decal>();
 
             projector.transform.localScale = Vector3.one * range;
 
-            if (pro)
+            if (childProjector)
             {
                 // 設置projector的material
-                pro.material = material;
+                childProjector.material = material;
 
                 // 设置projector尺寸
-                pro.SetSize(range);
+                childProjector.SetSize(range);
             }
 
             if (decal)
@@ -355,10 +355,10 @@ namespace Fenratro.Battle
             // 角色長   寬 技能長度
             projector.transform.localScale = new Vector3(selector.Width, 2, range);
 
-            Projector pro = projector.GetComponentInChildren<Projector>();
-            if (pro)
+            Projector childProjector = projector.GetComponentInChildren<Projector>();
+            if (childProjector)
             {
-                pro.SetSize(range, selector.Width);
+                childProjector.SetSize(range, selector.Width);
             }
         }
 
