@@ -293,7 +293,7 @@ namespace Fenratro.Map
     {
         private const float degreeLimit = 45f;
         private const float nearDistanceLimit = 1f;
-        private static readonly int BlockSize = 64;
+        private static readonly int BlockSize = NavMeshSettings.BlockSize;
 
         public NavMeshLinkCollection() : base(new KeyComparer())
         {
