@@ -138,18 +138,18 @@ namespace Fenratro.Battle
             // 將石心扇圓型面板限縮在選取半徑內
             float innerRadius = skill.Selector.MinRange / range * 0.5f;
 
-            Projector pro = projector.GetComponentInChildren<Projector>();
+            Projector childProjector = projector.GetComponentInChildren<Projector>();
             Decal decal = projector.GetComponentInChildren<Decal>();
 
             projector.transform.localScale = Vector3.one * range;
 
-            if (pro)
+            if (childProjector)
             {
                 // 設置projector的material
-                pro.material = material;
+                childProjector.material = material;
 
                 // 设置projector尺寸
-                pro.SetSize(range);
+                childProjector.SetSize(range);
             }
 
             if (decal)
@@ -355,10 +355,10 @@ namespace Fenratro.Battle
             // 角色長   寬 技能長度
             projector.transform.localScale = new Vector3(selector.Width, 2, range);
 
-            Projector pro = projector.GetComponentInChildren<Projector>();
-            if (pro)
+            Projector childProjector = projector.GetComponentInChildren<Projector>();
+            if (childProjector)
             {
-                pro.SetSize(range, selector.Width);
+                childProjector.SetSize(range, selector.Width);
             }
         }
 
@@ -454,7 +454,7 @@ namespace Fenratro.Battle
             {
                 // Mask區域內
                 // 若沒有碰撞到終點的地面Mesh，尋找離終點最近的地面
-                if (!NavMesh.SamplePosition(point, out navMeshHit, attacker.Radius * 4, 1))
+                if (!NavMesh.SamplePosition(point, out navMeshHit, attacker.Radius * 4, BattleController.AreaMask))
                 {
                     // 離終點最近的地面是 無效點
                     return false;
@@ -469,7 +469,7 @@ namespace Fenratro.Battle
                 }
 
                 // 計算起跑點到離終點最近的地面的Path
-                if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, 1, path))
+                if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, BattleController.AreaMask, path))
                 {
                     // 此Path無效
                     return false;
@@ -483,7 +483,7 @@ namespace Fenratro.Battle
             
             // 目標為牆壁
             targetPosition = raycastHit.point + Vector3.down * GameConfig.NpcCapsuleHeight;
-            if (!NavMesh.SamplePosition(targetPosition, out navMeshHit, attacker.Radius * 4, 1))
+            if (!NavMesh.SamplePosition(targetPosition, out navMeshHit, attacker.Radius * 4, BattleController.AreaMask))
             {
                 Logger.LogError("DestinationIndicator NavMesh.SamplePosition error !!");
                 
@@ -492,7 +492,7 @@ namespace Fenratro.Battle
             }
 
             // 計算起點到最近地面位置的Path
-            if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, 1, path))
+            if (!NavMesh.CalculatePath(attacker.Position, navMeshHit.position, BattleController.AreaMask, path))
             {
                 Logger.LogError("DestinationIndicator NavMesh.CalculatePath error !!");
                 // 此Path無效
