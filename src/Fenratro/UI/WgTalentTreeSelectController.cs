@@ -130,7 +130,6 @@ namespace Fenratro.UI
                 catch
                 {
                     Logger.Log(vertex.Id + vertex?.Item + "  " + vertex?.Item?.IconName);
-                    icon = Game.Resource.Load<Sprite>("UI/Sprite/TalentTree/Node/TalenIcon_7001.png");
                 }
 
                 if (icon == null)
@@ -185,11 +184,7 @@ namespace Fenratro.UI
             {
                 Model = characterData;
 
-                foreach (var type in GraphDictionary)
-                {
-                    if (type.Value != null && type.Key != currentType) UpdateCurrentTree(Model, type.Key);
-                }
-                if (GraphDictionary[currentType] != null) UpdateCurrentTree(Model, currentType);
+                UpdateAllStartNodes();
 
                 ShowConfirmButton?.Invoke(false);
                 tempClickNodes.Clear();
