@@ -306,11 +306,7 @@ namespace Fenratro.Data
 			{
 				return;
 			}
-			UnitValueChange(unit, out var dic);
-			foreach (var item in dic)
-			{
-				unit[item.Key] += item.Value;
-			}
+			ApplyValueChange(unit);
 		}
 
 		//結束時減去
@@ -320,11 +316,7 @@ namespace Fenratro.Data
 			{
 				return;
 			}
-			UnitValueChange(unit, out var dic, true);
-			foreach (var item in dic)
-			{
-				unit[item.Key] += item.Value;
-			}
+			ApplyValueChange(unit, true);
 		}
 
 		//回合重複加減
@@ -334,16 +326,23 @@ namespace Fenratro.Data
 			//其他種類所有數值有變化
 			if (Timimg != BufferTimimg.Continued)
 			{
-				UnitValueChange(unit, out dic);
-				foreach (var item in dic)
-				{
-					unit[item.Key] += item.Value;
-				}
+				dic = ApplyValueChange(unit);
 			}
 
 			if (Timimg != default(BufferTimimg))
 			{
 				Duration -= 1;
+			}
+			return dic;
+		}
+
+		//算出數值變化並加到單位上
+		private Dictionary<BattleProperty, int> ApplyValueChange(BattleUnit unit, bool reverse = false)
+		{
+			UnitValueChange(unit, out var dic, reverse);
+			foreach (var item in dic)
+			{
+				unit[item.Key] += item.Value;
 			}
 			return dic;
 		}
