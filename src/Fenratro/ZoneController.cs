@@ -11,6 +11,7 @@ public class ZoneController : MonoBehaviour
     [SerializeField] public GameObject ZoneMaster;
     [SerializeField] public int TriggerMode;
     [SerializeField] public Collider TargetCollider;
+    [SerializeField] public Collider2D TargetCollider2D;
     private ZoneMasterController MasterController;
     private ZoneConfig ZoneConfig;
     private bool ForceExit;
@@ -364,7 +365,7 @@ public class ZoneController : MonoBehaviour
                 if (this.ZoneConfig.Triggers_Allowed_Live >=
                     1) //We have a trigger left in collider mode, 1 gets dedcremented per trigger. If it's set to 1 we can only use it once, when it reaches 0 it can no longer be used.
                 {
-                    if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
+                    if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider2D)) return;
                     this.ZoneConfig.ZoneStatus = 1;
                     foreach (ZoneMethod colliderMethod in this.ZoneConfig.SelectedMethods) //Loops through every method in the method register
                     {
@@ -470,7 +471,7 @@ public class ZoneController : MonoBehaviour
 
                     if (TriggerMode == 1) //i.e. Targetted collider method
                     {
-                        if (Coll == TargetCollider)
+                        if (Coll == TargetCollider2D)
                         {
                             MasterController.EnterZone(ref this.ZoneConfig);
                             this.ZoneConfig.Triggers_Allowed_Live -= 1;
@@ -615,7 +616,7 @@ public class ZoneController : MonoBehaviour
         {
             if (TriggerMode == 0 || TriggerMode == 1) //Both 0 & 1 are collider based
             {
-                if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider)) return;
+                if (!IsZoneCollider(Coll.gameObject, Coll == TargetCollider2D)) return;
                 this.ZoneConfig.ZoneStatus = 0;
                 this.ZoneConfig.Time_Limit_Live =
                     0.0f; //Restarts the time limit
@@ -730,7 +731,7 @@ public class ZoneController : MonoBehaviour
 
                 if (TriggerMode == 1) //i.e. Targetted collider method
                 {
-                    if (Coll == TargetCollider)
+                    if (Coll == TargetCollider2D)
                     {
                         if (ForceExit != true)
                         {
