@@ -265,7 +265,7 @@ namespace Fenratro.Battle
                 distance = Current.Position.HorizontalDistance(navMeshHit.position);
                 if (distance > Current.MaxMoveRange) { continue; }
                 Physics.Linecast(target.Position, p, out raycastHit);
-                if (!controller.CanSeen(Current, target)) { continue; }
+                if (!controller.CanSeen(target, navMeshHit.position + Vector3.up * GameConfig.NpcCapsuleHeight)) { continue; }
                 if (!NavMesh.CalculatePath(Current.Position, navMeshHit.position, BattleController.AreaMask, path)) { continue; }
                 if (path.status != NavMeshPathStatus.PathComplete) { continue; }
                 distance = Fenratro.Utility.Extensions.HorizontalMagnitude(path.corners);
