@@ -138,7 +138,8 @@ namespace Fenratro.FSM.Player
                 {
                     fsm.groundMask |= fsm.waterLayer;
                 }
-                motionBlur.active = true;
+                if (motionBlur)
+                    motionBlur.active = true;
                 OnStateChange(Status.Consume);
             }
         }
@@ -159,7 +160,8 @@ namespace Fenratro.FSM.Player
                     currentTime = 0;
                     fsm.groundMask &= ~fsm.waterLayer;
                     uiThrustBar.Hide();
-                    motionBlur.active = false;
+                    if (motionBlur)
+                        motionBlur.active = false;
                     OnStateChange(Status.Recovery);
                 }
             }
@@ -167,7 +169,8 @@ namespace Fenratro.FSM.Player
             {
                 fsm.groundMask &= ~fsm.waterLayer;
                 uiThrustBar.Hide();
-                motionBlur.active = false;
+                if (motionBlur)
+                    motionBlur.active = false;
                 OnStateChange(Status.Recovery);
             }
 
@@ -186,7 +189,12 @@ namespace Fenratro.FSM.Player
                 if (currentTime > recoveryAfterTime)
                 {
                     uiThrustBar.Show();
-                    motionBlur.active = true;
+                    if (changeGroundLayer)
+                    {
+                        fsm.groundMask |= fsm.waterLayer;
+                    }
+                    if (motionBlur)
+                        motionBlur.active = true;
                     OnStateChange(Status.Consume);
                 }
             }
