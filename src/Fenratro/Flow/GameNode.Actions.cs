@@ -523,7 +523,7 @@ namespace Fenratro.Flow
             }
             
             // 讀取對話
-            var talk = item.TalkItem;
+            var talk = item.TalkItem.Copy();
             string dummyName = "Rumor";
                 
             foreach (var t in talk.GetAllTalkItem())
