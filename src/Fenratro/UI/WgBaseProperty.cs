@@ -12,9 +12,9 @@ namespace Fenratro.UI
             if (data.Length >= 1)
             {
                 EquipInventoryItem equip = data[0] as EquipInventoryItem;
-                SetCell(null, equip.Name, equip.Description);
                 if (equip != null)
                 {
+                    SetCell(null, equip.Name, equip.Description);
                     _ = equip.EffectId;
                 }
             }
