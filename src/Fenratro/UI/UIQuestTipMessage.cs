@@ -165,11 +165,11 @@ namespace Fenratro.UI
 
 		private void callNextQueue()
 		{
+			animateFinished = true;
 			if (questQueue.Count <= 0)
 			{
 				return;
 			}
-			animateFinished = true;
 			
 			OnStart();
 		}
