@@ -282,9 +282,14 @@ namespace Fenratro.Map
             foreach (var block in loaded)
             {
                 block.Value.Suspend();
+            }
+            foreach (var block in createdBlocks)
+            {
                 block.Value.data.Destroy();
             }
             loaded.Clear();
+            createdBlocks.Clear();
+            resource.Unload();
         }
     }
 
