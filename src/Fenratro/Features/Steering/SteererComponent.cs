@@ -58,7 +58,7 @@ namespace Fenratro.Features.Steering
 
         public void Follow(SteererComponent target)
         {
-            strategy = new FollowerStrategy(this);
+            strategy = new FollowerStrategy(this) { Target = target };
         }
 
         public void WalkArea(eAreaType type)
