@@ -76,7 +76,7 @@ namespace Fenratro.UI
                 state = MapGridState.Showing;
 
                 if (tweener != null)
-                    tweener.Kill(true);
+                    tweener.Kill();
 
                 gameObject.SetActive(true);
                 tweener = _canvasGroup.DOFade(1, fadeTime).OnComplete(() =>
@@ -93,7 +93,7 @@ namespace Fenratro.UI
                 state = MapGridState.Hiding;
 
                 if (tweener != null)
-                    tweener.Kill(true);
+                    tweener.Kill();
 
                 tweener = _canvasGroup.DOFade(0, fadeTime).OnComplete(() =>
                 {
