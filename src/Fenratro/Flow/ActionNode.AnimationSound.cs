@@ -307,13 +307,13 @@ namespace Fenratro.Flow
             if (audioSource == null)
             {
                 audioSource = audioObj.AddComponent<AudioSource>();
-                audioSource.clip = audioClip;
                 audioSource.playOnAwake = false;
-                audioSource.loop = repeat;
                 audioSource.spatialBlend = 1;
                 audioSource.maxDistance = 30;
                 Game.Audio.SetOutput(audioSource, Audio.GameAudioType.SoundEffect);
             }
+            audioSource.clip = audioClip;
+            audioSource.loop = repeat;
             if (!repeat)
             {
                 new Fenratro.Utility.Timer(audioClip.length + 1, () =>
