@@ -80,15 +80,15 @@ namespace Fenratro.Data
 		/// </summary>
 		public int CheckActiveNode(string bookId)
 		{
-			return CountLearnable(bookId, 0);
+			return CountLearnable(bookId, -1);
 		}
 
 		/// <summary>
-		/// 所有秘笈中 (再加上 exp 經驗時) 足以學會的武功數
+		/// 所有秘笈中 (有 exp 經驗時, -1 為現有經驗) 足以學會的武功數
 		/// </summary>
 		public int CurrentActiveCount(int exp = -1)
 		{
-			return LearnedSkill.Keys.Sum(bookId => CountLearnable(bookId, Math.Max(exp, 0)));
+			return LearnedSkill.Keys.Sum(bookId => CountLearnable(bookId, exp));
 		}
 
 		private int CountLearnable(string bookId, int exp)
@@ -97,7 +97,7 @@ namespace Fenratro.Data
 			var item = Game.Data.Get<SkillTreeItem>(bookId);
 			if (book == null || item == null)
 				return 0;
-			return item.GetNodes().Count(n => n != null && !book.ClickedNodes.Contains(n.Id) && n.NeedExp <= book.CurrentExp + exp);
+			return item.GetNodes().Count(n => n != null && !book.ClickedNodes.Contains(n.Id) && n.NeedExp <= (exp < 0 ? book.CurrentExp : exp));
 		}
 	}
 }

@@ -102,6 +102,7 @@ namespace Fenratro.UI.Battle
             level.text = character.Level.ToString();
             exp.SetValue(character.Exp, character.MaxExp);
             bookName.text = unit[EquipType.Book]?.Item?.Name;
+            currentExp = character.LearningSkillNode?.CurrentExp ?? 0;
             bookExp.text = currentExp.ToString();
             injured.gameObject.SetActive(unit.Injured > 0);
             wounded.gameObject.SetActive(unit.Wounded > 0);
