@@ -59,8 +59,14 @@ namespace Fenratro.Tests
 			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattle")] = hud;
 			var summary = new GameObject("UIBattleSummary");
 			summary.SetActive(false);
-			var text = ((Component)typeof(UIBattleSummary).GetField("textGainItem", Any).GetValue(Fill(summary.AddComponent<UIBattleSummary>(), 2)));
-			text.gameObject.AddComponent<UnityEngine.UI.Text>();
+			var form = Fill(summary.AddComponent<UIBattleSummary>(), 2);
+			Field<Component>(form, "textGainItem").gameObject.AddComponent<UnityEngine.UI.Text>();
+			// its unit row, whose tweened parts fade by a canvas group
+			var row = Fill(new GameObject("WgUnitSummary").AddComponent<WgUnitSummary>());
+			row.transform.SetParent(summary.transform);
+			foreach (var part in new[] { "tweenName", "tweenProperty", "tweenExp", "tweenBook", "tweenBookNew" })
+				Field<Component>(row, part).gameObject.AddComponent<CanvasGroup>();
+			Field(form, "wgUnitSummary", new[] { row });
 			Field(summary.GetComponentInChildren<WgDropItem>(true), "typeIcon", Enumerable.Range(0, 10).Select(i => Resources.Load<Sprite>("Type" + i)).ToArray());
 			Assets["GameObject:" + string.Format(UIManager.FormPathFormat, "UIBattleSummary")] = summary;
 		}
@@ -189,12 +195,17 @@ namespace Fenratro.Tests
 			AddUnit("bandit", new Vector3(0, 0, 1.5f), hp: 30).Data[CharacterProperty.Qinggong].Base = 50;
 			int potions = Game.PlayData.PlayerInventory.Where(i => i.ItemId == "n0001").Sum(i => i.Count);
 			int exp = player.Exp;
+			player.SkillTree["book_fist"].CurrentExp = 7;
+			player.Equip[EquipType.Book] = new InventoryEx { ItemId = "book_fist" };
 			StartBattle((GameConfig.PlayerTag, Party.Player), ("bandit", Party.Enemy));
 			Assert.Equal(2, Controller.Unit.Count);
 			Field(Controller, "isPlayByAI", true);
 			Run(() => Controller.Turn > 0);
 			Assert.Equal(new[] { "bandit", GameConfig.PlayerTag }, Controller.SortUnit.Select(u => u.Id));
 			var bandit = Controller["bandit"];
+			Run(() => Game.UI.Get<UIBattleSummary>() != null);
+			// the summary shows the equipped book's exp
+			Assert.Equal("7", Field<UnityEngine.UI.Text>(Field<WgUnitSummary[]>(Game.UI.Get<UIBattleSummary>(), "wgUnitSummary")[0], "bookExp").text);
 			Run();
 			Assert.Equal(BattleResult.Win, ended);
 			Assert.Contains(bandit, Controller.DeadUnit);
