@@ -142,6 +142,8 @@ namespace Fenratro.Tests
 			var tip = Game.UI.Get<UIQuestTipMessage>().GetComponentsInChildren<Text>(true);
 			Assert.Contains(tip, t => t.text == "尋藥");
 			Assert.Contains(tip, t => t.text == "任務開始");
+			// the tip has slid in (0.5 s) and stays for its delay (2 s): a later message still shows
+			UnityEngine.PlayerLoop.Run(20);
 
 			HintPrefab(2);
 			new InventoryAction { inventoryId = "n0001", count = 1, state = SetFlagAction.Method.Sub }.GetValue();
@@ -153,6 +155,7 @@ namespace Fenratro.Tests
 			Assert.Equal(new[] { "q1_1", "q1" }, quest.CompletedQuest.ToArray());
 			Assert.Empty(quest.InProgressQuest);
 			Assert.Equal(string.Empty, quest.TrackedQuestID);
+			Assert.Contains(Game.UI.Get<UIQuestTipMessage>().GetComponentsInChildren<Text>(true), t => t.text == "任務完成");
 
 			Quest("q1", QuestEventType.Finish);
 			Assert.Equal(2, quest.CompletedQuest.Count);
@@ -252,6 +255,26 @@ namespace Fenratro.Tests
 			Assert.Empty(hearsay.InprogressHearsay);
 			Assert.Equal("h1", hearsay.CompletedHearsay.Single().EventId);
 			Assert.Equal(1, Game.Blackboard.GetEntry<int>("h1_over"));
+		}
+
+		// a repeating rumor whose talk is told by "Rumor": told by an NPC, then by the player, each time by its own teller
+		[Fact]
+		public void ARepeatingRumorIsToldByEachOfItsTellers()
+		{
+			Game.Data.Add(new RumorItem { Id = "r1", IsRepeating = true, TalkItem = Talk("r_talk", "聽說山上有虎") });
+			Game.Data.Get<NpcTalkItem>("r_talk").TalkID = "Rumor";
+			var npc = new NpcItem { Id = "npc_teller", Name = "阿牛", CharacterId = "Story_Friend", CharacterItem = Game.Data.Get<CharacterPropertyItem>("Story_Friend") };
+			Game.EntityManager.CreateEntity(Features.EntityType.NPC, npc, null, Game.Updater.Frame);
+			Game.Setting.TalkVoiceOpen = false;
+
+			new RumorAction { entityId = "npc_teller" }.GetValue();
+			UnityEngine.PlayerLoop.Frame();
+			var ui = Game.UI.Get<UITalk>();
+			Assert.Equal("npc_teller", ((CtrlTalk)ui.Controller).Model.TalkID);
+			ui.NextTalk();
+			new RumorAction { entityId = GameConfig.PlayerTag }.GetValue();
+			UnityEngine.PlayerLoop.Frame();
+			Assert.Equal("0", ((CtrlTalk)Game.UI.Get<UITalk>().Controller).Model.TalkID);
 		}
 
 		[Fact]
