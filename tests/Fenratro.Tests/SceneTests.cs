@@ -73,6 +73,20 @@ namespace Fenratro.Tests
 			Assert.DoesNotContain(AudioRig.GetComponentsInChildren<AudioSource>(), s => s.clip != null);
 		}
 
+		[Fact]
+		public void SoundEffectActionAgainOnTheSameObjectPlaysTheNewClip()
+		{
+			PlayerPrefab();
+			CreatePlayer();
+			PlayerLoop.Frame(); // flow graphs run on the frame loop, where the action's timer goes on
+			new Flow.PlaySoundEffectAction { id = GameConfig.PlayerTag, clipPath = "Resources_Audio/SoundEffect/se_bell.wav" }.GetValue();
+			new Flow.PlaySoundEffectAction { id = GameConfig.PlayerTag, clipPath = "Resources_Audio/SoundEffect/se_rain.wav", repeat = true }.GetValue();
+
+			var source = Game.PlayerFSM.Player.transform.Find("AmbiebtObject").GetComponent<AudioSource>();
+			Assert.Equal("se_rain", source.clip.name);
+			Assert.True(source.isPlaying && source.loop);
+		}
+
 		[Theory]
 		[InlineData(GameAudioType.Bgm, "BGMVolume", "BGM", 50f, -15f, false)]
 		[InlineData(GameAudioType.Voice, "VoiceVolume", "Voice", 0f, float.MinValue, true)]

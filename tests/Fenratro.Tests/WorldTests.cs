@@ -116,27 +116,40 @@ namespace Fenratro.Tests
 		}
 
 		// Unity's part: the scene's camera rig and player object, and the prefab "FSM/PlayerStateMachine" with its states and transitions
-		static PlayerStateMachine Player()
+		static PlayerStateMachine Player(bool volume = true)
 		{
 			var camera = CameraRig();
 			var profile = new PostProcessProfile();
 			profile.settings.Add(new MotionBlur());
-			camera.gameObject.AddComponent<PostProcessVolume>().sharedProfile = profile;
+			if (volume)
+				camera.gameObject.AddComponent<PostProcessVolume>().sharedProfile = profile;
 			Player<FSM.Player.Move>(Prefab("FSM/PlayerStateMachine", new GameObject("PlayerStateMachine")), PlayerStateMachine.MOVE);
 			PlayerLoop.Run(60);
 			return Game.PlayerFSM;
 		}
 
-		[Fact]
-		public void PlayerInteractsWithNearNpcAndThrustFillsItsBar()
+		// without a post-process volume on the camera, the thrust goes without motion blur
+		[Theory]
+		[InlineData(true)]
+		[InlineData(false)]
+		public void PlayerInteractsWithNearNpcAndThrustFillsItsBar(bool volume)
 		{
-			var player = Player();
+			var player = Player(volume);
+			// Unity's part: the prefab's thrust runs on water, over the water layer
+			Field(player.GetComponent<Thrust>(), "changeGroundLayer", true);
+			Field(player, "waterLayer", (LayerMask)LayerMask.GetMask("Water"));
 			var bar = (UnityEngine.UI.Image)typeof(UIThrustBar).GetField("foreground", Any).GetValue(Game.UI.Get<UIThrustBar>());
 			player.OnMove(Vector2.up);
 			player.OnKeyDown(new InputEventArgs { Key = Key.AddSpeed });
 			PlayerLoop.Run(50);
 			Assert.IsType<FSM.Player.Move>(player.enabledState);
 			Assert.InRange(bar.fillAmount, 0.01f, 0.95f);
+			player.OnKeyUp(new InputEventArgs { Key = Key.AddSpeed });
+			PlayerLoop.Run(5);
+			// thrusting again while the bar recovers runs on water too, as from idle
+			player.OnKeyDown(new InputEventArgs { Key = Key.AddSpeed });
+			PlayerLoop.Run(2);
+			Assert.Equal(LayerMask.GetMask("Water"), Field<LayerMask>(player, "groundMask") & LayerMask.GetMask("Water"));
 			player.OnKeyUp(new InputEventArgs { Key = Key.AddSpeed });
 			PlayerLoop.Run(300);
 			Assert.Equal(1f, bar.fillAmount);
